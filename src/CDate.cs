@@ -19,6 +19,34 @@ public partial class CDate : System.IDisposable
 	{
 	}
 
+	public unsafe CDate(double OADate)
+	{
+		this.m_sysTime = (_SYSTEMTIME*)Module1.@new(16u);
+		this.m_fTime = (_FILETIME*)Module1.@new(8u);
+		this.Set(OADate);
+	}
+
+	/// <summary>
+	/// Keeps the time and its native SYSTEMTIME and FILETIME copies; returns 1.
+	/// </summary>
+	public unsafe int Set(System.DateTime sysDateTime)
+	{
+		this.m_sysDateTime = sysDateTime;
+		this.m_sysTime->wYear = (ushort)sysDateTime.Year;
+		this.m_sysTime->wMonth = (ushort)sysDateTime.Month;
+		this.m_sysTime->wDayOfWeek = (ushort)sysDateTime.DayOfWeek;
+		this.m_sysTime->wDay = (ushort)sysDateTime.Day;
+		this.m_sysTime->wHour = (ushort)sysDateTime.Hour;
+		this.m_sysTime->wMinute = (ushort)sysDateTime.Minute;
+		this.m_sysTime->wSecond = (ushort)sysDateTime.Second;
+		this.m_sysTime->wMilliseconds = (ushort)sysDateTime.Millisecond;
+		long fileTime = sysDateTime.Ticks - 504911232000000000L;
+		this.m_fTime->dwLowDateTime = (uint)fileTime;
+		this.m_fTime->dwHighDateTime = (uint)(fileTime >> 32);
+		GC.KeepAlive(this);
+		return 1;
+	}
+
 	/// <summary>
 	/// The whole part counts days and the fraction is time of day, so .5 is noon. FromOADate throws
 	/// for values outside its range.

@@ -17,6 +17,9 @@ internal partial class Module1
 
 	
 	[STAThreadAttribute()]
+	internal static int Main(string[] args) => main(args);
+
+	[STAThreadAttribute()]
 	internal static int main(string[] args)
 	{	
 		try

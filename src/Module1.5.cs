@@ -19,7 +19,7 @@ internal partial class Module1
 	
 	internal static unsafe void SetLatestResults(results_marshall* self, msgs.results_response* latest_results)
 	{	
-		brg((std.uq*)self, *(float**)self, latest_results);
+		brg((std.uq*)self, (std.uu*)*(int*)self, latest_results);
 		
 		// Marks new results for the reader; HasNewResults reports this flag.
 		self->new_bp_results_flag = true;

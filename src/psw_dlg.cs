@@ -162,4 +162,23 @@ public partial class psw_dlg : Form
     /// The timer fires every 10 seconds but this handler does nothing on a tick.
     /// </summary>
     private void tmr_10s_tick(object sender, EventArgs e) {}
+
+    /// <summary>
+    /// Copies the typed password, as single-byte text ending in NUL, and its length into the
+    /// caller's buffers.
+    /// </summary>
+    private unsafe void btn_ok_Click_1(object sender, EventArgs e)
+    {
+        string text = txt_pswd.Text;
+        int len = Math.Min(text.Length, txt_pswd.MaxLength);
+        for (int i = 0; i < len; i++)
+        {
+            m_pswd[i] = (sbyte)text[i];
+        }
+        m_pswd[len] = 0;
+        *m_len = len;
+
+        // Why do I do this?
+        GC.KeepAlive(this);
+    }
 }

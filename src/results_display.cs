@@ -66,6 +66,36 @@ class results_display : IDisposable
     }
 
 
+    /// <summary>
+    /// Shows a new level: the label gets the prefix and the value (the running Leq of the levels
+    /// when Leq is on) and the bar follows it. An overload is shown and held for MIN_OLOAD_DISPLAY
+    /// updates after the last one.
+    /// </summary>
+    public unsafe void Display(Single fLevel, Boolean bOverload)
+    {
+        Single fShown = fLevel;
+        if (m_bLeq)
+        {
+            m_fLeqAccumulator += (Single)Math.Pow(10.0, fLevel / 10.0);
+            m_iLeqLen++;
+            fShown = (Single)(10.0 * Math.Log10(m_fLeqAccumulator / m_iLeqLen));
+        }
+        if (bOverload)
+        {
+            m_bOverload = true;
+            m_bOverload_counter_decay = MIN_OLOAD_DISPLAY;
+        }
+        else if (m_bOverload_counter_decay > 0 && --m_bOverload_counter_decay == 0)
+        {
+            m_bOverload = false;
+        }
+        m_pLabel.Text = new string(m_pwcText) + fShown.ToString("0.0") + (m_bOverload ? "  OVERLOAD" : "");
+        m_pBar.Value = Math.Max(m_pBar.Minimum, Math.Min(m_pBar.Maximum, (int)fShown));
+
+        // Why do I do this?
+        GC.KeepAlive(this);
+    }
+
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
         if (disposing)

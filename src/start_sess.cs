@@ -201,4 +201,31 @@ public partial class start_sess : Form
 		GC.KeepAlive(this);
 		return true;
 	}
+
+	/// <summary>
+	/// Copies a valid name into the caller's buffer and sets its flag; a bad or empty name is told
+	/// to the user and the dialog stays open.
+	/// </summary>
+	private unsafe void btn_ok_Click(object sender, EventArgs e)
+	{
+		string text = txt_session_name.Text;
+		sbyte* name = stackalloc sbyte[text.Length + 1];
+		for (int i = 0; i < text.Length; i++)
+		{
+			name[i] = text[i] < 128 ? (sbyte)text[i] : (sbyte)'/';
+		}
+		name[text.Length] = 0;
+		bool valid = session_name_valid(name);
+		*m_name_ok = valid;
+		if (valid)
+		{
+			Module1.memmove(m_session_name, name, (uint)(text.Length + 1));
+		}
+		else
+		{
+			MessageBox.Show("A session name has 1 to " + (m_length - 1) + " letters, digits, spaces, hyphens or underscores.", "Invalid Session Name", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			this.DialogResult = DialogResult.None;
+		}
+		GC.KeepAlive(this);
+	}
 }

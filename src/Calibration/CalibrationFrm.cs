@@ -124,6 +124,11 @@ namespace Calibration
       GC.KeepAlive(this);
     }
 
+    /// <summary>TEMPORARY</summary>
+    public void NewLevel(DateTime time, float spl)
+    {
+    }
+
     private void btnConnect_Click(object sender, EventArgs e)
     {
     }

@@ -53,7 +53,7 @@ namespace rem_app
 			curr_buffer_status->blocks_buffered = new_buffer_status->blocks_buffered;
 			curr_buffer_status->buffer_size = new_buffer_status->buffer_size;
 		}
-		private void release_resources()
+		private unsafe void release_resources()
 		{
 			if (components != null) { components.Dispose(); }
 			// Send Request to server to stop sending updates

@@ -1,6 +1,6 @@
 namespace rem_app
 {
-	using msgs;
+	using static msgs;
 	using std;
 	using System;
 	using System.ComponentModel;
@@ -307,7 +307,7 @@ namespace rem_app
 				{
 					// Sends whatever is still pending, so a partial send resumes at the offset
 					// already reached.
-					int count = Module1.bnv(download_con, m_tx_buffer + sent, (int)(size - sent));
+					int count = Module1.NetSend(download_con, m_tx_buffer + sent, (int)(size - sent));
 					if (count < 0)
 					{
 						// Only -10035 counts as a retryable result; any other negative value ends
@@ -345,7 +345,7 @@ namespace rem_app
 				// reports 0 bytes.
 				while (retries < 10u && received < size)
 				{
-					int count = Module1.bnt(download_con, buffer + received, (int)(size - received));
+					int count = Module1.NetReceive(download_con, buffer + received, (int)(size - received));
 					if (count < 0)
 					{
 						if (count != -10035)

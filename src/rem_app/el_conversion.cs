@@ -92,17 +92,17 @@ public partial class el_conversion : System.Windows.Forms.Form
                 pPerc = m_percentiles;
                 if (pPerc != null)
                 {
-                    NativeHeap.delete((void*)pPerc, 4u);
+                    Module1.delete((void*)pPerc, 4u);
                 }
                 pPerc = m_return_percentiles;
                 if (pPerc != null)
                 {
-                    NativeHeap.delete((void*)pPerc, 4u);
+                    Module1.delete((void*)pPerc, 4u);
                 }
                 pStr = m_selected_interval;
                 if (pStr != null)
                 {
-                    NativeHeap.delete((void*)pStr, 1u);
+                    Module1.delete((void*)pStr, 1u);
                 }
                 // Keeps the form reachable until the native frees finish, so it is not finalized
                 // while its pointer fields are still being read.
@@ -176,7 +176,7 @@ public partial class el_conversion : System.Windows.Forms.Form
             set_converting(false);
 
             if (e.Error != null)
-                ASurvu.aShowErrMsg(e.Error.Message);
+                Module1.aua(e.Error.Message);
             else if (e.Cancelled)
             {
                 MessageBox.Show(@"Conversion Cancelled", 
@@ -256,10 +256,10 @@ public partial class el_conversion : System.Windows.Forms.Form
         unsafe private bool file_reopen(CFile* pStatsFile, CFile* pLeqFile)
         {
             if (m_stats_lines > CSV_MAX_LINES)                  
-               CsvFile.FlushAndClose(pStatsFile);            // (2) Redress Stat's file lines reached flush and close
+               Module1.bir(pStatsFile);            // (2) Redress Stat's file lines reached flush and close
 
             if (m_leq_lines > CSV_MAX_LINES)
-               CsvFile.FlushAndClose(pLeqFile);               // (2) Redress Leq's file lines reached flush and close
+               Module1.bir(pLeqFile);               // (2) Redress Leq's file lines reached flush and close
 
             GC.KeepAlive(this);
             return file_open(pStatsFile, pLeqFile, m_baseFile);  // redress m_stats_lines and m_stats_file (+1) and append filename and open all files.

@@ -1,0 +1,8 @@
+using System.Runtime.InteropServices;
+
+/// <summary>The system's time zones, as a list of regTimeZones ordered by GMT offset.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+public struct CTimeZoneInformation
+{
+	public std.xj zones;
+}

@@ -1,0 +1,154 @@
+using System;
+
+// The lists (head node at 0, size at 4; nodes: next 0, prev 4, value 8) and the vectors
+// (first 0, last 4, end 8) whose other halves Module1.cs, Module1.7.cs and Module1.8.cs hold.
+internal partial class Module1
+{
+	/// <summary>Links a new node before where and counts it.</summary>
+	private static unsafe void ListLink(void* list, void* where, void* node)
+	{
+		int prev = *(int*)((byte*)where + 4);
+		*(int*)node = (int)where;
+		*(int*)((byte*)node + 4) = prev;
+		*(int*)prev = (int)node;
+		*(int*)((byte*)where + 4) = (int)node;
+		*(int*)((byte*)list + 4) += 1;
+	}
+
+	/// <summary>Frees every node but the head, whose size is node_size, and leaves the list empty.</summary>
+	private static unsafe void ListFreeNodes(void* head, uint node_size)
+	{
+		int node = *(int*)head;
+		while (node != (int)head)
+		{
+			int next = *(int*)node;
+			delete((void*)node, node_size);
+			node = next;
+		}
+		*(int*)head = *(int*)((byte*)head + 4) = (int)head;
+	}
+
+	/// <summary>insert(where, value) into the list of results.</summary>
+	internal static unsafe void brg(std.uq* e, std.uu* where, msgs.results_response* val)
+	{
+		if (bqm(e) >= brx(e))
+			byd();
+		std.uu* node = brc((std.ut*)e, 1u);
+		*(msgs.results_response*)((byte*)node + 8) = *val;
+		ListLink(e, where, node);
+	}
+
+	/// <summary>Frees the nodes of the list of results, not its head.</summary>
+	internal static unsafe void brf(std.ut* e, std.uu* head)
+	{
+		ListFreeNodes(head, 364u);
+		*(int*)((byte*)e + 4) = 0;
+	}
+
+	/// <summary>Frees the nodes of the list of band results, not its head.</summary>
+	internal static unsafe void brj(std.uw* e, std.ur* head)
+	{
+		ListFreeNodes(head, 176u);
+		*(int*)((byte*)e + 4) = 0;
+	}
+
+	/// <summary>insert(where, value) into the list of time zones: the name is copied, then the zone.</summary>
+	internal static unsafe void bvs(std.xj* e, std.xk* where, regTimeZones* val)
+	{
+		if (bvb(e) >= bwe(e))
+			byd();
+		std.xk* node = bvp((std.xn*)e, 1u);
+		regTimeZones* copy = (regTimeZones*)((byte*)node + 8);
+		bvn(aws(&copy->display), &val->display, default(std.lo));
+		copy->tzi = val->tzi;
+		ListLink(e, where, node);
+	}
+
+	/// <summary>Destroys the list of time zones: each name, each node, then the head.</summary>
+	internal static unsafe void bvm(std.xj* e)
+	{
+		int head = *(int*)e;
+		for (int node = *(int*)head; node != head; node = *(int*)node)
+			StringDestroy((std.fe*)(node + 8));
+		ListFreeNodes((void*)head, 204u);
+		delete((void*)head, 204u);
+		*(int*)e = 0;
+		*(int*)((byte*)e + 4) = 0;
+	}
+
+	/// <summary>Moves a float vector into new storage of the given capacity.</summary>
+	private static unsafe void FloatVectorReallocate(std.rs* self, uint capacity)
+	{
+		uint size = (uint)(self->_Mypair._Myval2._Mylast - self->_Mypair._Myval2._Myfirst);
+		float* storage = AllocateFloats(GetAllocatorRef(self), capacity);
+		UninitializedMove(self->_Mypair._Myval2._Myfirst, self->_Mypair._Myval2._Mylast, storage, GetAllocatorRef(self));
+		delete(self->_Mypair._Myval2._Myfirst);
+		self->_Mypair._Myval2._Myfirst = storage;
+		self->_Mypair._Myval2._Mylast = storage + size;
+		self->_Mypair._Myval2._Myend = storage + capacity;
+	}
+
+	/// <summary>push_back on a vector of floats.</summary>
+	internal static unsafe void blf(std.rs* self, float* _Val)
+	{
+		blh(self, _Val);
+	}
+
+	/// <summary>emplace_back on a vector of floats; the value is read before any reallocation moves it.</summary>
+	internal static unsafe void blh(std.rs* self, float* _Val)
+	{
+		float value = *_Val;
+		if (self->_Mypair._Myval2._Mylast == self->_Mypair._Myval2._Myend)
+		{
+			uint size = (uint)(self->_Mypair._Myval2._Mylast - self->_Mypair._Myval2._Myfirst);
+			if (size == VectorMaxSize(self))
+				byd();
+			FloatVectorReallocate(self, CalculateGrowth(self, size + 1));
+		}
+		float* last = self->_Mypair._Myval2._Mylast;
+		ConstructCopy(GetAllocatorRef(self), last, &value);
+		self->_Mypair._Myval2._Mylast = last + 1;
+	}
+
+	/// <summary>Frees a vector of floats and leaves it empty.</summary>
+	internal static unsafe void blr(std.rs* self)
+	{
+		delete(self->_Mypair._Myval2._Myfirst);
+		VectorInit(self);
+	}
+
+	/// <summary>Moves a vector of ints into new storage of the given capacity.</summary>
+	internal static unsafe void byh(std.aai* e, uint capacity)
+	{
+		uint size = IntVectorSize(e);
+		int* storage = IntAllocatorAllocate(IntVectorGetAllocatorRef(e), capacity);
+		UninitializedMoveInts((int*)*(int*)e, (int*)*(int*)((byte*)e + 4), storage, IntVectorGetAllocatorRef(e));
+		delete((void*)*(int*)e);
+		*(int*)e = (int)storage;
+		*(int*)((byte*)e + 4) = (int)(storage + size);
+		*(int*)((byte*)e + 8) = (int)(storage + capacity);
+	}
+
+	/// <summary>push_back on a vector of ints.</summary>
+	internal static unsafe void bxv(std.aai* e, int* _Val)
+	{
+		int value = *_Val;
+		uint size = IntVectorSize(e);
+		if (size == IntVectorCapacity(e))
+		{
+			if (size == IntVectorMaxSize(e))
+				byd();
+			byh(e, IntVectorCalculateGrowth(e, size + 1));
+		}
+		int* last = (int*)*(int*)((byte*)e + 4);
+		IntAllocatorConstruct(IntVectorGetAllocatorRef(e), last, &value);
+		*(int*)((byte*)e + 4) = (int)(last + 1);
+	}
+
+	/// <summary>Frees a vector of ints and leaves it empty.</summary>
+	internal static unsafe void bye(std.aai* e)
+	{
+		delete((void*)*(int*)e);
+		IntVectorConstruct(e);
+	}
+}

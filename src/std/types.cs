@@ -1,0 +1,124 @@
+using System.Runtime.InteropServices;
+
+// The standard library types that the decompiled code names, laid out at their 32-bit offsets.
+// Pointers that the old code reads as ints are 4-byte int slots; a pointer-typed property sits
+// over each slot that the code also reads as a typed field.
+namespace std
+{
+	/// <summary>std::string's 16-byte union: inline text, or a pointer once the capacity is 16 or more.</summary>
+	[StructLayout(LayoutKind.Explicit, Size = 16)]
+	public unsafe struct fq
+	{
+		[FieldOffset(0)] public fixed sbyte _Buf[16];
+		[FieldOffset(0)] public sbyte* _Ptr;
+	}
+
+	/// <summary>std::string: buffer or pointer at 0, size at 16, capacity at 20.</summary>
+	[StructLayout(LayoutKind.Explicit, Size = 24)]
+	public unsafe struct fe
+	{
+		[FieldOffset(0)] public fq _Bx;
+		[FieldOffset(16)] public uint _Mysize;
+		[FieldOffset(20)] public uint _Myres;
+	}
+
+	[StructLayout(LayoutKind.Sequential, Size = 24)] public struct fp { }
+	[StructLayout(LayoutKind.Sequential, Size = 24)] public struct fr { }
+	[StructLayout(LayoutKind.Sequential, Size = 1)] public struct lo { }
+	[StructLayout(LayoutKind.Sequential, Size = 1)] public struct lp { }
+	[StructLayout(LayoutKind.Sequential, Size = 1)] public struct qu { }
+	[StructLayout(LayoutKind.Sequential, Size = 1)] public struct _Zero_then_variadic_args_t { }
+	[StructLayout(LayoutKind.Sequential, Size = 1)] public struct _Container_base0 { }
+
+	/// <summary>A node of a list of strings: next 0, prev 4, value 8.</summary>
+	[StructLayout(LayoutKind.Explicit, Size = 32)]
+	public unsafe struct jw
+	{
+		[FieldOffset(0)] int next;
+		[FieldOffset(4)] int prev;
+		[FieldOffset(8)] public fe _Myval;
+		public jw* _Next { get { return (jw*)next; } set { next = (int)value; } }
+		public jw* _Prev { get { return (jw*)prev; } set { prev = (int)value; } }
+	}
+	[StructLayout(LayoutKind.Sequential, Size = 32)] public struct ka { }
+
+	/// <summary>first 0, last 4, end 8 of a vector of floats.</summary>
+	[StructLayout(LayoutKind.Explicit, Size = 12)]
+	public unsafe struct float_vector_val
+	{
+		[FieldOffset(0)] int first;
+		[FieldOffset(4)] int last;
+		[FieldOffset(8)] int end;
+		public float* _Myfirst { get { return (float*)first; } set { first = (int)value; } }
+		public float* _Mylast { get { return (float*)last; } set { last = (int)value; } }
+		public float* _Myend { get { return (float*)end; } set { end = (int)value; } }
+	}
+	[StructLayout(LayoutKind.Sequential, Size = 12)] public struct float_vector_pair { public float_vector_val _Myval2; }
+	[StructLayout(LayoutKind.Sequential, Size = 12)] public struct rs { public float_vector_pair _Mypair; }
+	[StructLayout(LayoutKind.Sequential, Size = 12)] public struct ru { public float_vector_pair _Mypair; }
+	[StructLayout(LayoutKind.Sequential, Size = 12)] public struct rv { public float_vector_pair _Mypair; }
+	[StructLayout(LayoutKind.Sequential, Size = 1)] public struct rt { }
+
+	/// <summary>An iterator over floats: the pointer at 0.</summary>
+	[StructLayout(LayoutKind.Explicit, Size = 4)]
+	public unsafe struct rq
+	{
+		[FieldOffset(0)] int ptr;
+		public float* _Ptr { get { return (float*)ptr; } set { ptr = (int)value; } }
+	}
+	[StructLayout(LayoutKind.Explicit, Size = 4)]
+	public unsafe struct rr
+	{
+		[FieldOffset(0)] int ptr;
+		public float* _Ptr { get { return (float*)ptr; } set { ptr = (int)value; } }
+	}
+
+	/// <summary>The backout of an uninitialized move: current 0, start 4, allocator 8.</summary>
+	[StructLayout(LayoutKind.Explicit, Size = 12)]
+	public unsafe struct rx
+	{
+		[FieldOffset(0)] int myptr;
+		[FieldOffset(4)] int myoff;
+		[FieldOffset(8)] int al;
+		public float* _Myptr { get { return (float*)myptr; } set { myptr = (int)value; } }
+		public float* _Myoff { get { return (float*)myoff; } set { myoff = (int)value; } }
+		public rt* _Mycapacity { get { return (rt*)al; } set { al = (int)value; } }
+	}
+
+	// The lists: head node at 0, size at 4; nodes: next 0, prev 4, value 8.
+	[StructLayout(LayoutKind.Sequential, Size = 8)] public struct up { }	// list of bp_results_response
+	[StructLayout(LayoutKind.Sequential, Size = 8)] public struct uq { }	// list of results_response
+	[StructLayout(LayoutKind.Sequential, Size = 176)] public struct ur { }	// its node
+	[StructLayout(LayoutKind.Sequential, Size = 364)] public struct uu { }	// its node
+	[StructLayout(LayoutKind.Sequential, Size = 8)] public struct us { }
+	[StructLayout(LayoutKind.Sequential, Size = 1)] public struct ut { }
+	[StructLayout(LayoutKind.Sequential, Size = 8)] public struct uv { }
+	[StructLayout(LayoutKind.Sequential, Size = 1)] public struct uw { }
+	[StructLayout(LayoutKind.Sequential, Size = 8)] public struct ux { }
+	[StructLayout(LayoutKind.Sequential, Size = 8)] public struct uy { }
+	[StructLayout(LayoutKind.Sequential, Size = 8)] public struct uz { }
+	[StructLayout(LayoutKind.Sequential, Size = 8)] public struct vd { }
+	[StructLayout(LayoutKind.Sequential, Size = 4)] public struct xg { }	// iterators of the time-zone list
+	[StructLayout(LayoutKind.Sequential, Size = 4)] public struct xh { }
+	[StructLayout(LayoutKind.Sequential, Size = 4)] public struct xi { }
+	[StructLayout(LayoutKind.Sequential, Size = 8)] public struct xj { }	// list of regTimeZones
+	[StructLayout(LayoutKind.Sequential, Size = 204)] public struct xk { }	// its node
+	[StructLayout(LayoutKind.Sequential, Size = 8)] public struct xl { }
+	[StructLayout(LayoutKind.Sequential, Size = 1)] public struct xn { }
+	[StructLayout(LayoutKind.Sequential, Size = 8)] public struct xo { }
+	[StructLayout(LayoutKind.Sequential, Size = 8)] public struct xr { }
+
+	// The vector of ints: first 0, last 4, end 8.
+	[StructLayout(LayoutKind.Sequential, Size = 12)] public struct aai { }
+	[StructLayout(LayoutKind.Sequential, Size = 1)] public struct aaj { }
+	[StructLayout(LayoutKind.Sequential, Size = 12)] public struct aak { }
+	[StructLayout(LayoutKind.Sequential, Size = 256)] public struct aam { }
+	[StructLayout(LayoutKind.Sequential, Size = 12)] public struct aan { }
+	[StructLayout(LayoutKind.Sequential, Size = 12)] public struct aao { }
+
+	/// <summary>The session list: a vector of 32-byte records (name string 0, files done 24, files 26, MB 28).</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 12)] public struct kt { }
+
+	/// <summary>The list of removable drives: head node 0, size 4.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 8)] public struct DriveList { }
+}
