@@ -1,0 +1,134 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>The bench of stubs/bench, started for a test on the logger's port with a folder of its own.</summary>
+internal sealed class Bench : IDisposable
+{
+	public static readonly string Root = FindRoot();
+	public readonly string Folder;
+	private readonly Process process;
+	private readonly System.Text.StringBuilder output = new System.Text.StringBuilder();
+
+	public Bench(string password = "1234", double level = 72.5, string extra = "")
+	{
+		Folder = Path.Combine(Path.GetTempPath(), "bench_" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(Folder);
+		var info = new ProcessStartInfo("python3", string.Format(System.Globalization.CultureInfo.InvariantCulture,
+			"-u \"{0}\" --port {1} --password {2} --folder \"{3}\" --level {4} {5}",
+			Path.Combine(Root, "stubs", "bench", "bench.py"), rem_app.Form1.LOGGER_PORT, password, Path.Combine(Folder, "sessions"), level, extra))
+		{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+		process = Process.Start(info);
+		process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+		process.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+		process.BeginOutputReadLine();
+		process.BeginErrorReadLine();
+		for (int i = 0; i < 100 && !Log.Contains("listening"); i++)
+			Thread.Sleep(50);
+	}
+
+	/// <summary>What the bench printed so far.</summary>
+	public string Log
+	{
+		get { lock (output) return output.ToString(); }
+	}
+
+	public void Dispose()
+	{
+		try { if (!process.HasExited) process.Kill(); } catch (InvalidOperationException) { }
+		process.WaitForExit(2000);
+		try { Directory.Delete(Folder, true); } catch (IOException) { }
+	}
+
+	private static string FindRoot()
+	{
+		string dir = Path.GetDirectoryName(typeof(Bench).Assembly.Location);
+		while (dir != null && !File.Exists(Path.Combine(dir, "rem_app.csproj")))
+			dir = Path.GetDirectoryName(dir);
+		return dir;
+	}
+}
+
+/// <summary>Drives the forms as a user would: answers the next modal dialog, pumps events, reads private controls.</summary>
+internal static class Ui
+{
+	/// <summary>
+	/// Runs action, and when a modal form other than those open before shows, hands it to answer
+	/// (which must close it). Returns the text of every modal form answered.
+	/// </summary>
+	public static System.Collections.Generic.List<string> Answering(Action action, Action<Form> answer)
+	{
+		var seen = new System.Collections.Generic.List<string>();
+		var before = Application.OpenForms.Cast<Form>().ToList();
+		var timer = new System.Windows.Forms.Timer { Interval = 100 };
+		timer.Tick += (s, e) =>
+		{
+			foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+				if (!before.Contains(f) && f.Modal && f.Visible)
+				{
+					seen.Add(f.Text + ": " + string.Join(" ", AllControls(f).OfType<Label>().Select(l => l.Text)));
+					answer(f);
+				}
+		};
+		timer.Start();
+		try { action(); }
+		finally { timer.Stop(); timer.Dispose(); }
+		return seen;
+	}
+
+	/// <summary>Closes each modal form with OK.</summary>
+	public static void Ok(Form f)
+	{
+		f.DialogResult = DialogResult.OK;
+	}
+
+	public static System.Collections.Generic.IEnumerable<Control> AllControls(Control c)
+	{
+		foreach (Control child in c.Controls)
+		{
+			yield return child;
+			foreach (Control grand in AllControls(child))
+				yield return grand;
+		}
+	}
+
+	public static T Field<T>(object o, string name)
+	{
+		return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+	}
+
+	public static object Call(object o, string name, params object[] args)
+	{
+		return o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
+	}
+
+	/// <summary>Lets the forms' timers and events run for ms milliseconds.</summary>
+	public static void Pump(int ms)
+	{
+		var end = DateTime.UtcNow.AddMilliseconds(ms);
+		while (DateTime.UtcNow < end)
+		{
+			Application.DoEvents();
+			Thread.Sleep(10);
+		}
+	}
+
+	/// <summary>Pumps until the condition holds or ms pass; returns the condition.</summary>
+	public static bool PumpUntil(Func<bool> condition, int ms)
+	{
+		var end = DateTime.UtcNow.AddMilliseconds(ms);
+		while (!condition() && DateTime.UtcNow < end)
+		{
+			Application.DoEvents();
+			Thread.Sleep(10);
+		}
+		return condition();
+	}
+}
