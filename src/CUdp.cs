@@ -60,4 +60,7 @@ internal partial class CUdp : IDisposable
 		GC.KeepAlive(this);
 		return num;
 	}
+
+	// PENDING (issue 10)
+	private unsafe void Listen(void** phEvent) { }
 }

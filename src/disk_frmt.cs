@@ -230,4 +230,9 @@ public partial class disk_frmt : Form
 		}
 		base.Dispose(false);
 	}
+
+	// PENDING (issue 11)
+	private void BuildDriveList() { }
+	private void AddDrives() { }
+	private void wrk_format_DoWork(object sender, DoWorkEventArgs e) { }
 }

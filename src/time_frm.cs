@@ -158,4 +158,8 @@ public partial class time_frm : Form
 		}
 		GC.KeepAlive(this);
 	}
+
+	// PENDING (issue 5)
+	public unsafe time_frm(time_message* msg) { InitializeComponent(); }
+	private void btn_OK_Click(object sender, EventArgs e) { }
 }

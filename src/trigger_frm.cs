@@ -170,4 +170,8 @@ public partial class trigger_frm : Form
 		}
 		return (uint)(to - from + 540);
 	}
+
+	// PENDING (issue 6)
+	private void get_triggers() { }
+	private void display_triggers() { }
 }

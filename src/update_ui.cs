@@ -177,4 +177,8 @@ public partial class update_ui : Form
 		bgnUdp.CancelAsync();
 		GC.KeepAlive(this);
 	}
+
+	// PENDING (issue 10)
+	private void update_ui_Load(object sender, EventArgs e) { }
+	private void UdpWork(object sender, DoWorkEventArgs e) { }
 }

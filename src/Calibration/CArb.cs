@@ -160,5 +160,8 @@ namespace Calibration
     protected static float MAX_ALLOWABLE_V = 10f;
     protected static float MIN_ALLOWABLE_F = 0.0001f;
     protected static float MAX_ALLOWABLE_F = 15000000;
-  }
+  
+    // PENDING (issue 9)
+    public bool Set(float f, float l) { return false; }
+}
 }

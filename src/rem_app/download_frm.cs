@@ -504,5 +504,15 @@ namespace rem_app
 			BUFFER_SIZE = 10284;
 			CSV_MAX_LINES = 65000u;
 		}
-	}
+	
+		// PENDING (issue 7)
+		public unsafe download_frm(sbyte* address, sbyte* password, int length, bool inm) { InitializeComponent(); }
+		public unsafe int send_msg(message_id id, void* data) { return 0; }
+		private void btn_dload_click(object sender, EventArgs e) { }
+		private void file_builder_worker_do_work(object sender, DoWorkEventArgs e) { }
+		private void file_builder_worker_progress(object sender, ProgressChangedEventArgs e) { }
+		private unsafe bool create_stat_file(void** f, int n) { return false; }
+		private unsafe bool create_leq_file(void** f, int n) { return false; }
+		private void ccx() { }
+}
 }

@@ -861,5 +861,12 @@ public partial class el_conversion : System.Windows.Forms.Form
             this.PerformLayout();
         }
 #endregion
-	}
+	
+        // PENDING (issue 8)
+        public el_conversion() { InitializeComponent(); }
+        private void btn_ok_Click(object sender, EventArgs e) { }
+        private void build_stats_file(object sender, DoWorkEventArgs e) { }
+        private void timer_1s_tick(object sender, EventArgs e) { }
+        private unsafe bool file_open(CFile* a, CFile* b, string n) { return false; }
+}
 }
