@@ -73,7 +73,7 @@ internal static class Ui
 			foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
 				if (!before.Contains(f) && f.Modal && f.Visible)
 				{
-					seen.Add(f.Text + ": " + string.Join(" ", AllControls(f).OfType<Label>().Select(l => l.Text)));
+					seen.Add(f.Text + ": " + Text(f));
 					answer(f);
 				}
 		};
@@ -81,6 +81,13 @@ internal static class Ui
 		try { action(); }
 		finally { timer.Stop(); timer.Dispose(); }
 		return seen;
+	}
+
+	/// <summary>What a dialog says: a message box's text (Mono draws it), or its labels.</summary>
+	public static string Text(Form f)
+	{
+		FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+		return text != null ? (string)text.GetValue(f) : string.Join(" ", AllControls(f).OfType<Label>().Select(l => l.Text));
 	}
 
 	/// <summary>Closes each modal form with OK.</summary>
