@@ -1,0 +1,34 @@
+using System;
+
+// The list of removable drives disk_frmt keeps (head node 0, size 4; nodes: next 0, prev 4,
+// the drive's root as a string at 8).
+internal partial class Module1
+{
+	/// <summary>Makes the head node, linked to itself; the size is already 0.</summary>
+	internal static unsafe void construct_drive_list(std.DriveList* l)
+	{
+		void* head = @new(32u);
+		*(int*)head = *(int*)((byte*)head + 4) = (int)head;
+		*(int*)l = (int)head;
+	}
+
+	/// <summary>Destroys the list: each root, each node, then the head.</summary>
+	internal static unsafe void destroy_drive_list(std.DriveList* l)
+	{
+		int head = *(int*)l;
+		for (int node = *(int*)head; node != head; node = *(int*)node)
+			StringDestroy((std.fe*)(node + 8));
+		ListFreeNodes((void*)head, 32u);
+		delete((void*)head, 32u);
+		*(int*)l = 0;
+		*(int*)((byte*)l + 4) = 0;
+	}
+
+	/// <summary>push_back of a drive's root, count characters long.</summary>
+	internal static unsafe void DriveListPushBack(std.DriveList* l, sbyte* root, uint count)
+	{
+		void* node = @new(32u);
+		bgh(aws((std.fe*)((byte*)node + 8)), root, count);
+		ListLink(l, (void*)*(int*)l, node);
+	}
+}
