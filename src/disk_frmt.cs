@@ -125,6 +125,8 @@ public partial class disk_frmt : Form
 	{
 		btn_start.Enabled = true;
 		btn_cancel.Enabled = true;
+		if (e.Error != null || (!e.Cancelled && !(bool)e.Result))
+			MessageBox.Show(this, "The disk was not erased.", this.Text);
 		GC.KeepAlive(this);
 	}
 	private void InitializeComponent()
@@ -231,8 +233,63 @@ public partial class disk_frmt : Form
 		base.Dispose(false);
 	}
 
-	// PENDING (issue 11)
-	private void BuildDriveList() { }
-	private void AddDrives() { }
-	private void wrk_format_DoWork(object sender, DoWorkEventArgs e) { }
+	/// <summary>Fills m_lstDrives with the roots of the removable drives the system reports.</summary>
+	private unsafe void BuildDriveList()
+	{
+		uint size = Module1.GetLogicalDriveStringsA(0u, null);
+		sbyte* buffer = (sbyte*)Module1.@new(size + 1u);
+		if (Module1.GetLogicalDriveStringsA(size + 1u, buffer) <= size)
+		{
+			for (sbyte* root = buffer; *root != 0; )
+			{
+				uint count = 0;
+				while (root[count] != 0)
+					count++;
+				if (Module1.GetDriveTypeA(root) == Module1.DRIVE_REMOVABLE)
+					Module1.DriveListPushBack(this.m_lstDrives, root, count);
+				root += count + 1;
+			}
+		}
+		Module1.delete((void*)buffer);
+		GC.KeepAlive(this);
+	}
+
+	/// <summary>Lists the drives in comboBox1, the first chosen; Start is enabled when there is one.</summary>
+	private unsafe void AddDrives()
+	{
+		int head = *(int*)this.m_lstDrives;
+		for (int node = *(int*)head; node != head; node = *(int*)node)
+			comboBox1.Items.Add(new string(Module1.StringData((std.fe*)(node + 8))));
+		if (comboBox1.Items.Count > 0)
+		{
+			comboBox1.SelectedIndex = 0;
+			btn_start.Enabled = true;
+		}
+		GC.KeepAlive(this);
+	}
+
+	/// <summary>Formats drive m_iIdx of the list; the result is whether it was done.</summary>
+	private unsafe void wrk_format_DoWork(object sender, DoWorkEventArgs e)
+	{
+		int head = *(int*)this.m_lstDrives;
+		int node = *(int*)head;
+		for (int i = 0; i < m_iIdx && node != head; i++)
+			node = *(int*)node;
+		bool done = false;
+		if (m_iIdx >= 0 && node != head)
+		{
+			string root = new string(Module1.StringData((std.fe*)(node + 8)));
+			Module1.PFMIFSCALLBACK callback = (command, sub_action, info) =>
+			{
+				if (command == Module1.FMIFS_DONE)
+					done = *(byte*)info != 0;
+				return (byte)(wrk_format.CancellationPending ? 0 : 1);
+			};
+			fixed (char* drive = root, file_system = "FAT32", label = "")
+				Module1.FormatEx(drive, Module1.FMIFS_REMOVABLE, file_system, label, 1, 0u, callback);
+		}
+		e.Cancel = wrk_format.CancellationPending;
+		e.Result = done;
+		GC.KeepAlive(this);
+	}
 }
