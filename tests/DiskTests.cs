@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>Erase Disk: the card is the folder REM_APP_CARD names (stubs/drives.cs).</summary>
+public class DiskTests : IDisposable
+{
+	private readonly string card = Path.Combine(Path.GetTempPath(), "card_" + Guid.NewGuid().ToString("N"));
+
+	public DiskTests()
+	{
+		Directory.CreateDirectory(Path.Combine(card, "sessions", "s1"));
+		for (int i = 0; i < 200; i++)
+			File.WriteAllText(Path.Combine(card, "f" + i + ".bin"), "data");
+		File.WriteAllText(Path.Combine(card, "sessions", "s1", "levels.dat"), "data");
+		Environment.SetEnvironmentVariable("REM_APP_CARD", card);
+	}
+
+	public void Dispose()
+	{
+		Environment.SetEnvironmentVariable("REM_APP_CARD", null);
+		if (Directory.Exists(card))
+			Directory.Delete(card, true);
+	}
+
+	[Fact]
+	public void EraseDiskFromTheMenuEmptiesTheCard()
+	{
+		var form = new rem_app.Form1(false, true);
+		form.Show();
+		string listed = null;
+		bool started = false, back = false;
+		int messages = 0;
+		Ui.Answering(() => Ui.Call(form, "mnu_erase_Click", null, EventArgs.Empty), f =>
+		{
+			if (!(f is disk_frmt))
+			{
+				messages++;
+				Ui.Ok(f);
+				return;
+			}
+			var start = Ui.Field<Button>(f, "btn_start");
+			if (!started)
+			{
+				listed = Ui.Field<ComboBox>(f, "comboBox1").Text;
+				started = start.Enabled;
+				Ui.Call(f, "btn_start_Click", null, EventArgs.Empty);
+			}
+			else if (start.Enabled && Ui.Field<Button>(f, "btn_cancel").Enabled)
+			{
+				back = true;
+				Ui.Call(f, "btn_cancel_Click", null, EventArgs.Empty);
+			}
+		});
+		form.Close();
+		Assert.Equal(card + "/", listed);
+		Assert.True(started && back);
+		Assert.Equal(0, messages);
+		Assert.Empty(Directory.GetFileSystemEntries(card));
+	}
+
+	[Fact]
+	public void WithNoCardStartStaysDisabledAndCancelCloses()
+	{
+		Environment.SetEnvironmentVariable("REM_APP_CARD", Path.Combine(card, "missing"));
+		bool? enabled = null;
+		int items = -1;
+		using (var dlg = new disk_frmt())
+			Ui.Answering(() => dlg.ShowDialog(), f =>
+			{
+				enabled = Ui.Field<Button>(f, "btn_start").Enabled;
+				items = Ui.Field<ComboBox>(f, "comboBox1").Items.Count;
+				Ui.Call(f, "btn_cancel_Click", null, EventArgs.Empty);
+			});
+		Assert.False(enabled);
+		Assert.Equal(0, items);
+	}
+
+	[Fact]
+	public void CancelStopsTheEraseAndALostCardIsReported()
+	{
+		int messages = 0;
+		Action<Form> answer = f => { messages++; Ui.Ok(f); };
+		using (var dlg = new disk_frmt())
+		{
+			dlg.Show();
+			Ui.Call(dlg, "btn_start_Click", null, EventArgs.Empty);
+			Ui.Call(dlg, "btn_cancel_Click", null, EventArgs.Empty);
+			Ui.Answering(() => Ui.PumpUntil(() => Ui.Field<Button>(dlg, "btn_start").Enabled, 5000), answer);
+			Assert.Equal(0, messages);
+			Assert.NotEmpty(Directory.GetFileSystemEntries(card));
+
+			Directory.Delete(card, true);
+			Ui.Call(dlg, "btn_start_Click", null, EventArgs.Empty);
+			Ui.Answering(() => Ui.PumpUntil(() => Ui.Field<Button>(dlg, "btn_start").Enabled, 5000), answer);
+			Assert.Equal(1, messages);
+		}
+	}
+}
