@@ -186,6 +186,10 @@ internal partial class Module1
 				if (self->rx_length == sizeof(msgs.buffer_status_message))
 					rem_app.buffer_chain_frm.update_buffers((msgs.buffer_status_message*)p);
 				break;
+			case msgs.message_id.trigger_status:
+				if (self->rx_length == 50 * sizeof(msgs.trigger_status_type))
+					trigger_frm.update_triggers((msgs.trigger_status_type*)p);
+				break;
 		}
 	}
 

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using rem_app;
 
 public partial class trigger_frm : Form
 {
@@ -65,6 +66,7 @@ public partial class trigger_frm : Form
 				// Freed after components, whose disposal stops refresh_timer, so no later tick
 				// uses the freed buffer.
 				Module1.free((void*)trigger_stats);
+				trigger_stats = null;
 				GC.KeepAlive(this);
 			}
 			finally
@@ -171,7 +173,41 @@ public partial class trigger_frm : Form
 		return (uint)(to - from + 540);
 	}
 
-	// PENDING (issue 6)
-	private void get_triggers() { }
-	private void display_triggers() { }
+	/// <summary>Status texts by the logger's status number: free slot, still recording, closed.</summary>
+	private static readonly string[] status_names = { "Empty", "Recording", "Complete" };
+
+	/// <summary>Asks the logger for its trigger buffers; the answer lands in trigger_stats through update_triggers.</summary>
+	private unsafe void get_triggers()
+	{
+		if (Form1.messages.write(msgs.message_id.remote_get_triggers, 0, null) <= 0)
+		{
+			Form1.write_error("Error Sending Get Triggers Request");
+		}
+		GC.KeepAlive(this);
+	}
+
+	/// <summary>Copies the logger's 50 trigger records into the shared block; shown on the next timer tick.</summary>
+	public static unsafe void update_triggers(msgs.trigger_status_type* stats)
+	{
+		// An answer to the last request may come after the form closed and freed the block.
+		if (trigger_stats != null)
+		{
+			Module1.memmove(trigger_stats, stats, 26600u);
+		}
+	}
+
+	/// <summary>One row a buffer: its number, status, length in blocks from start to end, file name.</summary>
+	private unsafe void display_triggers()
+	{
+		for (int i = 0; i < 50; i++)
+		{
+			msgs.trigger_status_type* t = trigger_stats + i;
+			DataGridViewCellCollection cells = datagrid_triggers.Rows[i].Cells;
+			cells[0].Value = i + 1;
+			cells[1].Value = t->status >= 0 && t->status < status_names.Length ? status_names[t->status] : t->status.ToString();
+			cells[2].Value = this.bchain_diff(t->start, t->end);
+			cells[3].Value = new string(t->file_name);
+		}
+		GC.KeepAlive(this);
+	}
 }
