@@ -38,6 +38,15 @@ public partial class time_frm : Form
 		{
 			try
 			{
+				unsafe
+				{
+					if (m_CTimeZones != null)
+					{
+						Module1.TimeZoneInformationDestroy(m_CTimeZones);
+						Module1.delete(m_CTimeZones, 8u);
+						m_CTimeZones = null;
+					}
+				}
 				System.ComponentModel.Container container = components;
 				if (container != null)
 				{
@@ -159,7 +168,65 @@ public partial class time_frm : Form
 		GC.KeepAlive(this);
 	}
 
-	// PENDING (issue 5)
-	public unsafe time_frm(time_message* msg) { InitializeComponent(); }
-	private void btn_OK_Click(object sender, EventArgs e) { }
+	/// <summary>
+	/// Lists the system's zones in GMT order, selects the first whose bias and standard name are
+	/// the message's (none when no zone has them), and shows the message's date and time.
+	/// </summary>
+	public unsafe time_frm(time_message* msg)
+	{
+		bool flag = false;
+		try
+		{
+			m_ptrTimeMsg = msg;
+			InitializeComponent();
+			m_CTimeZones = Module1.TimeZoneInformationInit((CTimeZoneInformation*)Module1.@new(8u));
+			regTimeZones* zone;
+			for (int i = 0; (zone = Module1.TimeZoneAt(m_CTimeZones, i)) != null; i++)
+			{
+				cmbTimeZone.Items.Add(new string(Module1.StringData(&zone->display)));
+				int c = 0;
+				while (c < 32 && zone->tzi.StandardName[c] == msg->zone.StandardName[c] && zone->tzi.StandardName[c] != '\0')
+					c++;
+				if (cmbTimeZone.SelectedIndex < 0 && zone->tzi.Bias == msg->zone.Bias && (c == 32 || zone->tzi.StandardName[c] == msg->zone.StandardName[c]))
+					cmbTimeZone.SelectedIndex = i;
+			}
+			SetCalendar(msg);
+			flag = true;
+		}
+		finally
+		{
+			if (!flag)
+			{
+				base.Dispose(true);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Writes the calendar's date and the picker's time into the message, and the chosen zone (the
+	/// PC's own zone after "PC Time"); with no zone chosen the message keeps its zone.
+	/// </summary>
+	private unsafe void btn_OK_Click(object sender, EventArgs e)
+	{
+		DateTime date = monthCalendar1.SelectionStart;
+		DateTime time = dateTimePicker1.Value;
+		_SYSTEMTIME* st = &m_ptrTimeMsg->time;
+		st->wYear = (ushort)date.Year;
+		st->wMonth = (ushort)date.Month;
+		st->wDayOfWeek = (ushort)date.DayOfWeek;
+		st->wDay = (ushort)date.Day;
+		st->wHour = (ushort)time.Hour;
+		st->wMinute = (ushort)time.Minute;
+		st->wSecond = (ushort)time.Second;
+		st->wMilliseconds = (ushort)time.Millisecond;
+		if (m_Clone)
+		{
+			Module1.ZoneInformation(TimeZoneInfo.Local, &m_ptrTimeMsg->zone);
+		}
+		else if (cmbTimeZone.SelectedIndex >= 0)
+		{
+			m_ptrTimeMsg->zone = Module1.TimeZoneAt(m_CTimeZones, cmbTimeZone.SelectedIndex)->tzi;
+		}
+		GC.KeepAlive(this);
+	}
 }
