@@ -61,7 +61,7 @@ class Logger:
         self.level = args.level
         self.level_source = None        # a function giving (spl_a, spl_c) while a generator drives the input
         self.clock_offset = 0.0         # the logger's clock less the PC's, in seconds
-        self.zone = bytes(172)
+        self.zone = struct.pack('<i64s', 0, 'Europe/London'.encode('utf-16-le')) + bytes(104)   # TIME_ZONE_INFORMATION: bias, standard name
         self.config = {i: bytes(n) for i, n in CONFIG_IDS.items()}
         self.config[0] = struct.pack('<iiiif64s', 48000, 0, 1, 1, 1.0, b'Bench Logger')
         self.config[11] = struct.pack('<ififi52s', 1, 80.0, 5, 5, 1, b'TRG')
@@ -247,7 +247,8 @@ def core_handlers(lg):
         lg.clock_offset = (datetime.datetime(y, mo, d, hh, mi, ss, ms * 1000) - datetime.datetime.now()).total_seconds()
         lg.zone = p[16:]
         bias = struct.unpack('<i', p[16:20])[0]
-        log('clock set to %04d-%02d-%02d %02d:%02d:%02d bias %d' % (y, mo, d, hh, mi, ss, bias))
+        name = p[20:84].decode('utf-16-le', 'replace').split('\0')[0]
+        log('clock set to %04d-%02d-%02d %02d:%02d:%02d bias %d %s' % (y, mo, d, hh, mi, ss, bias, name))
 
     h[83] = start_session
     h[84] = stop_session
