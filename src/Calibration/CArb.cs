@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO.Ports;
 using System.Runtime.InteropServices;
 
@@ -110,6 +111,27 @@ namespace Calibration
     }
 
     /// <summary>
+    /// Clips both, remembers them and sets the generator to a sine of that frequency (Hz) and
+    /// amplitude (V peak to peak, the 33120A's default unit); false when no generator is open.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    unsafe public bool Set(float frequency, float level)
+    {
+      clip(&frequency, &level);
+      m_freq = frequency;
+      m_level = level;
+
+      var port = m_port;
+      if (port == null || !port.IsOpen)
+      {
+        return false;
+      }
+      port.WriteLine(string.Format(CultureInfo.InvariantCulture, "APPL:SIN {0}, {1}", frequency, level));
+      GC.KeepAlive(this);
+      return true;
+    }
+
+    /// <summary>
     /// Clamps frequency to 0.0001 Hz to 15 MHz and level to 0.05 V to 10 V, both in place.
     /// </summary>
     unsafe private void clip(float* freq, float* level)
@@ -160,8 +182,5 @@ namespace Calibration
     protected static float MAX_ALLOWABLE_V = 10f;
     protected static float MIN_ALLOWABLE_F = 0.0001f;
     protected static float MAX_ALLOWABLE_F = 15000000;
-  
-    // PENDING (issue 9)
-    public bool Set(float f, float l) { return false; }
-}
+  }
 }
