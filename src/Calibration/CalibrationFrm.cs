@@ -124,9 +124,61 @@ namespace Calibration
       GC.KeepAlive(this);
     }
 
-    /// <summary>TEMPORARY</summary>
-    public void NewLevel(DateTime time, float spl)
+    /// <summary>
+    /// Takes each live level from the logger (Form1 calls it once a second while the form is
+    /// open). After Start the levels go to setLevel until the reference is settled; then the
+    /// generator holds each of the table's frequencies for HOLD_UPDATES levels at the reference
+    /// level, and the last level measured at each is kept in the table's levels.
+    /// </summary>
+    unsafe public void NewLevel(DateTime time, float spl)
     {
+      // Nothing before Start, after Cancel or once the last frequency is done.
+      if (btnStart.Visible || DialogResult != DialogResult.None)
+      {
+        return;
+      }
+      int count = (int)Module1.bui(&m_freqs->freqs);
+      if (m_step == count)
+      {
+        return;
+      }
+
+      if (m_step < 0)
+      {
+        lblFrequency.Text = "1000 Hz";
+        lblTime.Text = spl.ToString("0.00") + " dB";
+        if (!setLevel(&spl))
+        {
+          return;
+        }
+        // A settled reference leaves the countdown at -1; the next sweep starts from 0 again.
+        Module1.afh = 0;
+        m_step = 0;
+        m_held = 0;
+      }
+      else if (++m_held == HOLD_UPDATES)
+      {
+        Module1.PushBack(&m_freqs->levels, &spl);
+        m_step++;
+        m_held = 0;
+      }
+
+      if (m_step == count)
+      {
+        lblOctave.Text = "Sweep done";
+        lblFrequency.Text = "";
+        lblTime.Text = "";
+        return;
+      }
+      float freq = m_freqs->freqs._Mypair._Myval2._Myfirst[m_step];
+      if (m_held == 0)
+      {
+        m_arb.SetFreq(freq);
+      }
+      lblFrequency.Text = freq.ToString("0.##") + " Hz";
+      lblOctave.Text = "1/" + m_freqs->bands._Mypair._Myval2._Myfirst[m_step] + " Octave";
+      lblTime.Text = "Time left " + TimeSpan.FromSeconds((count - m_step) * HOLD_UPDATES - m_held).ToString(@"m\:ss");
+      GC.KeepAlive(this);
     }
 
     private void btnConnect_Click(object sender, EventArgs e)
@@ -272,6 +324,13 @@ namespace Calibration
 
     private CArb m_arb;
     unsafe private CFreqTable* m_freqs;
+
+    // The sweep's step (-1 while the reference is set) and the levels taken at its frequency.
+    private int m_step = -1;
+    private int m_held;
+
+    /// <summary>Levels (one a second) each frequency is held for.</summary>
+    private const int HOLD_UPDATES = 3;
 
     private const int MAX_SIZE = 10;
     private const int FULL_MIN = -5;
