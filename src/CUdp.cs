@@ -36,8 +36,20 @@ internal partial class CUdp : IDisposable
 		}
 	}
 
-	protected virtual void Dispose(bool disposing)
+	protected virtual unsafe void Dispose(bool disposing)
 	{
+		// Only a CUdp whose malloc succeeded started Winsock; a second Dispose finds nothing left.
+		if ((IntPtr)m_WsaData != IntPtr.Zero)
+		{
+			if (m_Sock != uint.MaxValue)
+			{
+				Module1.closesocket(m_Sock);
+				m_Sock = uint.MaxValue;
+			}
+			Module1.WSACleanup();
+			Module1.free(m_WsaData);
+			m_WsaData = null;
+		}
 	}
 
 	public void Dispose()
@@ -61,6 +73,31 @@ internal partial class CUdp : IDisposable
 		return num;
 	}
 
-	// PENDING (issue 10)
-	private unsafe void Listen(void** phEvent) { }
+	/// <summary>Seconds a listener waits for a message (iListenWait).</summary>
+	public int ListenWait => iListenWait;
+
+	// Binds a UDP socket to iListenPort on every local address (a logger announces itself to the
+	// PC's address) and ties its read events to a new event handle, returned through phEvent.
+	// On failure phEvent keeps -1 and bSuccess stays false.
+	private unsafe void Listen(void** phEvent)
+	{
+		m_Sock = Module1.socket(2, 2, 17);
+		if (m_Sock != uint.MaxValue)
+		{
+			sockaddr_in addr = default(sockaddr_in);
+			addr.sin_family = 2;
+			addr.sin_port = Module1.htons((ushort)iListenPort);
+			addr.sin_addr = 0;
+			if (Module1.bind(m_Sock, &addr, sizeof(sockaddr_in)) == 0)
+			{
+				void* hEvent = Module1.WSACreateEvent();
+				if (Module1.WSAEventSelect(m_Sock, hEvent, Module1.FD_READ) == 0)
+				{
+					*phEvent = hEvent;
+					bSuccess = true;
+				}
+			}
+		}
+		GC.KeepAlive(this);
+	}
 }

@@ -178,7 +178,54 @@ public partial class update_ui : Form
 		GC.KeepAlive(this);
 	}
 
-	// PENDING (issue 10)
-	private void update_ui_Load(object sender, EventArgs e) { }
-	private void UdpWork(object sender, DoWorkEventArgs e) { }
+	// The UDP port a logger ready for new software announces itself to. The announcement is one
+	// datagram holding the logger's IP address as ASCII text (e.g. "192.168.1.20"), optionally
+	// NUL-terminated.
+	internal const int ANNOUNCE_PORT = 7211;
+
+	private unsafe void update_ui_Load(object sender, EventArgs e)
+	{
+		void* hEvent = null;
+		m_UdpClient = new CUdp(ANNOUNCE_PORT, &hEvent);
+		bgnUdp.RunWorkerAsync((IntPtr)hEvent);
+		GC.KeepAlive(this);
+	}
+
+	private void SetStatus(string text)
+	{
+		label1.Text = text;
+		GC.KeepAlive(this);
+	}
+
+	// Waits up to the client's iListenWait seconds, or until Cancel, for the announcement, then
+	// hands the address it holds to TftpDownload on the form's thread.
+	private unsafe void UdpWork(object sender, DoWorkEventArgs e)
+	{
+		void* hEvent = (void*)(IntPtr)e.Argument;
+		BackgroundWorker worker = (BackgroundWorker)sender;
+		System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+		sbyte* buffer = stackalloc sbyte[256];
+		Invoke(new Action<string>(SetStatus), "Waiting for the logger...");
+		while (watch.Elapsed.TotalSeconds < m_UdpClient.ListenWait)
+		{
+			if (worker.CancellationPending)
+			{
+				e.Cancel = true;
+				return;
+			}
+			if (Module1.WSAWaitForMultipleEvents(1u, &hEvent, false, 100u, false) == 0)
+			{
+				int num = m_UdpClient.Read(buffer, 255u);
+				if (num > 0)
+				{
+					buffer[num] = 0;
+					string ip = new string(buffer);
+					Invoke(new Action<string>(SetStatus), "Logger found at " + ip);
+					Invoke(new Action<string>(TftpDownload), ip);
+					return;
+				}
+			}
+		}
+		Invoke(new Action<string>(SetStatus), "Timed out waiting for the logger");
+	}
 }
