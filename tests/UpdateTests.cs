@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>Software Update: the wait for the logger's announcement and the TFTP write of boot.bin.</summary>
+public class UpdateTests
+{
+	private static string Status(update_ui dlg)
+	{
+		return Ui.Field<Label>(dlg, "label1").Text;
+	}
+
+	[Fact]
+	public void SoftwareUpdateSendsTheChosenFileToTheAnnouncingLoggerAsBootBin()
+	{
+		using (var bench = new Bench(extra: "--announce"))
+		using (var form = new rem_app.Form1(false, true))
+		{
+			string file = Path.Combine(bench.Folder, "new software.bin");
+			var data = new byte[3 * 512 + 77];
+			new Random(10).NextBytes(data);
+			File.WriteAllBytes(file, data);
+			form.Show();
+			Ui.Answering(() => { Ui.Field<TextBox>(form, "txt_address").Text = "127.0.0.1"; form.Connect(); },
+				f => { Ui.Field<TextBox>(f, "txt_pswd").Text = "1234"; Ui.Call(f, "btn_ok_Click_1", null, EventArgs.Empty); f.DialogResult = DialogResult.OK; });
+			Assert.True(Ui.PumpUntil(() => form.IsConnected, 3000));
+
+			string status = null;
+			var end = DateTime.UtcNow.AddSeconds(20);
+			Ui.Answering(() => Ui.Field<ToolStripMenuItem>(form, "mnu_update").PerformClick(), f =>
+			{
+				var dlg = f as update_ui;
+				if (dlg == null)
+				{
+					// The file dialog: type the file's name and press Open.
+					Ui.AllControls(f).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+					Ui.AllControls(f).OfType<Button>().First(b => b.Text == "Open").PerformClick();
+				}
+				else if (Status(dlg) == "Download Complete" || DateTime.UtcNow > end)
+				{
+					status = Status(dlg);
+					f.DialogResult = DialogResult.Cancel;
+				}
+			});
+			Assert.Equal("Download Complete", status);
+			Assert.Equal(data, File.ReadAllBytes(Path.Combine(bench.Folder, "sessions", "boot.bin")));
+		}
+	}
+
+	[Fact]
+	public void TheWaitEndsInATimeoutOnCancelOrOnAnUnparsableAddress()
+	{
+		// No announcement before iListenWait seconds: the label says it timed out.
+		using (var dlg = new update_ui())
+		{
+			dlg.Show();
+			typeof(CUdp).GetField("iListenWait", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Ui.Field<CUdp>(dlg, "m_UdpClient"), 1);
+			Assert.True(Ui.PumpUntil(() => Status(dlg) == "Timed out waiting for the logger", 4000), Status(dlg));
+		}
+		// Cancel stops the wait long before the 60 seconds.
+		using (var dlg = new update_ui())
+		{
+			dlg.Show();
+			Ui.Pump(300);
+			Ui.Field<Button>(dlg, "btnCancel").PerformClick();
+			Assert.True(Ui.PumpUntil(() => !Ui.Field<System.ComponentModel.BackgroundWorker>(dlg, "bgnUdp").IsBusy, 2000));
+			Assert.Equal("Waiting for the logger...", Status(dlg));
+		}
+		// An announcement that is no IP address starts nothing and shows the error text.
+		using (var dlg = new update_ui())
+		using (var udp = new UdpClient())
+		{
+			dlg.Show();
+			Ui.Pump(300);
+			byte[] text = Encoding.ASCII.GetBytes("logger.local\0");
+			udp.Send(text, text.Length, "127.0.0.1", update_ui.ANNOUNCE_PORT);
+			Assert.True(Ui.PumpUntil(() => Status(dlg) == "Error Starting TFTP Process", 3000), Status(dlg));
+		}
+	}
+}
