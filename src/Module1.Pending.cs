@@ -9,6 +9,4 @@ internal partial class Module1
 	internal static unsafe void bkt(vcnet.CFreqTable* t) { }
 	internal static unsafe void bku(vcnet.CFreqTable* t, int a, int b) { }
 	internal static unsafe void bkv(vcnet.CFreqTable* t, int a, int b) { }
-	// issue 8
-	internal static unsafe bool btn(CSessParse* e, sbyte* c) { return false; }
 }
