@@ -862,11 +862,331 @@ public partial class el_conversion : System.Windows.Forms.Form
         }
 #endregion
 	
-        // PENDING (issue 8)
-        public el_conversion() { InitializeComponent(); }
-        private void btn_ok_Click(object sender, EventArgs e) { }
-        private void build_stats_file(object sender, DoWorkEventArgs e) { }
-        private void timer_1s_tick(object sender, EventArgs e) { }
-        private unsafe bool file_open(CFile* a, CFile* b, string n) { return false; }
+        public unsafe el_conversion()
+        {
+            bool flag = false;
+            try
+            {
+                InitializeComponent();
+                init_form(form_mode.CONVERTER, null);
+                flag = true;
+            }
+            finally
+            {
+                if (!flag)
+                    base.Dispose(true);
+            }
+        }
+
+        /// <summary>
+        /// DATA_GATHER: OK fills *req with the choices (interval in minutes, short Leq interval in
+        /// seconds, percentiles as typed, from 0 to below 100) and closes with DialogResult.OK.
+        /// </summary>
+        public unsafe el_conversion(msgs.stat_download_message* req)
+        {
+            bool flag = false;
+            try
+            {
+                InitializeComponent();
+                init_form(form_mode.DATA_GATHER, req);
+                flag = true;
+            }
+            finally
+            {
+                if (!flag)
+                    base.Dispose(true);
+            }
+        }
+
+        unsafe private void init_form(form_mode mode, msgs.stat_download_message* req)
+        {
+            m_form_mode = mode;
+            req_params = req;
+            m_percentiles = (float*)Module1.@new(32u);
+            m_return_percentiles = (float*)Module1.@new(32u);
+            m_suffixStats = @"_stats";
+            m_suffixLeq = @"_leq";
+            cmb_interval.SelectedIndex = 6;             // 15min
+            cmb_short_leq_interval.SelectedIndex = 7;   // 60sec
+            m_output_format = convert_to_type.EL_316_FORMAT;
+            set_percentiles();
+            GC.KeepAlive(this);
+        }
+
+        unsafe private void btn_ok_Click(object sender, System.EventArgs e)
+        {
+            TextBox[] boxes = { percentile1, percentile2, percentile3, percentile4, percentile5, percentile6, percentile7, percentile8 };
+            // The combo texts end in "min" or "sec"; 60 is INTERVAL_60MIN / LEQ_60SEC, which are 0.
+            uint minutes = uint.Parse(cmb_interval.Text.Substring(0, cmb_interval.Text.Length - 3));
+            uint seconds = uint.Parse(cmb_short_leq_interval.Text.Substring(0, cmb_short_leq_interval.Text.Length - 3));
+            bool valid = true;
+
+            m_freq_weight = rad_a_weight.Checked ? freq_weight_type.A_WEIGHTED : freq_weight_type.C_WEIGHTED;
+            m_interval = (interval_type)(minutes % 60);
+            m_leq_enabled = chk_leq_enable.Checked;
+            m_leq_interval = (leq_interval_type)(seconds % 60);
+            m_output_format = rad_316_style.Checked ? convert_to_type.EL_316_FORMAT : convert_to_type.EL_215_FORMAT;
+            for (int i = 0; i < m_numb_percentiles; i++)
+            {
+                float value;
+                if (!float.TryParse(boxes[i].Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value)
+                    || value < 0f || value >= 100f)     // bub has no level exceeded by more than 100%
+                    valid = false;
+                m_percentiles[i] = value;
+            }
+            if (!valid || !is_sorted(m_percentiles))
+            {
+                MessageBox.Show(@"Percentiles must be numbers from 0 up to (not including) 100, in ascending order.",
+                    @"Error", MessageBoxButtons.OK);
+            }
+            else if (m_form_mode == form_mode.DATA_GATHER)
+            {
+                req_params->weighting = (int)m_freq_weight;
+                req_params->interval = (int)minutes;
+                req_params->leq_enabled = m_leq_enabled ? 1 : 0;
+                req_params->leq_interval = (int)seconds;
+                req_params->num_percentiles = (int)m_numb_percentiles;
+                for (int i = 0; i < 8; i++)
+                    req_params->percentiles[i] = (i < m_numb_percentiles) ? m_percentiles[i] : 0f;
+                DialogResult = DialogResult.OK;
+                Close();
+            }
+            else if (get_directories() && file_get_base(m_fileStats, m_fileLeq))
+            {
+                set_converting(true);
+                m_elapsed = DateTime.Now;
+                wrk_conversion_worker.RunWorkerAsync(folder_dialog.SelectedPath);
+            }
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// The worker: reads the session description, then each hour's levels file in time order,
+        /// and writes a statistics row whenever a record starts a new interval (and the last,
+        /// partial, interval at the end), and likewise a short Leq row. e.Result is the error
+        /// count: unreadable description lines, levels files or records, and failed writes.
+        /// </summary>
+        unsafe private void build_stats_file(object sender, DoWorkEventArgs e)
+        {
+            BackgroundWorker worker = (BackgroundWorker)sender;
+            string folder = (string)e.Argument;
+            int errors = 0;
+            uint done = 0;
+            CSessParse* parse = (CSessParse*)Module1.@new(68u);
+            CSessionInfo* info = (CSessionInfo*)Module1.@new((uint)sizeof(CSessionInfo));
+            slm* meter = (slm*)Module1.@new(11228u);
+            CFile* levels = Module1.CFileInit((CFile*)Module1.@new(64u), Module1.FILE_READ);
+            sbyte* record = (sbyte*)Module1.@new(16u);
+            float* fractions = (float*)Module1.@new(32u);
+            _SYSTEMTIME time, stat_start = default(_SYSTEMTIME), leq_start = default(_SYSTEMTIME);
+            IntPtr path = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(System.IO.Path.Combine(folder, @"session.txt"));
+
+            m_fileStats = Module1.CFileInit((CFile*)Module1.@new(64u), Module1.FILE_WRITE);
+            m_fileLeq = Module1.CFileInit((CFile*)Module1.@new(64u), Module1.FILE_WRITE);
+            m_pSessionInfo = &info->info;
+            try
+            {
+                if (!Module1.OpenSessionParse(parse, (sbyte*)path))
+                    throw new System.IO.FileNotFoundException(@"No session description (session.txt) in " + folder);
+                if (!Module1.ReadSessionInfo(info, parse))
+                    errors++;
+                Module1.CloseSessionParse(parse);
+                if (!file_open(m_fileStats, m_fileLeq, m_baseFile))
+                    throw new System.IO.IOException(@"Cannot create the output files at " + m_baseFile);
+
+                // bub takes the shares exceeded as fractions.
+                for (int i = 0; i < m_numb_percentiles; i++)
+                    fractions[i] = m_percentiles[i] / 100f;
+                Module1.ResetMeter(meter);
+                Module1.bud(meter);
+
+                string[] files = System.IO.Directory.GetFiles(folder, @"????????_??.lvl");
+                Array.Sort(files, StringComparer.Ordinal);
+                foreach (string file in files)
+                {
+                    IntPtr name = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(file);
+                    IntPtr hour = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(System.IO.Path.GetFileName(file));
+                    time = default(_SYSTEMTIME);
+                    Module1.fill_time_struct(&time, (sbyte*)hour);
+                    int opened = Module1.bip(levels, (sbyte*)name);
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(name);
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(hour);
+                    if (opened == 0)
+                    {
+                        errors++;
+                        continue;
+                    }
+                    int got;
+                    while ((got = Module1.bit(levels, record, 16u)) == 16)
+                    {
+                        if (worker.CancellationPending)
+                        {
+                            e.Cancel = true;
+                            return;
+                        }
+                        ushort* fields = (ushort*)record;
+                        bool overload = (fields[3] & 1) != 0;
+                        float* level = (float*)(record + 8) + (int)m_freq_weight;    // LAeq, then LCeq
+
+                        time.wMinute = fields[0];
+                        time.wSecond = fields[1];
+                        time.wMilliseconds = fields[2];
+                        if (*(int*)meter != 0 && reached_stat_interval(&time, (uint)m_interval))
+                        {
+                            errors += write_stats_row(meter, &stat_start, fractions);
+                            Module1.ResetMeter(meter);
+                        }
+                        if (*(int*)meter == 0)
+                            stat_start = time;
+                        Module1.btv(meter, level, level, overload);
+
+                        if (m_leq_enabled)
+                        {
+                            if (*(int*)((byte*)meter + 4) != 0 && reached_leq_interval(&time, (uint)m_leq_interval))
+                            {
+                                errors += write_leq_row(meter, &leq_start);
+                                Module1.bud(meter);
+                            }
+                            if (*(int*)((byte*)meter + 4) == 0)
+                                leq_start = time;
+                            Module1.btw(meter, level, overload);
+                        }
+                        if (++done % 300 == 0)
+                            worker.ReportProgress((int)(done * 100L / Math.Max(1, info->info.records)));
+                    }
+                    if (got != 0)
+                        errors++;   // a record cut short
+                    Module1.bir(levels);
+                }
+                if (*(int*)meter != 0)
+                    errors += write_stats_row(meter, &stat_start, fractions);
+                if (m_leq_enabled && *(int*)((byte*)meter + 4) != 0)
+                    errors += write_leq_row(meter, &leq_start);
+                worker.ReportProgress(100);
+                e.Result = errors;
+            }
+            finally
+            {
+                Module1.bir(levels);
+                Module1.bir(m_fileStats);
+                Module1.bir(m_fileLeq);
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(path);
+                Module1.delete(m_fileStats);
+                Module1.delete(m_fileLeq);
+                m_fileStats = null;
+                m_fileLeq = null;
+                m_pSessionInfo = null;
+                Module1.delete(parse);
+                Module1.delete(info);
+                Module1.delete(meter);
+                Module1.delete(levels);
+                Module1.delete(record);
+                Module1.delete(fractions);
+            }
+        }
+
+        /// <summary>
+        /// Statistics row: date, interval start, Leq, the requested percentiles, min, max, overload
+        /// (0/1). Returns the errors (0 or 1).
+        /// </summary>
+        unsafe private int write_stats_row(slm* meter, _SYSTEMTIME* start, float* fractions)
+        {
+            float leq;
+            System.Text.StringBuilder row = new System.Text.StringBuilder(csv_time(start));
+
+            Module1.bub(meter, m_numb_percentiles, fractions, m_return_percentiles, &leq);
+            row.Append(',').Append(csv_level(leq));
+            for (int i = 0; i < m_numb_percentiles; i++)
+                row.Append(',').Append(csv_level(m_return_percentiles[i]));
+            row.Append(',').Append(csv_level(Module1.bty(meter))).Append(',').Append(csv_level(Module1.btz(meter)));
+            row.Append(Module1.bue(meter) ? @",1" : @",0");
+            if ((++m_stats_lines > CSV_MAX_LINES) && !file_reopen(m_fileStats, m_fileLeq))
+                return 1;
+            return write_line(m_fileStats, row.ToString()) ? 0 : 1;
+        }
+
+        /// <summary>Short Leq row: date, start of the short interval, Leq, overload (0/1).</summary>
+        unsafe private int write_leq_row(slm* meter, _SYSTEMTIME* start)
+        {
+            string row = csv_time(start) + "," + csv_level(Module1.btx(meter)) + (Module1.bug(meter) ? @",1" : @",0");
+
+            if ((++m_leq_lines > CSV_MAX_LINES) && !file_reopen(m_fileStats, m_fileLeq))
+                return 1;
+            return write_line(m_fileLeq, row) ? 0 : 1;
+        }
+
+        unsafe private static string csv_time(_SYSTEMTIME* t)
+        {
+            return string.Format(@"{0:D4}-{1:D2}-{2:D2},{3:D2}:{4:D2}:{5:D2}", t->wYear, t->wMonth, t->wDay, t->wHour, t->wMinute, t->wSecond);
+        }
+
+        private static string csv_level(float level)
+        {
+            return level.ToString(@"F1", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        unsafe private static bool write_line(CFile* file, string line)
+        {
+            byte[] text = System.Text.Encoding.Default.GetBytes(line + "\r\n");
+            fixed (byte* p = text)
+                return Module1.bis(file, (sbyte*)p, (uint)text.Length) == text.Length;
+        }
+
+        unsafe private void timer_1s_tick(object sender, System.EventArgs e)
+        {
+            lbl_timer.Text = (DateTime.Now - (DateTime)m_elapsed).ToString(@"hh\:mm\:ss");
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Opens whichever of the two files is closed (the leq file only with short Leq on): a file
+        /// that passed CSV_MAX_LINES moves to the next number and keeps the row that passed. Each
+        /// file starts with a line describing the session and the choices, then the column names.
+        /// </summary>
+        unsafe private bool file_open(CFile* pStatsFile, CFile* pLeqFile, string baseFile)
+        {
+            bool bRet = true;
+            string session = new string(m_pSessionInfo->name);
+            _SYSTEMTIME* start = &m_pSessionInfo->start;
+            string about = @"Session," + session + @",Start," + csv_time(start).Replace(',', ' ')
+                + @",Weighting," + (m_freq_weight == freq_weight_type.A_WEIGHTED ? @"A" : @"C");
+
+            if (Module1.biv(pStatsFile) == 0)
+            {
+                System.Text.StringBuilder columns = new System.Text.StringBuilder(@"Date,Time,Leq");
+                for (int i = 0; i < m_numb_percentiles; i++)
+                    columns.Append(@",L").Append(m_percentiles[i].ToString(System.Globalization.CultureInfo.InvariantCulture));
+                columns.Append(@",Lmin,Lmax,Overload");
+                if (m_stats_lines > CSV_MAX_LINES)
+                {
+                    m_stats_file++;
+                    m_stats_lines = 1;
+                }
+                m_strStatsFile = cleanFilename(baseFile, m_suffixStats, @".csv", m_stats_file);
+                bRet = open_csv(pStatsFile, m_strStatsFile, about + @",Format," + (m_output_format == convert_to_type.EL_316_FORMAT ? @"EL-316" : @"EL-215")
+                    + @",Interval," + ((m_interval == interval_type.INTERVAL_60MIN) ? 60 : (int)m_interval) + @"min", columns.ToString());
+            }
+            if (m_leq_enabled && Module1.biv(pLeqFile) == 0)
+            {
+                if (m_leq_lines > CSV_MAX_LINES)
+                {
+                    m_leq_file++;
+                    m_leq_lines = 1;
+                }
+                bRet = open_csv(pLeqFile, cleanFilename(baseFile, m_suffixLeq, @".csv", m_leq_file),
+                    about + @",Short Leq," + ((m_leq_interval == leq_interval_type.LEQ_60SEC) ? 60 : (int)m_leq_interval) + @"sec", @"Date,Time,Leq,Overload") && bRet;
+            }
+            GC.KeepAlive(this);
+            return bRet;
+        }
+
+        unsafe private static bool open_csv(CFile* file, string name, string about, string columns)
+        {
+            IntPtr path = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(name);
+            bool bRet = Module1.bip(file, (sbyte*)path) != 0;
+
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(path);
+            return bRet && write_line(file, about) && write_line(file, columns);
+        }
 }
 }
