@@ -1067,6 +1067,7 @@ public partial class el_conversion : System.Windows.Forms.Form
             }
             finally
             {
+                Module1.CloseSessionParse(parse);
                 Module1.bir(levels);
                 Module1.bir(m_fileStats);
                 Module1.bir(m_fileLeq);
