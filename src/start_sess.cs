@@ -121,7 +121,6 @@ public partial class start_sess : Form
 		btn_cancel.TabIndex = 4;
 		btn_cancel.Text = "Cancel";
 		btn_cancel.UseVisualStyleBackColor = true;
-		btn_ok.DialogResult = DialogResult.OK;
 		btn_ok.Location = new Point(136, 66);
 		btn_ok.Name = "btn_ok";
 		btn_ok.Size = new Size(75, 23);
@@ -203,8 +202,9 @@ public partial class start_sess : Form
 	}
 
 	/// <summary>
-	/// Copies a valid name into the caller's buffer and sets its flag; a bad or empty name is told
-	/// to the user and the dialog stays open.
+	/// Copies a valid name into the caller's buffer, sets its flag and closes with OK; a bad or empty
+	/// name is told to the user and the dialog stays open. btn_ok has no DialogResult of its own:
+	/// Mono closes a modal form as soon as the button sets one, before this handler runs.
 	/// </summary>
 	private unsafe void btn_ok_Click(object sender, EventArgs e)
 	{
@@ -220,6 +220,7 @@ public partial class start_sess : Form
 		if (valid)
 		{
 			Module1.memmove(m_session_name, name, (uint)(text.Length + 1));
+			this.DialogResult = DialogResult.OK;
 		}
 		else
 		{
