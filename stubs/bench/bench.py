@@ -31,7 +31,9 @@ A configuration message sent by rem_app is kept and sent back as the logger now 
 Sessions are recorded in the on-card form under --folder/<name>/: session.txt, lines
 "Tag: value" CRLF (Name, Start "YYYY-MM-DD HH:MM:SS", Duration, Records, Files), and one levels
 file an hour, YYYYMMDD_HH.lvl, of 16-byte records: uint16 minute, second, millisecond, flags
-(bit 0 overload); float LAeq, LCeq of that second.
+(bit 0 overload); float LAeq, LCeq of that second. A name that is empty, 32 characters or more,
+or holds other than letters, digits, space, '-' and '_' starts nothing: logger_status reports
+session error 1 (bad_name).
 """
 import argparse
 import math
@@ -64,7 +66,7 @@ class Logger:
         self.zone = bytes(172)
         self.config = {i: bytes(n) for i, n in CONFIG_IDS.items()}
         self.config[0] = struct.pack('<iiiif64s', 48000, 0, 1, 1, 1.0, b'Bench Logger')
-        self.config[11] = struct.pack('<ififi52s', 1, 80.0, 5, 5, 1, b'TRG')
+        self.config[11] = struct.pack('<ifiii52s', 1, 80.0, 5, 5, 1, b'TRG')
         self.warnings = 0
         self.session = None             # the running session: name, folder, start, records
         self.session_error = 0
@@ -92,6 +94,10 @@ class Logger:
     # --- sessions -------------------------------------------------------------------------
     def start_session(self, name):
         with self.lock:
+            if not 0 < len(name) < 32 or any(not (ch.isascii() and ch.isalnum()) and ch not in ' -_' for ch in name):
+                self.session_error = 1      # bad_name: the card keeps no folder of that name
+                log('session refused, bad name:', repr(name))
+                return
             if self.session is not None:
                 self.stop_session()
             folder = os.path.join(self.args.folder, name)
