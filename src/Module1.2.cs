@@ -158,9 +158,10 @@ internal partial class Module1
 			do
 			{	
 				int bytesrecv = recv((uint)self->m_Socket, buf + recvd_bytes, buflen - recvd_bytes, 0);
-				if (bytesrecv == -1)
+				// recv gives 0 once the other end has closed: that ends the loop as a reset link.
+				if (bytesrecv <= 0)
 				{	
-					recvd_bytes = -WSAGetLastError();
+					recvd_bytes = bytesrecv == 0 ? -WSAECONNRESET : -WSAGetLastError();
 					break;
 				}
 
