@@ -49,6 +49,12 @@ public unsafe partial struct msgs
 		stop_session = 84,
 		get_config = 85,
 		get_time = 86,
+		// Session download, over the download connection (payloads below): get_session_list has
+		// none; session_list is an int count then count session_list_entry; download_session is an
+		// int session (its index in the list); session_record is a session_record_header then up to
+		// 640 records of 16 bytes as on the card (uint16 minute, second, millisecond, flags bit 0
+		// overload; float LAeq, LCeq); stat_line is a stat_line_header then the CSV line's text
+		// (no end of line); download_done ends either download, and answers DOWNLOAD_CANCELLED.
 		get_session_list = 87,
 		session_list = 88,
 		download_session = 89,
@@ -129,7 +135,11 @@ public unsafe partial struct msgs
 	[StructLayout(LayoutKind.Sequential, Size = 532)]
 	public struct trigger_status_type { public int status; public int start; public int end; public fixed sbyte file_name[520]; }
 
-	/// <summary>What a statistics download asks for; leq_enabled at 12 also asks for the leq file.</summary>
+	/// <summary>
+	/// What a statistics download asks for: the session (its index in session_list), weighting (0 A,
+	/// 1 C), interval in minutes (0 is 60), leq_enabled at 12 also asks for the leq file of
+	/// leq_interval seconds (0 is 60), and num_percentiles percentiles in percent (10 is L10), ascending.
+	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Size = 56)]
 	public struct stat_download_message
 	{
@@ -141,6 +151,22 @@ public unsafe partial struct msgs
 		public int num_percentiles;
 		public fixed float percentiles[8];
 	}
+
+	/// <summary>One session of session_list: its name, the files complete and on the card, the size.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 40)]
+	public struct session_list_entry { public fixed sbyte name[32]; public short files_done; public short files; public float size_mb; }
+
+	/// <summary>Before the records of session_record: the session's record count, and the date and hour of its file.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 12)]
+	public struct session_record_header { public int total_records; public ushort year; public ushort month; public ushort day; public ushort hour; }
+
+	/// <summary>Before the text of stat_line: the file it goes in (0 stat, 1 leq) and the percentage done.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	public struct stat_line_header { public int file; public int percent_done; }
+
+	/// <summary>How a download ended: 0 all sent, 1 cancelled, 2 no such session; records or lines sent.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	public struct download_done_message { public int status; public int sent; }
 }
 
 /// <summary>The logger's clock: SYSTEMTIME then TIME_ZONE_INFORMATION.</summary>

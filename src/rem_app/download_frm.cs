@@ -5,6 +5,7 @@ namespace rem_app
 	using System;
 	using System.ComponentModel;
 	using System.Drawing;
+	using System.Globalization;
 	using System.Runtime.ExceptionServices;
 	using System.Runtime.InteropServices;
 	using System.Windows.Forms;
@@ -84,6 +85,11 @@ namespace rem_app
 		private Timer tmr_1000ms;
 
 		private bool m_inm;
+
+		// A cancelled download's frames are still on their way until the logger answers the cancel.
+		private bool m_cancelled;
+
+		private const string DETAIL_HEADER = "Date,Time,LAeq,LCeq,Overload";
 
 		protected download_frm()
 		{
@@ -270,10 +276,10 @@ namespace rem_app
 			kt* sessions = m_sessions;
 			// Each 32-byte record keeps its name inline at offset 0 unless the value at offset 20
 			// is 16 or more, in which case offset 0 holds a pointer to the name.
-			byte* current = *(byte**)sessions;
+			byte* current = (byte*)*(int*)sessions;
 			// The record range runs from the pointer at offset 0 to the pointer at offset 4 of the
 			// kt block; equal pointers mean no rows are shown.
-			byte* last = *(byte**)((byte*)sessions + 4);
+			byte* last = (byte*)*(int*)((byte*)sessions + 4);
 			while (current != last)
 			{
 				string[] cells = new string[3];
@@ -505,14 +511,390 @@ namespace rem_app
 			CSV_MAX_LINES = 65000u;
 		}
 	
-		// PENDING (issue 7)
-		public unsafe download_frm(sbyte* address, sbyte* password, int length, bool inm) { InitializeComponent(); }
-		public unsafe int send_msg(message_id id, void* data) { return 0; }
-		private void btn_dload_click(object sender, EventArgs e) { }
-		private void file_builder_worker_do_work(object sender, DoWorkEventArgs e) { }
-		private void file_builder_worker_progress(object sender, ProgressChangedEventArgs e) { }
-		private unsafe bool create_stat_file(void** f, int n) { return false; }
-		private unsafe bool create_leq_file(void** f, int n) { return false; }
-		private void ccx() { }
+		public unsafe download_frm(sbyte* address, sbyte* password, int length, bool inm)
+		{
+			bool flag = false;
+			try
+			{
+				m_inm = inm;
+				InitializeComponent();
+				m_tx_buffer = (sbyte*)Module1.cbx((uint)BUFFER_SIZE);
+				m_stat_parameters = (stat_download_message*)Module1.@new(56u);
+				m_sessions = (kt*)Module1.@new(12u);
+				m_strSavePath = Module1.aws((fe*)Module1.@new(24u));
+				download_con = Module1.NetInit((net*)Module1.@new(404u));
+				if (!Module1.NetConnect(download_con, address, Form1.LOGGER_PORT) || !send_password(password, length))
+				{
+					Module1.aua("Unable to connect to the logger for download");
+					btn_download.Enabled = false;
+				}
+				else if (get_session_list())
+				{
+					display_session_names();
+				}
+				else
+				{
+					Module1.aua("The logger sent no session list");
+				}
+				flag = true;
+			}
+			finally
+			{
+				if (!flag)
+				{
+					base.Dispose(true);
+				}
+			}
+		}
+
+		public unsafe int send_msg(message_id id, void* data)
+		{
+			return send_frame(id, Module1.MessageSize(id), data);
+		}
+
+		/// <summary>Sends one frame over download_con: id, length, then length bytes of data.</summary>
+		private unsafe int send_frame(message_id id, int length, void* data)
+		{
+			*(int*)m_tx_buffer = (int)id;
+			*(int*)(m_tx_buffer + 4) = length;
+			if (length > 0)
+			{
+				Module1.memmove(m_tx_buffer + 8, data, (uint)length);
+			}
+			return (int)snd_buffer((uint)(8 + length));
+		}
+
+		/// <summary>Reads one whole message from download_con into m_rx_buffer: its id, or -1 when the link fails.</summary>
+		private unsafe int receive_msg(uint* length)
+		{
+			int* header = stackalloc int[2];
+			if (rcv_buffer((sbyte*)header, 8u) != 8u || !realloc_inbuffer((uint)header[1]))
+			{
+				return -1;
+			}
+			if (header[1] > 0 && rcv_buffer(m_rx_buffer, (uint)header[1]) != (uint)header[1])
+			{
+				return -1;
+			}
+			*length = (uint)header[1];
+			return header[0];
+		}
+
+		/// <summary>Gives the password on download_con: true when the logger takes it.</summary>
+		private unsafe bool send_password(sbyte* password, int length)
+		{
+			uint rx_length = 0u;
+			int id = -1;
+			if (send_frame(message_id.password, length, password) > 0)
+			{
+				while ((id = receive_msg(&rx_length)) >= 0 && id != (int)message_id.password_response)
+				{
+				}
+			}
+			return id >= 0 && rx_length >= 4u && *(int*)m_rx_buffer == 1;
+		}
+
+		/// <summary>Asks the logger for its sessions and keeps them in m_sessions; false when no list came within five seconds.</summary>
+		private unsafe bool get_session_list()
+		{
+			uint length;
+			int id = -1;
+			int start = Environment.TickCount;
+			if (send_msg(message_id.get_session_list) > 0)
+			{
+				while ((id = receive_msg(&length)) >= 0 && id != (int)message_id.session_list && Environment.TickCount - start < 5000)
+				{
+				}
+			}
+			if (id != (int)message_id.session_list)
+			{
+				return false;
+			}
+			int count = *(int*)m_rx_buffer;
+			byte* records = (byte*)Module1.@new((uint)(count * 32));
+			for (int i = 0; i < count; i++)
+			{
+				session_list_entry* entry = (session_list_entry*)(m_rx_buffer + 4) + i;
+				fe* name = Module1.aws((fe*)(records + i * 32));
+				uint size = 0u;
+				while (size < 32u && entry->name[size] != 0)
+				{
+					size++;
+				}
+				Module1.bgh(name, entry->name, size);
+				*(short*)(records + i * 32 + 24) = entry->files_done;
+				*(short*)(records + i * 32 + 26) = entry->files;
+				*(float*)(records + i * 32 + 28) = entry->size_mb;
+			}
+			*(int*)m_sessions = (int)records;
+			*(int*)((byte*)m_sessions + 4) = (int)(records + count * 32);
+			*(int*)((byte*)m_sessions + 8) = (int)(records + count * 32);
+			m_nsessions = count;
+			GC.KeepAlive(this);
+			return true;
+		}
+
+		private unsafe void btn_dload_click(object sender, EventArgs e)
+		{
+			if (gridSessData.SelectedRows.Count == 0)
+			{
+				Module1.aua("Select a session to download");
+				return;
+			}
+			m_session = (uint)gridSessData.SelectedRows[0].Index;
+			if (folder_dialog.ShowDialog(this) != DialogResult.OK)
+			{
+				return;
+			}
+			byte[] folder = System.Text.Encoding.Default.GetBytes(folder_dialog.SelectedPath + "\0");
+			fixed (byte* path = folder)
+			{
+				Module1.bgh(m_strSavePath, (sbyte*)path, (uint)(folder.Length - 1));
+			}
+			bool stats = rad_stat_dload.Checked;
+			bool started;
+			if (stats)
+			{
+				using (el_conversion dlg = new el_conversion(m_stat_parameters))
+				{
+					if (dlg.ShowDialog(this) != DialogResult.OK)
+					{
+						return;
+					}
+				}
+				m_stat_parameters->session = (int)m_session;
+				started = initiate_stat_download();
+			}
+			else
+			{
+				int session = (int)m_session;
+				started = send_frame(message_id.download_session, 4, &session) > 0;
+				if (!started)
+				{
+					Module1.aua("Error initiating Session Download");
+				}
+			}
+			if (started)
+			{
+				m_time = TimeSpan.Zero;
+				set_downloading(true);
+				file_worker.RunWorkerAsync(stats);
+			}
+			GC.KeepAlive(this);
+		}
+
+		private unsafe void file_builder_worker_do_work(object sender, DoWorkEventArgs e)
+		{
+			bool stats = (bool)e.Argument;
+			void* file = null;
+			void* leq_file = null;
+			uint* lines = stackalloc uint[2];
+			int* files = stackalloc int[2];
+			uint received = 0u;
+			uint length;
+			int id;
+			lines[0] = lines[1] = 0u;
+			files[0] = files[1] = 0;
+			try
+			{
+				if (stats ? !create_output_files(&file, &leq_file) : !create_csv_file(&file, "", 0, DETAIL_HEADER))
+				{
+					throw new System.IO.IOException("Unable to create the output file in " + new string(Module1.StringData(m_strSavePath)));
+				}
+				// What a cancelled download had in flight runs up to the logger's answer to the cancel.
+				while (m_cancelled)
+				{
+					if ((id = receive_msg(&length)) < 0)
+					{
+						throw new Exception("Connection to the logger lost");
+					}
+					m_cancelled = id != (int)message_id.download_done || ((download_done_message*)m_rx_buffer)->status != 1;
+				}
+				for (;;)
+				{
+					if (file_worker.CancellationPending)
+					{
+						e.Cancel = m_cancelled = true;
+						break;
+					}
+					if ((id = receive_msg(&length)) < 0)
+					{
+						throw new Exception("Connection to the logger lost");
+					}
+					if (id == (int)message_id.download_done)
+					{
+						if (((download_done_message*)m_rx_buffer)->status == 2)
+						{
+							throw new Exception("The logger has no such session");
+						}
+						break;
+					}
+					if (id == (int)message_id.session_record && !stats)
+					{
+						session_record_header* chunk = (session_record_header*)m_rx_buffer;
+						DateTime hour = new DateTime(chunk->year, chunk->month, chunk->day, chunk->hour, 0, 0);
+						for (byte* r = (byte*)(chunk + 1); r + 16 <= (byte*)m_rx_buffer + length; r += 16)
+						{
+							DateTime t = hour.AddMinutes(*(ushort*)r).AddSeconds(*(ushort*)(r + 2)).AddMilliseconds(*(ushort*)(r + 4));
+							write_row(&file, lines, files, 0, t.ToString("yyyy-MM-dd,HH:mm:ss.fff", CultureInfo.InvariantCulture) + "," + (*(float*)(r + 8)).ToString("F2", CultureInfo.InvariantCulture)
+								+ "," + (*(float*)(r + 12)).ToString("F2", CultureInfo.InvariantCulture) + "," + (*(ushort*)(r + 6) & 1).ToString());
+							received++;
+						}
+						file_worker.ReportProgress((int)(received * 100u / (uint)Math.Max(chunk->total_records, 1)), "Records: " + received + " of " + chunk->total_records);
+					}
+					else if (id == (int)message_id.stat_line && stats)
+					{
+						stat_line_header* line = (stat_line_header*)m_rx_buffer;
+						string text = new string((sbyte*)(line + 1), 0, (int)length - 8);
+						if (line->file == 0)
+						{
+							write_row(&file, lines, files, 1, text);
+						}
+						else if (leq_file != null)
+						{
+							write_row(&leq_file, lines + 1, files + 1, 2, text);
+						}
+						received++;
+						file_worker.ReportProgress(line->percent_done, "Lines: " + received);
+					}
+				}
+			}
+			finally
+			{
+				close_file(&file);
+				close_file(&leq_file);
+			}
+		}
+
+		/// <summary>
+		/// Writes one row of a detailed (kind 0), stat (1) or leq (2) file, first starting its next
+		/// numbered file once the current one holds CSV_MAX_LINES rows.
+		/// </summary>
+		private unsafe void write_row(void** f, uint* lines, int* files, int kind, string text)
+		{
+			if (*lines == CSV_MAX_LINES)
+			{
+				close_file(f);
+				*files = *files + 1;
+				if (!(kind == 0 ? create_csv_file(f, "", *files, DETAIL_HEADER) : kind == 1 ? create_stat_file(f, *files) : create_leq_file(f, *files)))
+				{
+					throw new System.IO.IOException("Unable to create the next output file");
+				}
+				*lines = 0u;
+			}
+			write_line(*f, text);
+			*lines = *lines + 1u;
+		}
+
+		private void file_builder_worker_progress(object sender, ProgressChangedEventArgs e)
+		{
+			progress.Value = Math.Min(Math.Max(e.ProgressPercentage, progress.Minimum), progress.Maximum);
+			lbl_prog.Text = e.ProgressPercentage.ToString() + "%";
+			lbl_info.Text = (string)e.UserState;
+			GC.KeepAlive(this);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		private unsafe bool create_stat_file(void** f, int n)
+		{
+			string w = m_stat_parameters->weighting == 0 ? "A" : "C";
+			string header = "Date,Time,L" + w + "eq,L" + w + "min,L" + w + "max";
+			for (int i = 0; i < m_stat_parameters->num_percentiles; i++)
+			{
+				header = header + ",L" + w + m_stat_parameters->percentiles[i].ToString(CultureInfo.InvariantCulture);
+			}
+			return create_csv_file(f, "_stats", n, header + ",Overload");
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		private unsafe bool create_leq_file(void** f, int n)
+		{
+			string w = m_stat_parameters->weighting == 0 ? "A" : "C";
+			return create_csv_file(f, "_leq", n, "Date,Time,L" + w + "eq,Overload");
+		}
+
+		/// <summary>
+		/// Creates the output file n of the chosen session in the chosen folder, named session name +
+		/// suffix + n (none for 0) + ".csv", and writes its header line.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		private unsafe bool create_csv_file(void** f, string suffix, int n, string header)
+		{
+			fe* name = (fe*)(*(int*)m_sessions + (int)m_session * 32);
+			string path = System.IO.Path.Combine(new string(Module1.StringData(m_strSavePath)), new string(Module1.StringData(name)) + suffix + (n != 0 ? n.ToString() : "") + ".csv");
+			CFile* file = Module1.CFileInit((CFile*)Module1.@new(64u), Module1.FILE_WRITE);
+			*f = file;
+			IntPtr text = Marshal.StringToHGlobalAnsi(path);
+			try
+			{
+				if (Module1.bip(file, (sbyte*)text) == 0)
+				{
+					return false;
+				}
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(text);
+			}
+			write_line(file, header);
+			return true;
+		}
+
+		private unsafe void write_line(void* f, string line)
+		{
+			byte[] bytes = System.Text.Encoding.Default.GetBytes(line + "\r\n");
+			fixed (byte* text = bytes)
+			{
+				Module1.bis((CFile*)f, (sbyte*)text, (uint)bytes.Length);
+			}
+		}
+
+		private unsafe void close_file(void** f)
+		{
+			if (*f != null)
+			{
+				Module1.bir((CFile*)*f);
+				Module1.delete(*f);
+				*f = null;
+			}
+		}
+
+		private unsafe void ccx()
+		{
+			if (m_sessions != null)
+			{
+				for (byte* record = (byte*)*(int*)m_sessions; record != (byte*)*(int*)((byte*)m_sessions + 4); record += 32)
+				{
+					Module1.StringDestroy((fe*)record);
+				}
+				Module1.delete((void*)*(int*)m_sessions);
+				Module1.delete(m_sessions);
+				m_sessions = null;
+			}
+			free_inbuffer();
+			if (download_con != null)
+			{
+				Module1.NetDestroy(download_con);
+				Module1.delete(download_con);
+				download_con = null;
+			}
+			if (m_tx_buffer != null)
+			{
+				Module1.cbw(m_tx_buffer);
+				m_tx_buffer = null;
+			}
+			if (m_strSavePath != null)
+			{
+				Module1.StringDestroy(m_strSavePath);
+				Module1.delete(m_strSavePath);
+				m_strSavePath = null;
+			}
+			Module1.delete(m_stat_parameters);
+			m_stat_parameters = null;
+			if (components != null)
+			{
+				components.Dispose();
+			}
+		}
 }
 }

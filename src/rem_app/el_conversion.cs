@@ -864,6 +864,16 @@ public partial class el_conversion : System.Windows.Forms.Form
 	
         // PENDING (issue 8)
         public el_conversion() { InitializeComponent(); }
+        // PENDING (issue 8): stand-in for the DATA_GATHER constructor, put here by issue 7 so its
+        // statistics download runs; fills req with the form's defaults and OK closes the form.
+        public unsafe el_conversion(msgs.stat_download_message* req)
+        {
+            InitializeComponent();
+            float[] defaults = { 1f, 5f, 10f, 25f, 50f, 75f, 90f, 99f };
+            req->weighting = 0; req->interval = 15; req->leq_enabled = 0; req->leq_interval = 0; req->num_percentiles = 8;
+            for (int i = 0; i < 8; i++) req->percentiles[i] = defaults[i];
+            btn_ok.DialogResult = DialogResult.OK;
+        }
         private void btn_ok_Click(object sender, EventArgs e) { }
         private void build_stats_file(object sender, DoWorkEventArgs e) { }
         private void timer_1s_tick(object sender, EventArgs e) { }
