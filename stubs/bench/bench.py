@@ -291,10 +291,8 @@ def main():
 
 
 sys.path.insert(0, os.path.dirname(os.path.abspath(__file__)))
-MODULES = []
-for _name in ('sessions', 'triggers', 'generator', 'update'):
-    if os.path.exists(os.path.join(os.path.dirname(os.path.abspath(__file__)), _name + '.py')):
-        MODULES.append(__import__(_name))
+import sessions, triggers, generator, update
+MODULES = [sessions, triggers, generator, update]
 
 if __name__ == '__main__':
     main()
