@@ -15,13 +15,7 @@ internal partial class Module1
 	/// <summary>Destroys the list: each root, each node, then the head.</summary>
 	internal static unsafe void destroy_drive_list(std.DriveList* l)
 	{
-		int head = *(int*)l;
-		for (int node = *(int*)head; node != head; node = *(int*)node)
-			StringDestroy((std.fe*)(node + 8));
-		ListFreeNodes((void*)head, 32u);
-		delete((void*)head, 32u);
-		*(int*)l = 0;
-		*(int*)((byte*)l + 4) = 0;
+		ListDestroyStrings(l, 32u);
 	}
 
 	/// <summary>push_back of a drive's root, count characters long.</summary>

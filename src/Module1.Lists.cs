@@ -64,16 +64,22 @@ internal partial class Module1
 		ListLink(e, where, node);
 	}
 
-	/// <summary>Destroys the list of time zones: each name, each node, then the head.</summary>
-	internal static unsafe void bvm(std.xj* e)
+	/// <summary>Destroys a list whose values start with a string: each string, each node, then the head.</summary>
+	internal static unsafe void ListDestroyStrings(void* list, uint node_size)
 	{
-		int head = *(int*)e;
+		int head = *(int*)list;
 		for (int node = *(int*)head; node != head; node = *(int*)node)
 			StringDestroy((std.fe*)(node + 8));
-		ListFreeNodes((void*)head, 204u);
-		delete((void*)head, 204u);
-		*(int*)e = 0;
-		*(int*)((byte*)e + 4) = 0;
+		ListFreeNodes((void*)head, node_size);
+		delete((void*)head, node_size);
+		*(int*)list = 0;
+		*(int*)((byte*)list + 4) = 0;
+	}
+
+	/// <summary>Destroys the list of time zones.</summary>
+	internal static unsafe void bvm(std.xj* e)
+	{
+		ListDestroyStrings(e, 204u);
 	}
 
 	/// <summary>Moves a float vector into new storage of the given capacity.</summary>
