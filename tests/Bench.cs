@@ -30,8 +30,14 @@ internal sealed class Bench : IDisposable
 		process.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
 		process.BeginOutputReadLine();
 		process.BeginErrorReadLine();
-		for (int i = 0; i < 100 && !Log.Contains("listening"); i++)
+		Watchdog.Start();
+		for (int i = 0; i < 400 && !Log.Contains("logger listening") && !process.HasExited; i++)
 			Thread.Sleep(50);
+		if (!Log.Contains("logger listening"))
+		{
+			Dispose();
+			throw new InvalidOperationException("the bench did not start: " + Log);
+		}
 	}
 
 	/// <summary>What the bench printed so far.</summary>
@@ -56,9 +62,56 @@ internal sealed class Bench : IDisposable
 	}
 }
 
+/// <summary>
+/// Closes a modal dialog that nothing has answered for 30 s, and says so, so that a fault fails its
+/// test instead of holding the whole run.
+/// </summary>
+internal static class Watchdog
+{
+	static Watchdog()
+	{
+		new Thread(() =>
+		{
+			var seen = new System.Collections.Generic.Dictionary<Form, DateTime>();
+			for (;;)
+			{
+				Thread.Sleep(1000);
+				Form[] open;
+				try { open = Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray(); }
+				catch (InvalidOperationException) { continue; }
+				foreach (Form gone in seen.Keys.Except(open).ToList())
+					seen.Remove(gone);
+				foreach (Form f in open)
+				{
+					if (!seen.ContainsKey(f))
+						seen[f] = DateTime.UtcNow;
+					else if (DateTime.UtcNow - seen[f] > TimeSpan.FromSeconds(30))
+					{
+						seen[f] = DateTime.MaxValue;
+						f.BeginInvoke((Action)(() =>
+						{
+							Console.Error.WriteLine("watchdog: closing the unanswered dialog " + f.Text + ": " + Ui.Text(f));
+							f.DialogResult = DialogResult.Cancel;
+						}));
+					}
+				}
+			}
+		}) { IsBackground = true }.Start();
+	}
+
+	public static void Start()
+	{
+	}
+}
+
 /// <summary>Drives the forms as a user would: answers the next modal dialog, pumps events, reads private controls.</summary>
 internal static class Ui
 {
+	static Ui()
+	{
+		Watchdog.Start();
+	}
+
 	/// <summary>
 	/// Runs action, and when a modal form other than those open before shows, hands it to answer
 	/// (which must close it). Returns the text of every modal form answered.

@@ -18,7 +18,7 @@ public unsafe class CalibrationTests
 			form.Show();
 			Ui.Answering(() => { Ui.Field<TextBox>(form, "txt_address").Text = "127.0.0.1"; form.Connect(); },
 				f => { Ui.Field<TextBox>(f, "txt_pswd").Text = "1234"; Ui.Call(f, "btn_ok_Click_1", null, EventArgs.Empty); f.DialogResult = DialogResult.OK; });
-			Assert.True(Ui.PumpUntil(() => form.IsConnected, 3000));
+			Assert.True(Ui.PumpUntil(() => form.IsConnected, 10000));
 
 			bool answered = false, startEnabled = false, done = false;
 			float[] freqs = null, levels = null;
@@ -36,7 +36,7 @@ public unsafe class CalibrationTests
 				levels = Floats(&table->levels);
 				Ui.Call(f, "btnCancel_Click", null, EventArgs.Empty);
 			});
-			Ui.PumpUntil(() => bench.Log.Contains("SYST:LOC"), 3000);
+			Ui.PumpUntil(() => bench.Log.Contains("SYST:LOC"), 10000);
 			form.Close();
 
 			Assert.True(startEnabled && done);

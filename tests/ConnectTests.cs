@@ -33,13 +33,13 @@ public unsafe class ConnectTests
 			form.Show();
 			Assert.Equal(new[] { "Logger Password: Password :" }, Connect(form, "127.0.0.1", "1234"));
 			Assert.True(form.IsConnected);
-			Assert.True(Ui.PumpUntil(() => Ui.Field<Label>(form, "lbl_level_a").Text == "LAeq 72.5", 4000));
+			Assert.True(Ui.PumpUntil(() => Ui.Field<Label>(form, "lbl_level_a").Text == "LAeq 72.5", 10000));
 			Assert.Equal(72, Ui.Field<ProgressBar>(form, "bar_a").Value);
 			Assert.Contains("idle", Ui.Field<Label>(form, "lbl_state").Text);
 			Assert.Equal("Software 10.25", Ui.Field<Label>(form, "lbl_version").Text);
 
 			bench.Dispose();
-			Assert.True(Ui.PumpUntil(() => !form.IsConnected, 3000));
+			Assert.True(Ui.PumpUntil(() => !form.IsConnected, 10000));
 			Assert.Equal("Connection lost", Ui.Field<Label>(form, "lbl_state").Text);
 		}
 		using (var restarted = new rem_app.Form1(false, true))

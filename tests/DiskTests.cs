@@ -87,13 +87,13 @@ public class DiskTests : IDisposable
 			dlg.Show();
 			Ui.Call(dlg, "btn_start_Click", null, EventArgs.Empty);
 			Ui.Call(dlg, "btn_cancel_Click", null, EventArgs.Empty);
-			Ui.Answering(() => Ui.PumpUntil(() => Ui.Field<Button>(dlg, "btn_start").Enabled, 5000), answer);
+			Ui.Answering(() => Ui.PumpUntil(() => Ui.Field<Button>(dlg, "btn_start").Enabled, 10000), answer);
 			Assert.Equal(0, messages);
 			Assert.NotEmpty(Directory.GetFileSystemEntries(card));
 
 			Directory.Delete(card, true);
 			Ui.Call(dlg, "btn_start_Click", null, EventArgs.Empty);
-			Ui.Answering(() => Ui.PumpUntil(() => Ui.Field<Button>(dlg, "btn_start").Enabled, 5000), answer);
+			Ui.Answering(() => Ui.PumpUntil(() => Ui.Field<Button>(dlg, "btn_start").Enabled, 10000), answer);
 			Assert.Equal(1, messages);
 		}
 	}

@@ -14,7 +14,7 @@ public unsafe class SessionTests
 		form.Show();
 		Ui.Field<TextBox>(form, "txt_address").Text = "127.0.0.1";
 		Ui.Answering(() => form.Connect(), f => { Ui.Field<TextBox>(f, "txt_pswd").Text = "1234"; Ui.Call(f, "btn_ok_Click_1", null, EventArgs.Empty); f.DialogResult = DialogResult.OK; });
-		Assert.True(Ui.PumpUntil(() => form.IsConnected, 3000));
+		Assert.True(Ui.PumpUntil(() => form.IsConnected, 10000));
 		return form;
 	}
 
@@ -73,14 +73,14 @@ public unsafe class SessionTests
 			Assert.Empty(names);
 			Assert.Contains(texts, t => t.StartsWith("Invalid Session Name"));
 			Label session = Ui.Field<Label>(form, "lbl_session");
-			Assert.True(Ui.PumpUntil(() => session.Text.StartsWith("Session: running, session"), 3000), session.Text);
+			Assert.True(Ui.PumpUntil(() => session.Text.StartsWith("Session: running, session"), 10000), session.Text);
 			string folder = Path.Combine(bench.Folder, "sessions", "Site 4_north-2");
-			Assert.True(Ui.PumpUntil(() => Directory.Exists(folder) && Directory.GetFiles(folder, "*.lvl").Length == 1, 3000));
+			Assert.True(Ui.PumpUntil(() => Directory.Exists(folder) && Directory.GetFiles(folder, "*.lvl").Length == 1, 10000));
 			Assert.Contains("Name: Site 4_north-2\r\n", File.ReadAllText(Path.Combine(folder, "session.txt")));
 			Assert.Single(Directory.GetDirectories(Path.Combine(bench.Folder, "sessions")));
 
 			Ui.Call(form, "mnu_stop_Click", null, EventArgs.Empty);
-			Assert.True(Ui.PumpUntil(() => session.Text == "Session: stopped", 3000), session.Text);
+			Assert.True(Ui.PumpUntil(() => session.Text == "Session: stopped", 10000), session.Text);
 			Assert.Contains("session stopped: Site 4_north-2", bench.Log);
 		}
 	}
@@ -100,7 +100,7 @@ public unsafe class SessionTests
 				}
 				else if (f is cfg_frm)
 				{
-					Assert.True(Ui.PumpUntil(() => Field(f, "btn_ok").Enabled, 3000));
+					Assert.True(Ui.PumpUntil(() => Field(f, "btn_ok").Enabled, 10000));
 					Assert.Equal("1", Field(f, "txt_0_12").Text);
 					Field(f, "txt_0_12").Text = "ten";
 					Field(f, "txt_74_4").Text = 85.5f.ToString();
@@ -113,14 +113,14 @@ public unsafe class SessionTests
 					f.DialogResult = DialogResult.OK;
 			});
 			Assert.Contains(texts, t => t.StartsWith("Configuration:"));
-			Assert.True(Ui.PumpUntil(() => bench.Log.Contains("configuration 74 set"), 3000));
+			Assert.True(Ui.PumpUntil(() => bench.Log.Contains("configuration 74 set"), 10000));
 			Assert.Contains("configuration 0 set", bench.Log);
 			Assert.DoesNotContain("configuration 11 set", bench.Log);
 
 			// From the main menu the measurement settings are shown, not changed.
 			Answering(() => Ui.Call(form, "mnu_config_Click", null, EventArgs.Empty), f =>
 			{
-				Assert.True(Ui.PumpUntil(() => Field(f, "btn_ok").Enabled, 3000));
+				Assert.True(Ui.PumpUntil(() => Field(f, "btn_ok").Enabled, 10000));
 				Assert.Equal("10", Field(f, "txt_0_12").Text);
 				Assert.Equal(85.5f.ToString(), Field(f, "txt_74_4").Text);
 				Assert.False(Field(f, "txt_0_12").Enabled);

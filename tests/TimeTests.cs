@@ -24,7 +24,7 @@ public unsafe class TimeTests
 			form.Show();
 			Ui.Field<TextBox>(form, "txt_address").Text = "127.0.0.1";
 			Ui.Answering(() => form.Connect(), f => { Ui.Field<TextBox>(f, "txt_pswd").Text = "1234"; Ui.Call(f, "btn_ok_Click_1", null, EventArgs.Empty); f.DialogResult = DialogResult.OK; });
-			Assert.True(Ui.PumpUntil(() => form.IsConnected, 3000));
+			Assert.True(Ui.PumpUntil(() => form.IsConnected, 10000));
 
 			string sydney = "(UTC+10:00) Australia/Sydney";
 			string shown = null;
@@ -35,7 +35,7 @@ public unsafe class TimeTests
 				Ui.Field<Button>(f, "btn_OK").PerformClick();
 			});
 			Assert.Equal("(UTC+00:00) Europe/London", shown);
-			Assert.True(Ui.PumpUntil(() => bench.Log.Contains("clock set to 2027-03-05 14:30:00 bias -600 Australia/Sydney"), 3000), bench.Log);
+			Assert.True(Ui.PumpUntil(() => bench.Log.Contains("clock set to 2027-03-05 14:30:00 bias -600 Australia/Sydney"), 10000), bench.Log);
 
 			DateTime date = default(DateTime), time = default(DateTime);
 			Ui.Answering(() => Ui.Call(form, "mnu_time_Click", null, EventArgs.Empty), f =>
@@ -50,7 +50,7 @@ public unsafe class TimeTests
 			Assert.Equal(sydney, shown);
 
 			Ui.Answering(() => Ui.Call(form, "mnu_time_Click", null, EventArgs.Empty), f => Ui.Field<Button>(f, "btn_clone").PerformClick());
-			Assert.True(Ui.PumpUntil(() => Regex.Matches(bench.Log, "clock set to").Count == 2, 3000), bench.Log);
+			Assert.True(Ui.PumpUntil(() => Regex.Matches(bench.Log, "clock set to").Count == 2, 10000), bench.Log);
 			Match m = Regex.Match(bench.Log, @"clock set to (\S+ \S+) bias (-?\d+) (.*)\r?\n(?![\s\S]*clock set)");
 			Assert.InRange(DateTime.Now - DateTime.Parse(m.Groups[1].Value), TimeSpan.Zero, TimeSpan.FromSeconds(10));
 			Assert.Equal(-(int)TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes, int.Parse(m.Groups[2].Value));

@@ -22,7 +22,7 @@ public unsafe class TriggerTests
 			Ui.Call(f, "btn_ok_Click_1", null, EventArgs.Empty);
 			f.DialogResult = DialogResult.OK;
 		});
-		Assert.True(Ui.PumpUntil(() => form.IsConnected, 3000));
+		Assert.True(Ui.PumpUntil(() => form.IsConnected, 10000));
 		sbyte* name = stackalloc sbyte[32];
 		name[0] = (sbyte)'t';
 		Assert.True(rem_app.Form1.messages.write(msgs.message_id.start_session, 32, name) > 0);

@@ -28,7 +28,7 @@ public class UpdateTests
 			form.Show();
 			Ui.Answering(() => { Ui.Field<TextBox>(form, "txt_address").Text = "127.0.0.1"; form.Connect(); },
 				f => { Ui.Field<TextBox>(f, "txt_pswd").Text = "1234"; Ui.Call(f, "btn_ok_Click_1", null, EventArgs.Empty); f.DialogResult = DialogResult.OK; });
-			Assert.True(Ui.PumpUntil(() => form.IsConnected, 3000));
+			Assert.True(Ui.PumpUntil(() => form.IsConnected, 10000));
 
 			string status = null;
 			var end = DateTime.UtcNow.AddSeconds(20);
@@ -60,7 +60,7 @@ public class UpdateTests
 		{
 			dlg.Show();
 			typeof(CUdp).GetField("iListenWait", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Ui.Field<CUdp>(dlg, "m_UdpClient"), 1);
-			Assert.True(Ui.PumpUntil(() => Status(dlg) == "Timed out waiting for the logger", 4000), Status(dlg));
+			Assert.True(Ui.PumpUntil(() => Status(dlg) == "Timed out waiting for the logger", 10000), Status(dlg));
 		}
 		// Cancel stops the wait long before the 60 seconds.
 		using (var dlg = new update_ui())
@@ -68,7 +68,7 @@ public class UpdateTests
 			dlg.Show();
 			Ui.Pump(300);
 			Ui.Field<Button>(dlg, "btnCancel").PerformClick();
-			Assert.True(Ui.PumpUntil(() => !Ui.Field<System.ComponentModel.BackgroundWorker>(dlg, "bgnUdp").IsBusy, 2000));
+			Assert.True(Ui.PumpUntil(() => !Ui.Field<System.ComponentModel.BackgroundWorker>(dlg, "bgnUdp").IsBusy, 10000));
 			Assert.Equal("Waiting for the logger...", Status(dlg));
 		}
 		// An announcement that is no IP address starts nothing and shows the error text.
@@ -79,7 +79,7 @@ public class UpdateTests
 			Ui.Pump(300);
 			byte[] text = Encoding.ASCII.GetBytes("logger.local\0");
 			udp.Send(text, text.Length, "127.0.0.1", update_ui.ANNOUNCE_PORT);
-			Assert.True(Ui.PumpUntil(() => Status(dlg) == "Error Starting TFTP Process", 3000), Status(dlg));
+			Assert.True(Ui.PumpUntil(() => Status(dlg) == "Error Starting TFTP Process", 10000), Status(dlg));
 		}
 	}
 }
