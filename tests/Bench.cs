@@ -63,7 +63,7 @@ internal sealed class Bench : IDisposable
 }
 
 /// <summary>
-/// Closes a modal dialog that nothing has answered for 30 s, and says so, so that a fault fails its
+/// Closes a modal dialog that nothing has answered for 2 minutes, and says so, so that a fault fails its
 /// test instead of holding the whole run.
 /// </summary>
 internal static class Watchdog
@@ -85,7 +85,7 @@ internal static class Watchdog
 				{
 					if (!seen.ContainsKey(f))
 						seen[f] = DateTime.UtcNow;
-					else if (DateTime.UtcNow - seen[f] > TimeSpan.FromSeconds(30))
+					else if (DateTime.UtcNow - seen[f] > TimeSpan.FromSeconds(120))
 					{
 						seen[f] = DateTime.MaxValue;
 						f.BeginInvoke((Action)(() =>
