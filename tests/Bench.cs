@@ -88,11 +88,18 @@ internal static class Watchdog
 					else if (DateTime.UtcNow - seen[f] > TimeSpan.FromSeconds(120))
 					{
 						seen[f] = DateTime.MaxValue;
-						f.BeginInvoke((Action)(() =>
+						try
 						{
-							Console.Error.WriteLine("watchdog: closing the unanswered dialog " + f.Text + ": " + Ui.Text(f));
-							f.DialogResult = DialogResult.Cancel;
-						}));
+							f.BeginInvoke((Action)(() =>
+							{
+								Console.Error.WriteLine("watchdog: closing the unanswered dialog " + f.Text + ": " + Ui.Text(f));
+								f.DialogResult = DialogResult.Cancel;
+							}));
+						}
+						catch (InvalidOperationException)
+						{
+							// Its window is already gone.
+						}
 					}
 				}
 			}
@@ -147,6 +154,16 @@ internal static class Ui
 	public static void Ok(Form f)
 	{
 		f.DialogResult = DialogResult.OK;
+	}
+
+	/// <summary>Types path into Mono's file dialog and presses Open or Save.</summary>
+	public static void Choose(Form dialog, string path)
+	{
+		// The dialog shows the folder it showed last, or the desktop once that is gone, and takes
+		// no name while the folder it shows is missing: a user's desktop is there.
+		Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
+		AllControls(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+		AllControls(dialog).OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
 	}
 
 	public static System.Collections.Generic.IEnumerable<Control> AllControls(Control c)

@@ -57,10 +57,7 @@ public unsafe class ConversionTests
 		}, f =>
 		{
 			if (f.Text.StartsWith("Enter location"))
-			{
-				Ui.AllControls(f).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.Text == "").Text = Path.Combine(root, "site.csv");
-				Ui.AllControls(f).OfType<Button>().First(b => b.Text == "Save").PerformClick();
-			}
+				Ui.Choose(f, Path.Combine(root, "site.csv"));
 			else
 				f.DialogResult = DialogResult.OK;
 		});

@@ -36,11 +36,7 @@ public class UpdateTests
 			{
 				var dlg = f as update_ui;
 				if (dlg == null)
-				{
-					// The file dialog: type the file's name and press Open.
-					Ui.AllControls(f).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
-					Ui.AllControls(f).OfType<Button>().First(b => b.Text == "Open").PerformClick();
-				}
+					Ui.Choose(f, file);
 				else if (Status(dlg) == "Download Complete" || DateTime.UtcNow > end)
 				{
 					status = Status(dlg);
