@@ -30,7 +30,7 @@ public unsafe class TriggerTests
 	}
 
 	[Fact]
-	public void TriggerViewShowsTheNewBufferRefreshedEachSecond()
+	public void TriggerViewShowsTheBufferRecordingUntilPostSecondsAfterTheFall()
 	{
 		string level = Path.GetTempFileName();
 		File.WriteAllText(level, "70");
@@ -43,7 +43,7 @@ public unsafe class TriggerTests
 				File.WriteAllText(level, "90");
 				var durations = new List<uint>();
 				string file = null, next = null;
-				DateTime deadline = DateTime.UtcNow.AddSeconds(10);
+				DateTime fell = DateTime.MaxValue, complete = DateTime.MaxValue, deadline = DateTime.UtcNow.AddSeconds(20);
 				Ui.Answering(() => Ui.Call(form, "mnu_triggers_Click", null, EventArgs.Empty), f =>
 				{
 					var grid = Ui.Field<DataGridView>(f, "datagrid_triggers");
@@ -52,12 +52,21 @@ public unsafe class TriggerTests
 						durations.Add((uint)grid[2, 0].Value);
 						file = (string)grid[3, 0].Value;
 						next = (string)grid[1, 1].Value;
+						// Three seconds above the threshold, then below it: the buffer runs on for post (5) seconds.
+						if (durations.Count == 3)
+						{
+							File.WriteAllText(level, "70");
+							fell = DateTime.UtcNow;
+						}
 					}
-					if (durations.Count >= 2 || DateTime.UtcNow > deadline)
+					if ("Complete".Equals(grid[1, 0].Value) || DateTime.UtcNow > deadline)
+					{
+						complete = DateTime.UtcNow;
 						f.DialogResult = DialogResult.Cancel;
+					}
 				});
-				Assert.Equal(2, durations.Count);
-				Assert.True(durations[1] > durations[0]);
+				Assert.True(durations.Count >= 3 && durations[1] > durations[0]);
+				Assert.InRange((complete - fell).TotalSeconds, 4.5, 10);
 				Assert.StartsWith("TRG", file);
 				Assert.EndsWith(".wav", file);
 				Assert.Equal("Empty", next);

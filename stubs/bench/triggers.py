@@ -32,7 +32,7 @@ def setup(lg):
         t = state['active']
         if t is not None:
             return t[1]
-        pre = struct.unpack_from('<ififi', lg.config[11])[2]
+        pre = struct.unpack_from('<ifiii', lg.config[11])[2]
         return (state['head'] - min(pre, state['run'])) % CHAIN
 
     def buffer_status():
@@ -57,7 +57,7 @@ def setup(lg):
         else:
             state['head'] = (state['head'] + 1) % CHAIN
             state['run'] += 1
-            enabled, threshold, pre, post, _, prefix = struct.unpack('<ififi52s', lg.config[11])
+            enabled, threshold, pre, post, _, prefix = struct.unpack('<ifiii52s', lg.config[11])
             above = lg.levels()[0] > threshold
             t = state['active']
             if t is not None:
