@@ -27,22 +27,11 @@ public partial class CDate : System.IDisposable
 	}
 
 	/// <summary>
-	/// Keeps the time and its native SYSTEMTIME and FILETIME copies; returns 1.
+	/// Keeps the time; returns 1.
 	/// </summary>
-	public unsafe int Set(System.DateTime sysDateTime)
+	public int Set(System.DateTime sysDateTime)
 	{
 		this.m_sysDateTime = sysDateTime;
-		this.m_sysTime->wYear = (ushort)sysDateTime.Year;
-		this.m_sysTime->wMonth = (ushort)sysDateTime.Month;
-		this.m_sysTime->wDayOfWeek = (ushort)sysDateTime.DayOfWeek;
-		this.m_sysTime->wDay = (ushort)sysDateTime.Day;
-		this.m_sysTime->wHour = (ushort)sysDateTime.Hour;
-		this.m_sysTime->wMinute = (ushort)sysDateTime.Minute;
-		this.m_sysTime->wSecond = (ushort)sysDateTime.Second;
-		this.m_sysTime->wMilliseconds = (ushort)sysDateTime.Millisecond;
-		long fileTime = sysDateTime.Ticks - 504911232000000000L;
-		this.m_fTime->dwLowDateTime = (uint)fileTime;
-		this.m_fTime->dwHighDateTime = (uint)(fileTime >> 32);
 		GC.KeepAlive(this);
 		return 1;
 	}

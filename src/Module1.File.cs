@@ -5,7 +5,7 @@ using System.IO;
 // CFile over real files: the CFile keeps a handle into this table and its open mode.
 internal partial class Module1
 {
-	internal const int FILE_READ = 0, FILE_WRITE = 1, FILE_APPEND = 2;
+	internal const int FILE_READ = 0, FILE_WRITE = 1;
 
 	private static readonly Dictionary<int, FileStream> file_table = new Dictionary<int, FileStream>();
 	private static int file_next = 1;
@@ -35,7 +35,7 @@ internal partial class Module1
 		{
 			string name = new string(path).Replace('\\', Path.DirectorySeparatorChar);
 			FileStream f = e->mode == FILE_READ ? new FileStream(name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)
-				: new FileStream(name, e->mode == FILE_APPEND ? FileMode.Append : FileMode.Create, FileAccess.Write, FileShare.Read);
+				: new FileStream(name, FileMode.Create, FileAccess.Write, FileShare.Read);
 			lock (file_table)
 			{
 				e->handle = file_next++;

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Runtime.Serialization;
 
 // The C++/CLI start-up types that Module1.8.cs names.
 namespace x
@@ -19,23 +18,15 @@ namespace x
 
 	internal class ThisModule { }
 
-	[Serializable]
 	internal class ModuleLoadException : Exception
 	{
 		public ModuleLoadException(string message) : base(message) { }
 		public ModuleLoadException(string message, Exception innerException) : base(message, innerException) { }
-		protected ModuleLoadException(SerializationInfo info, StreamingContext context) : base(info, context) { }
 	}
 
-	[Serializable]
 	internal class ModuleLoadExceptionHandlerException : ModuleLoadException
 	{
-		public Exception NestedException;
-		public ModuleLoadExceptionHandlerException(string message, Exception innerException, Exception nestedException) : base(message, innerException)
-		{
-			NestedException = nestedException;
-		}
-		protected ModuleLoadExceptionHandlerException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+		public ModuleLoadExceptionHandlerException(string message, Exception innerException, Exception nestedException) : base(message, innerException) { }
 	}
 
 	/// <summary>Runs the registered handlers once, when the process or domain goes away.</summary>

@@ -4,7 +4,6 @@
 // MessageBoxA).
 using System;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
 
 internal partial class Module1
 {
@@ -138,12 +137,10 @@ internal partial class Module1
 	internal static unsafe void* EncodePointer(void* ptr) { return ptr; }
 	internal static unsafe void* DecodePointer(void* ptr) { return ptr; }
 
-	/// <summary>MB_ICONHAND 0x10, MB_ICONEXCLAMATION 0x30, MB_ICONASTERISK 0x40; MB_OKCANCEL 1, MB_YESNO 4.</summary>
+	/// <summary>Shows the text under its caption with an OK button; returns IDOK (1).</summary>
 	internal static unsafe int MessageBoxA(HWND__* hWnd, sbyte* lpText, sbyte* lpCaption, uint uType)
 	{
-		MessageBoxButtons buttons = (uType & 0xfu) == 1u ? MessageBoxButtons.OKCancel : (uType & 0xfu) == 4u ? MessageBoxButtons.YesNo : MessageBoxButtons.OK;
-		MessageBoxIcon icon = (uType & 0xf0u) == 0x10u ? MessageBoxIcon.Hand : (uType & 0xf0u) == 0x30u ? MessageBoxIcon.Exclamation : (uType & 0xf0u) == 0x40u ? MessageBoxIcon.Asterisk : MessageBoxIcon.None;
-		DialogResult r = System.Windows.Forms.MessageBox.Show(new string(lpText), lpCaption == null ? "Error" : new string(lpCaption), buttons, icon);
-		return r == DialogResult.OK ? 1 : r == DialogResult.Cancel ? 2 : r == DialogResult.Yes ? 6 : r == DialogResult.No ? 7 : 1;
+		System.Windows.Forms.MessageBox.Show(new string(lpText), new string(lpCaption));
+		return 1;
 	}
 }

@@ -17,8 +17,8 @@ public unsafe struct sockaddr_in
 
 internal partial class Module1
 {
-	internal const int WSAEWOULDBLOCK = 10035, WSAENOTSOCK = 10038, WSAECONNRESET = 10054, WSAECONNREFUSED = 10061, WSAETIMEDOUT = 10060, WSANOTINITIALISED = 10093;
-	internal const int FD_READ = 1, FD_WRITE = 2, FD_ACCEPT = 8, FD_CONNECT = 16, FD_CLOSE = 32;
+	internal const int WSAENOTSOCK = 10038, WSAECONNRESET = 10054, WSANOTINITIALISED = 10093;
+	internal const int FD_READ = 1, FD_CLOSE = 32;
 	internal const int FIONREAD = 0x4004667f;
 	internal const uint WSA_WAIT_TIMEOUT = 258u;
 
@@ -184,8 +184,6 @@ internal partial class Module1
 	{
 		return (void*)System.Threading.Interlocked.Increment(ref ws_next_event);
 	}
-
-	internal static unsafe bool WSACloseEvent(void* hEvent) { return true; }
 
 	/// <summary>Ties the socket's events to hEvent and makes the socket non-blocking, as Winsock does.</summary>
 	internal static unsafe int WSAEventSelect(uint s, void* hEvent, int lNetworkEvents)

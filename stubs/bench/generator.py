@@ -62,13 +62,13 @@ class Generator:
         head = words[0] if words else ''
         if head == '*IDN?':
             self.reply(IDENTITY)
-        elif head in ('SYST:REM', 'SYSTEM:REMOTE'):
+        elif head == 'SYST:REM':
             self.logger.level_source = self.spl
             log('remote: output %.6g Hz, %.6g Vpp drives the logger' % (self.freq, self.vpp))
-        elif head in ('SYST:LOC', 'SYSTEM:LOCAL'):
+        elif head == 'SYST:LOC':
             self.logger.level_source = None
             log('local: the logger reads its own input again')
-        elif head in ('APPL:SIN', 'APPLY:SINUSOID'):
+        elif head == 'APPL:SIN':
             values = [float(v) for v in words[1].split(',')] if len(words) > 1 else []
             if values:
                 self.freq = values[0]

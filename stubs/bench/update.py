@@ -21,10 +21,6 @@ def options(ap):
     ap.add_argument('--tftp-port', type=int, default=980, help='the TFTP server\'s port (980; below 1024 needs root)')
 
 
-def error(sock, peer, code, text):
-    sock.sendto(struct.pack('>HH', 5, code) + text.encode('ascii') + b'\0', peer)
-
-
 def receive(folder, name, peer):
     """One write: ACK the WRQ from a port of its own, then each DATA block, until a short one."""
     sock = socket.socket(socket.AF_INET, socket.SOCK_DGRAM)
@@ -37,19 +33,14 @@ def receive(folder, name, peer):
         while True:
             sock.sendto(ack, peer)
             try:
-                packet, sender = sock.recvfrom(4 + BLOCK)
+                packet = sock.recv(4 + BLOCK)
             except socket.timeout:
                 tries += 1
                 if tries == 5:
                     log('tftp: %s abandoned after block %d' % (name, block))
                     return
                 continue
-            if sender != peer:
-                error(sock, sender, 5, 'Unknown transfer ID')
-                continue
-            op, number = struct.unpack('>HH', packet[:4])
-            if op != 3:
-                return
+            number = struct.unpack('>H', packet[2:4])[0]
             tries = 0
             if number == (block + 1) & 0xFFFF:
                 block += 1
@@ -71,12 +62,8 @@ def serve(folder, port):
     log('tftp listening on 127.0.0.1:%d' % port)
     while True:
         packet, peer = srv.recvfrom(4 + BLOCK)
-        op = struct.unpack('>H', packet[:2])[0]
-        fields = packet[2:].split(b'\0')
-        if op != 2 or len(fields) < 2 or fields[1].lower() != b'octet':
-            error(srv, peer, 4, 'only octet writes')
-            continue
-        threading.Thread(target=receive, args=(folder, fields[0].decode('latin-1'), peer), daemon=True).start()
+        name = packet[2:].split(b'\0')[0].decode('latin-1')
+        threading.Thread(target=receive, args=(folder, name, peer), daemon=True).start()
 
 
 def setup(logger):
