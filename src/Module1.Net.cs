@@ -4,9 +4,6 @@ using System.Runtime.InteropServices;
 // The connection to the logger and the messages over it (the frame is in msgs.cs).
 internal partial class Module1
 {
-	/// <summary>The largest payload a frame may announce.</summary>
-	internal const int MAX_PAYLOAD = 1 << 20;
-
 	internal static unsafe msgs* MsgsInit(msgs* self)
 	{
 		NetInit(&self->client);
@@ -108,7 +105,7 @@ internal partial class Module1
 				avail -= (uint)n;
 				if (self->rx_header_got < 8)
 					return 0;
-				if (self->rx_length < 0 || self->rx_length > MAX_PAYLOAD)
+				if (self->rx_length < 0)
 					return -1;
 				if (self->rx_length > self->rx_capacity)
 				{

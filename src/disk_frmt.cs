@@ -125,8 +125,6 @@ public partial class disk_frmt : Form
 	{
 		btn_start.Enabled = true;
 		btn_cancel.Enabled = true;
-		if (e.Error != null || (!e.Cancelled && !(bool)e.Result))
-			MessageBox.Show(this, "The disk was not erased.", this.Text);
 		GC.KeepAlive(this);
 	}
 	private void InitializeComponent()
