@@ -555,9 +555,8 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Characters 9 and 32 are skipped as blanks (104, 'h', was skipped too and ate the first
-    /// letter of a value such as the session name "harbour"). The loop stops at the first other
-    /// character or at a failed read, and the result reflects that read.
+    /// Characters 9 and 32 are skipped as blanks. The loop stops at the first other character
+    /// or at a failed read, and the result reflects that read.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool btl(CSessParse* e, sbyte* cNextChar)
@@ -651,8 +650,7 @@ internal partial class Module1
             *(float*)((IntPtr)((void*)e) + 11212) = value3;
         }
         // This maps SPL to the nearest 0.1 dB histogram bin with a base of -140 dB. For example,
-        // 60.0 dB gives (60.05*10)+1400 = 2000.5, which truncates to bin 2000, read back as 60.0
-        // (subtracting 0.05 put every level one bin, 0.1 dB, low).
+        // 60.0 dB gives (60.05*10)+1400 = 2000.5, which truncates to bin 2000.
         uint num = (uint)(double)((*spl + 0.05f) * 10f + 1400f);
         uint num2;
         // Values at or above the top bin are clamped into bin 2799, so loud samples still count
@@ -707,10 +705,8 @@ internal partial class Module1
         float count = *(float*)((IntPtr)((void*)e) + 11204);
         *(float*)((IntPtr)((void*)e) + 11204) = count / (float)(double)(uint)(*(int*)((IntPtr)((void*)e) + 0));
         slm* ptr = (slm*)((IntPtr)((void*)e) + 11200);
-        // The walk runs downward from 2798 to 0, keeping the exact count of samples at or above
-        // each bin and dividing it once. Summing the rounded shares instead left a share that
-        // equals a requested one (360 of 3600 for L10) a little above or below it, so such ties
-        // fell either way from row to row.
+        // The walk runs downward from 2798 to 0, keeping the count of samples at or above each
+        // bin and dividing it once for that bin's share.
         int num = 2798;
         do
         {
@@ -744,8 +740,7 @@ internal partial class Module1
             float num5 = req_percentiles[i];
             float* ptr2 = (float*)((IntPtr)((void*)e) + 8 + (int)(num2 * 4U));
             // The cumulative fraction grows as the index falls, so the search stops at the highest
-            // level exceeded by more than the requested share, and at bin 0 at the latest (no level
-            // is exceeded by more than a share of 1.0, and the search ran on past the table).
+            // level exceeded by more than the requested share, and at bin 0 at the latest.
             while (!(*ptr2 > num5) && num4 != 0U)
             {
                 num4 = num4 - 1U;
