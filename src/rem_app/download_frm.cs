@@ -510,7 +510,7 @@ namespace rem_app
 			BUFFER_SIZE = 10284;
 			CSV_MAX_LINES = 65000u;
 		}
-	
+
 		public unsafe download_frm(sbyte* address, sbyte* password, int length, bool inm)
 		{
 			bool flag = false;
@@ -896,5 +896,5 @@ namespace rem_app
 				components.Dispose();
 			}
 		}
-}
+	}
 }

@@ -861,7 +861,7 @@ public partial class el_conversion : System.Windows.Forms.Form
             this.PerformLayout();
         }
 #endregion
-	
+
         public unsafe el_conversion()
         {
             bool flag = false;
@@ -1189,5 +1189,5 @@ public partial class el_conversion : System.Windows.Forms.Form
             System.Runtime.InteropServices.Marshal.FreeHGlobal(path);
             return bRet && write_line(file, about) && write_line(file, columns);
         }
-}
+	}
 }
