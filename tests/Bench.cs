@@ -1,11 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -51,6 +53,30 @@ internal sealed class Bench : IDisposable
 		try { if (!process.HasExited) process.Kill(); } catch (InvalidOperationException) { }
 		process.WaitForExit(2000);
 		try { Directory.Delete(Folder, true); } catch (IOException) { }
+	}
+
+	/// <summary>
+	/// Writes a session in the on-card form into dir: a record a second from start, LCeq 3 dB above
+	/// LAeq, overload above 89.5 dB; returns the LAeq of each record.
+	/// </summary>
+	public static List<float> WriteSession(string dir, DateTime start, int count, Func<int, float> level)
+	{
+		Directory.CreateDirectory(dir);
+		File.WriteAllText(Path.Combine(dir, "session.txt"), "# session\r\nName: " + Path.GetFileName(dir) + "\r\nStart: "
+			+ start.ToString("yyyy-MM-dd HH:mm:ss") + "\r\nRecords: " + count + "\r\n");
+		var levels = new List<float>();
+		for (int i = 0; i < count; i++)
+		{
+			DateTime t = start.AddSeconds(i);
+			float a = level(i);
+			levels.Add(a);
+			using (var w = new BinaryWriter(new FileStream(Path.Combine(dir, t.ToString("yyyyMMdd_HH") + ".lvl"), FileMode.Append)))
+			{
+				w.Write((ushort)t.Minute); w.Write((ushort)t.Second); w.Write((ushort)0); w.Write((ushort)(a > 89.5f ? 1 : 0));
+				w.Write(a); w.Write(a + 3f);
+			}
+		}
+		return levels;
 	}
 
 	private static string FindRoot()
@@ -141,6 +167,37 @@ internal static class Ui
 		try { action(); }
 		finally { timer.Stop(); timer.Dispose(); }
 		return seen;
+	}
+
+	/// <summary>Connects form to address as a user does, answering the password dialog; returns the dialogs' texts.</summary>
+	public static List<string> Connect(rem_app.Form1 form, string address = "127.0.0.1", string password = "1234")
+	{
+		Field<TextBox>(form, "txt_address").Text = address;
+		return Answering(() => form.Connect(), f =>
+		{
+			if (f is psw_dlg)
+			{
+				Field<TextBox>(f, "txt_pswd").Text = password;
+				Call(f, "btn_ok_Click_1", null, EventArgs.Empty);
+			}
+			f.DialogResult = DialogResult.OK;
+		});
+	}
+
+	/// <summary>Whether the main window shows a connection: its button offers to disconnect.</summary>
+	public static bool IsConnected(rem_app.Form1 form)
+	{
+		return Field<Button>(form, "btn_connect").Text == "Disconnect";
+	}
+
+	/// <summary>A shown main window connected to the bench.</summary>
+	public static rem_app.Form1 Connected()
+	{
+		var form = new rem_app.Form1(false, true);
+		form.Show();
+		Connect(form);
+		Assert.True(IsConnected(form));
+		return form;
 	}
 
 	/// <summary>What a dialog says: a message box's text (Mono draws it), or its labels.</summary>

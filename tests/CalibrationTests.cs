@@ -14,12 +14,7 @@ public unsafe class CalibrationTests
 	{
 		using (var bench = new Bench(extra: "--serial " + Port))
 		{
-			var form = new rem_app.Form1(false, true);
-			form.Show();
-			Ui.Answering(() => { Ui.Field<TextBox>(form, "txt_address").Text = "127.0.0.1"; form.Connect(); },
-				f => { Ui.Field<TextBox>(f, "txt_pswd").Text = "1234"; Ui.Call(f, "btn_ok_Click_1", null, EventArgs.Empty); f.DialogResult = DialogResult.OK; });
-			Assert.True(Ui.PumpUntil(() => form.IsConnected, 10000));
-
+			var form = Ui.Connected();
 			bool answered = false, startEnabled = false, done = false;
 			float[] freqs = null, levels = null;
 			Ui.Answering(() => Ui.Call(form, "mnu_calibration_Click", null, EventArgs.Empty), f =>

@@ -9,21 +9,6 @@ using Xunit;
 /// <summary>Connecting with a password and watching the live levels.</summary>
 public unsafe class ConnectTests
 {
-	/// <summary>Connects Form1 to the address as a user does, answering the password dialog; returns the dialogs' texts.</summary>
-	internal static System.Collections.Generic.List<string> Connect(rem_app.Form1 form, string address, string password)
-	{
-		Ui.Field<TextBox>(form, "txt_address").Text = address;
-		return Ui.Answering(() => form.Connect(), f =>
-		{
-			if (f is psw_dlg)
-			{
-				Ui.Field<TextBox>(f, "txt_pswd").Text = password;
-				Ui.Call(f, "btn_ok_Click_1", null, EventArgs.Empty);
-			}
-			f.DialogResult = DialogResult.OK;
-		});
-	}
-
 	[Fact]
 	public void ConnectsWithThePasswordAndShowsLevelsStateAndVersion()
 	{
@@ -31,15 +16,15 @@ public unsafe class ConnectTests
 		using (var form = new rem_app.Form1(false, true))
 		{
 			form.Show();
-			Assert.Equal(new[] { "Logger Password: Password :" }, Connect(form, "127.0.0.1", "1234"));
-			Assert.True(form.IsConnected);
+			Assert.Equal(new[] { "Logger Password: Password :" }, Ui.Connect(form, "127.0.0.1", "1234"));
+			Assert.True(Ui.IsConnected(form));
 			Assert.True(Ui.PumpUntil(() => Ui.Field<Label>(form, "lbl_level_a").Text == "LAeq 72.5", 10000));
 			Assert.Equal(72, Ui.Field<ProgressBar>(form, "bar_a").Value);
 			Assert.Contains("idle", Ui.Field<Label>(form, "lbl_state").Text);
 			Assert.Equal("Software 10.25", Ui.Field<Label>(form, "lbl_version").Text);
 
 			bench.Dispose();
-			Assert.True(Ui.PumpUntil(() => !form.IsConnected, 10000));
+			Assert.True(Ui.PumpUntil(() => !Ui.IsConnected(form), 10000));
 			Assert.Equal("Connection lost", Ui.Field<Label>(form, "lbl_state").Text);
 		}
 		using (var restarted = new rem_app.Form1(false, true))
@@ -53,15 +38,15 @@ public unsafe class ConnectTests
 		using (var form = new rem_app.Form1(false, true))
 		{
 			form.Show();
-			var told = Connect(form, "127.0.0.1", "4321");
-			Assert.False(form.IsConnected);
+			var told = Ui.Connect(form, "127.0.0.1", "4321");
+			Assert.False(Ui.IsConnected(form));
 			Assert.Contains(told, t => t.Contains("refused the password"));
 			Assert.Equal(-1, rem_app.Form1.m_messages->client.m_Socket);
 			Assert.Contains("password refused", bench.Log);
 
-			told = Connect(form, "", "1234");
+			told = Ui.Connect(form, "", "1234");
 			Assert.Contains(told, t => t.Contains("Enter the logger's address"));
-			Assert.False(form.IsConnected);
+			Assert.False(Ui.IsConnected(form));
 		}
 	}
 

@@ -9,27 +9,6 @@ using Xunit;
 /// <summary>EL conversion: a session folder in the on-card form converted through el_conversion.</summary>
 public unsafe class ConversionTests
 {
-	/// <summary>A session of one record a second: LAeq from a fixed sequence, LCeq 3 dB above.</summary>
-	private static List<float> WriteSession(string dir, DateTime start, int seconds)
-	{
-		var levels = new List<float>();
-		Directory.CreateDirectory(dir);
-		File.WriteAllText(Path.Combine(dir, "session.txt"), "# session\r\nName: " + Path.GetFileName(dir) + "\r\nStart: "
-			+ start.ToString("yyyy-MM-dd HH:mm:ss") + "\r\nRecords: " + seconds + "\r\n");
-		uint x = 12345;
-		using (var w = new BinaryWriter(File.Create(Path.Combine(dir, start.ToString("yyyyMMdd_HH") + ".lvl"))))
-			for (int i = 0; i < seconds; i++)
-			{
-				DateTime t = start.AddSeconds(i);
-				x = x * 1103515245 + 12345;
-				float a = 40f + (x >> 16) % 500 / 10f;
-				levels.Add(a);
-				w.Write((ushort)t.Minute); w.Write((ushort)t.Second); w.Write((ushort)0); w.Write((ushort)(a > 89.5f ? 1 : 0));
-				w.Write(a); w.Write(a + 3f);
-			}
-		return levels;
-	}
-
 	private static double Leq(IEnumerable<float> l) { return 10 * Math.Log10(l.Average(v => Math.Pow(10, v / 10.0))); }
 	private static double Num(string s) { return double.Parse(s, CultureInfo.InvariantCulture); }
 	private static string F(double v) { return v.ToString("F1", CultureInfo.InvariantCulture); }
@@ -43,7 +22,8 @@ public unsafe class ConversionTests
 	{
 		string root = Path.Combine(Path.GetTempPath(), "conv_" + Guid.NewGuid().ToString("N")), dir = Path.Combine(root, "harbour");
 		DateTime start = new DateTime(2026, 8, 1, 10, 5, 13);
-		List<float> levels = WriteSession(dir, start, 1174);	// to 10:24:46
+		uint x = 12345;
+		List<float> levels = Bench.WriteSession(dir, start, 1174, i => { x = x * 1103515245 + 12345; return 40f + (x >> 16) % 500 / 10f; });	// to 10:24:46
 		var form = new rem_app.el_conversion();
 		form.Show();
 		Ui.Field<CheckBox>(form, "chk_leq_enable").Checked = true;

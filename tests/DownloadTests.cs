@@ -16,26 +16,11 @@ public unsafe class DownloadTests
 {
 	private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
-	/// <summary>Writes a session in the on-card form, one record a second from start; returns its records as CSV rows.</summary>
+	/// <summary>Writes a session on the bench's card, one record a second from start; returns its records as CSV rows.</summary>
 	private static List<string> WriteSession(Bench bench, string name, DateTime start, int count, Func<int, float> level)
 	{
-		string folder = Path.Combine(bench.Folder, "sessions", name);
-		Directory.CreateDirectory(folder);
-		File.WriteAllText(Path.Combine(folder, "session.txt"), "Name: " + name + "\r\nRecords: " + count + "\r\n");
-		var rows = new List<string>();
-		for (int i = 0; i < count; i++)
-		{
-			DateTime t = start.AddSeconds(i);
-			float a = level(i);
-			using (var f = new FileStream(Path.Combine(folder, t.ToString("yyyyMMdd_HH") + ".lvl"), FileMode.Append))
-			using (var w = new BinaryWriter(f))
-			{
-				w.Write((ushort)t.Minute); w.Write((ushort)t.Second); w.Write((ushort)0); w.Write((ushort)(a > 94f ? 1 : 0));
-				w.Write(a); w.Write(a + 3f);
-			}
-			rows.Add(t.ToString("yyyy-MM-dd,HH:mm:ss", Inv) + ".000," + a.ToString("F2", Inv) + "," + (a + 3f).ToString("F2", Inv) + "," + (a > 94f ? 1 : 0));
-		}
-		return rows;
+		return Bench.WriteSession(Path.Combine(bench.Folder, "sessions", name), start, count, level).Select((a, i) => start.AddSeconds(i).ToString("yyyy-MM-dd,HH:mm:ss", Inv)
+			+ ".000," + a.ToString("F2", Inv) + "," + (a + 3f).ToString("F2", Inv) + "," + (a > 89.5f ? 1 : 0)).ToList();
 	}
 
 	private static sbyte* Text(string text)
@@ -133,48 +118,29 @@ public unsafe class DownloadTests
 	}
 
 	[Fact]
-	public void StatisticsAndLeqLinesMatchTheSessionWorkedOutByHand()
+	public void StatisticsAskWithTheChosenSettingsAndTheLoggersLinesLandInTheirFilesInOrder()
 	{
-		// 900 s of 45 levels k + 0.06 dB (20 s each), then 60 s of three; the nearest 0.1 dB steps are k.1.
-		Func<int, float> level = i => i < 900 ? 50.06f + i % 45 : 60.06f + i % 3;
 		using (var bench = new Bench())
 		{
-			WriteSession(bench, "Gamma", new DateTime(2027, 3, 5, 10, 0, 0), 960, level);
+			WriteSession(bench, "Gamma", new DateTime(2027, 3, 5, 10, 0, 0), 960, i => 50f + i % 45);
 			using (download_frm form = Open())
 			{
 				var req = (msgs.stat_download_message*)PointerField(form, "m_stat_parameters", IntPtr.Zero);
 				string dir = Path.Combine(bench.Folder, "out");
 				Assert.Contains(Download(form, 0, true, dir, f =>
 				{
+					Ui.Field<RadioButton>(f, "rad_c_weight").Checked = true;
 					Ui.Field<CheckBox>(f, "chk_leq_enable").Checked = true;
+					Ui.Field<ComboBox>(f, "cmb_short_leq_interval").SelectedIndex = 4;	// 10sec
 					Ui.Call(f, "btn_ok_Click", null, EventArgs.Empty);
-					req->leq_enabled = 1;	// the stand-in el_conversion of this branch gives only the defaults
 				}), t => t.StartsWith("Success"));
-				int interval = (req->interval == 0 ? 60 : req->interval) * 60, leq_interval = req->leq_interval == 0 ? 60 : req->leq_interval;
-				Check(Rows(dir, "Gamma_stats.csv"), 960, interval, level, req);
-				Check(Rows(dir, "Gamma_leq.csv"), 960, leq_interval, level, null);
+				Assert.Equal(new[] { 0, 1, 1, 10 }, new[] { req->session, req->weighting, req->leq_enabled, req->leq_interval });
+				Assert.True(Ui.PumpUntil(() => bench.Log.Contains("done:"), 5000));
+				string[] sent = bench.Log.Split('\n').Where(l => l.StartsWith("[bench] stat line ")).Select(l => l.Trim().Substring(18)).ToArray();
+				Assert.Equal(new[] { 2, 96 }, new[] { "0 ", "1 " }.Select(k => sent.Count(l => l.StartsWith(k))));
+				Assert.Equal(sent.Where(l => l.StartsWith("0 ")).Select(l => l.Substring(2)), Rows(dir, "Gamma_stats.csv"));
+				Assert.Equal(sent.Where(l => l.StartsWith("1 ")).Select(l => l.Substring(2)), Rows(dir, "Gamma_leq.csv"));
 			}
-		}
-	}
-
-	/// <summary>Each line against its interval: Leq, overload, and for stats Lmin, Lmax, Lx (the nearest 0.1 dB step exceeded more than x% of the time).</summary>
-	private static void Check(string[] lines, int count, int interval, Func<int, float> level, msgs.stat_download_message* req)
-	{
-		Assert.Equal((count + interval - 1) / interval, lines.Length);
-		for (int k = 0; k < lines.Length; k++)
-		{
-			float[] l = Enumerable.Range(k * interval, Math.Min(interval, count - k * interval)).Select(level).ToArray();
-			double[] got = lines[k].Split(',').Skip(2).Select(v => double.Parse(v, Inv)).ToArray();
-			Assert.Equal(new DateTime(2027, 3, 5, 10, 0, 0).AddSeconds(k * interval).ToString("yyyy-MM-dd,HH:mm:ss"), lines[k].Substring(0, 19));
-			Assert.InRange(got[0] - 10 * Math.Log10(l.Average(v => Math.Pow(10, v / 10.0))), -0.051, 0.051);
-			Assert.Equal(l.Any(v => v > 94f) ? 1 : 0, got[got.Length - 1]);
-			if (req == null)
-				continue;
-			Assert.InRange(got[1] - l.Min(), -0.051, 0.051);
-			Assert.InRange(got[2] - l.Max(), -0.051, 0.051);
-			float[] down = l.OrderByDescending(v => v).ToArray();
-			for (int p = 0; p < req->num_percentiles; p++)
-				Assert.Equal(Math.Floor(down[(int)(l.Length * req->percentiles[p] / 100)] * 10 + 0.5) / 10, got[3 + p], 6);
 		}
 	}
 

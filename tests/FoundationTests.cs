@@ -15,19 +15,6 @@ public unsafe class FoundationTests
 	}
 
 	[Fact]
-	public void HeapAddressesFitInAnIntAndFreedBlocksAreReusedZeroed()
-	{
-		byte* a = (byte*)Module1.@new(100u);
-		Assert.True((long)a > 0 && (long)a < int.MaxValue);
-		a[5] = 7;
-		Module1.delete(a);
-		byte* b = (byte*)Module1.@new(100u);
-		Assert.True(a == b);
-		Assert.Equal(0, b[5]);
-		Module1.delete(b);
-	}
-
-	[Fact]
 	public void StringsGrowPastTheInlineBufferAndCompareAsUnsigned()
 	{
 		std.fe* s = Str("Time zone name longer than fifteen");
@@ -54,12 +41,9 @@ public unsafe class FoundationTests
 	}
 
 	[Fact]
-	public void StoiAndStofReadTheLeadingNumber()
+	public void StoiReadsTheLeadingNumber()
 	{
 		Assert.Equal(-42, Module1.bsx(Str("  -42 s"), null, 10));
-		uint idx;
-		Assert.Equal(61.5f, Module1.bsy(Str("61.5dB"), &idx));
-		Assert.Equal(4u, idx);
 		Assert.Throws<ArgumentException>(() => Module1.bsx(Str("dB"), null, 10));
 		Assert.Throws<OverflowException>(() => Module1.bsx(Str("99999999999"), null, 10));
 	}

@@ -19,13 +19,8 @@ public unsafe class TimeTests
 	public void OkSetsTheBenchClockAndZonePcTimeSendsThePcClockCancelSendsNothing()
 	{
 		using (var bench = new Bench())
-		using (var form = new rem_app.Form1(false, true))
+		using (var form = Ui.Connected())
 		{
-			form.Show();
-			Ui.Field<TextBox>(form, "txt_address").Text = "127.0.0.1";
-			Ui.Answering(() => form.Connect(), f => { Ui.Field<TextBox>(f, "txt_pswd").Text = "1234"; Ui.Call(f, "btn_ok_Click_1", null, EventArgs.Empty); f.DialogResult = DialogResult.OK; });
-			Assert.True(Ui.PumpUntil(() => form.IsConnected, 10000));
-
 			string sydney = "(UTC+10:00) Australia/Sydney";
 			string shown = null;
 			Ui.Answering(() => Ui.Call(form, "mnu_time_Click", null, EventArgs.Empty), f =>

@@ -13,16 +13,7 @@ public unsafe class TriggerTests
 	/// <summary>A Form1 connected to the bench with a session running.</summary>
 	private static rem_app.Form1 ConnectAndStartSession()
 	{
-		var form = new rem_app.Form1(false, true);
-		form.Show();
-		Ui.Field<TextBox>(form, "txt_address").Text = "127.0.0.1";
-		Ui.Answering(() => form.Connect(), f =>
-		{
-			Ui.Field<TextBox>(f, "txt_pswd").Text = "1234";
-			Ui.Call(f, "btn_ok_Click_1", null, EventArgs.Empty);
-			f.DialogResult = DialogResult.OK;
-		});
-		Assert.True(Ui.PumpUntil(() => form.IsConnected, 10000));
+		var form = Ui.Connected();
 		sbyte* name = stackalloc sbyte[32];
 		name[0] = (sbyte)'t';
 		Assert.True(rem_app.Form1.messages.write(msgs.message_id.start_session, 32, name) > 0);
@@ -72,7 +63,7 @@ public unsafe class TriggerTests
 				Assert.Equal("Empty", next);
 				// The answer to the last request arrives after the form freed its buffer.
 				Ui.Pump(1500);
-				Assert.True(form.IsConnected);
+				Assert.True(Ui.IsConnected(form));
 			}
 			finally
 			{

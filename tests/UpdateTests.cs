@@ -26,10 +26,6 @@ public class UpdateTests
 			new Random(10).NextBytes(data);
 			File.WriteAllBytes(file, data);
 			form.Show();
-			Ui.Answering(() => { Ui.Field<TextBox>(form, "txt_address").Text = "127.0.0.1"; form.Connect(); },
-				f => { Ui.Field<TextBox>(f, "txt_pswd").Text = "1234"; Ui.Call(f, "btn_ok_Click_1", null, EventArgs.Empty); f.DialogResult = DialogResult.OK; });
-			Assert.True(Ui.PumpUntil(() => form.IsConnected, 10000));
-
 			string status = null;
 			var end = DateTime.UtcNow.AddSeconds(20);
 			Ui.Answering(() => Ui.Field<ToolStripMenuItem>(form, "mnu_update").PerformClick(), f =>

@@ -91,11 +91,6 @@ namespace rem_app
 			MessageBox.Show(error, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 		}
 
-		internal bool IsConnected
-		{
-			get { return m_connected; }
-		}
-
 		private void set_connected(bool connected)
 		{
 			m_connected = connected;

@@ -12,8 +12,8 @@ and sends one as its records or as statistics worked out from its per-second lev
 
 Stat lines: date, time, Leq, Lmin, Lmax, percentiles, overload; leq lines: date, time, Leq,
 overload. Intervals start where rem_app's conversion starts them. Lx is the level exceeded more
-than x% of the time in the 0.1 dB bins of src/Module1.7.cs's meter (btv, bua, bub), in 32-bit
-floats as there. The card gives CHUNK records every PACE seconds.
+than x% of the time in the 0.1 dB bins of src/Module1.7.cs's meter (btv, bua, bub). Each line
+sent is logged. The card gives CHUNK records every PACE seconds.
 """
 import math
 import os
@@ -24,13 +24,6 @@ import datetime
 
 CHUNK = 640
 PACE = 0.1
-
-
-def f32(x):
-    return struct.unpack('<f', struct.pack('<f', x))[0]
-
-
-F01, F005 = f32(0.1), f32(0.05)
 
 
 def log(*args):
@@ -46,29 +39,29 @@ class Meter:
         self.over = False
 
     def add(self, level, over):
-        self.energy = f32(10 ** f32(level * F01) + self.energy)
+        self.energy += 10 ** (level * 0.1)
         self.over |= over
         if level != 0 and (self.min is None or self.min > level):
             self.min = level
         if self.max is None or self.max < level:
             self.max = level
-        self.bins[min(int(f32(f32(f32(level + F005) * 10) + 1400)), 2799)] += 1
+        self.bins[min(int((level + 0.05) * 10 + 1400), 2799)] += 1
         self.n += 1
 
     def leq(self):
-        return f32(math.log10(f32(self.energy / f32(self.n))) * 10)
+        return math.log10(self.energy / self.n) * 10
 
     def percentiles(self, requested):
-        n, cum, count = f32(self.n), [0.0] * 2800, 0
+        cum, count = [0.0] * 2800, 0
         for i in range(2799, -1, -1):
             count += self.bins[i]
-            cum[i] = f32(count / n)
+            cum[i] = count / self.n
         idx, out = 2799, []
         for p in requested:
-            p = f32(p / 100.0)
+            p = p / 100.0
             while idx > 0 and not cum[idx] > p:
                 idx -= 1
-            out.append(f32(f32(idx * F01) - 140))
+            out.append(idx * 0.1 - 140)
         return out
 
 
@@ -122,6 +115,7 @@ def send_stats(c, folder, req, state):
     def line(kind, m, values):
         text = m.start.strftime('%Y-%m-%d,%H:%M:%S') + ''.join(',%.1f' % v for v in values) + ',%d' % m.over
         c.send(91, struct.pack('<ii', kind, done * 100 // total) + text.encode('latin-1'))
+        log('stat line', kind, text)
         state['sent'] += 1
 
     def stat_line():
