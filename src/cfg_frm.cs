@@ -132,12 +132,22 @@ public partial class cfg_frm : Form
 			field.name = item.Substring(0, colon);
 			if (field.kind == 'b')
 			{
-				field.control = new CheckBox { Text = field.name, Location = new Point(10, y), Size = new Size(300, 20) };
+				CheckBox check = new CheckBox();
+				check.Location = new Point(10, y);
+				check.Size = new Size(300, 20);
+				check.Text = field.name;
+				field.control = check;
 			}
 			else
 			{
-				page.Controls.Add(new Label { Text = field.name + " :", Location = new Point(10, y + 3), Size = new Size(130, 16) });
-				TextBox box = new TextBox { Location = new Point(140, y), Size = new Size(260, 20) };
+				Label label = new Label();
+				label.Location = new Point(10, y + 3);
+				label.Size = new Size(130, 16);
+				label.Text = field.name + " :";
+				page.Controls.Add(label);
+				TextBox box = new TextBox();
+				box.Location = new Point(140, y);
+				box.Size = new Size(260, 20);
 				if (field.kind == 's')
 				{
 					box.MaxLength = field.length - 1;
