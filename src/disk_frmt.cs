@@ -266,28 +266,21 @@ public partial class disk_frmt : Form
 		GC.KeepAlive(this);
 	}
 
-	/// <summary>Formats drive m_iIdx of the list; the result is whether it was done.</summary>
+	/// <summary>Formats drive m_iIdx of the list, stopping when cancelled.</summary>
 	private unsafe void wrk_format_DoWork(object sender, DoWorkEventArgs e)
 	{
 		int head = *(int*)this.m_lstDrives;
 		int node = *(int*)head;
 		for (int i = 0; i < m_iIdx && node != head; i++)
 			node = *(int*)node;
-		bool done = false;
 		if (m_iIdx >= 0 && node != head)
 		{
 			string root = new string(Module1.StringData((std.fe*)(node + 8)));
-			Module1.PFMIFSCALLBACK callback = (command, sub_action, info) =>
-			{
-				if (command == Module1.FMIFS_DONE)
-					done = *(byte*)info != 0;
-				return (byte)(wrk_format.CancellationPending ? 0 : 1);
-			};
+			Module1.PFMIFSCALLBACK callback = (command, sub_action, info) => (byte)(wrk_format.CancellationPending ? 0 : 1);
 			fixed (char* drive = root, file_system = "FAT32", label = "")
 				Module1.FormatEx(drive, Module1.FMIFS_REMOVABLE, file_system, label, 1, 0u, callback);
 		}
 		e.Cancel = wrk_format.CancellationPending;
-		e.Result = done;
 		GC.KeepAlive(this);
 	}
 }
