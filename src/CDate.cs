@@ -261,11 +261,11 @@ public partial class CDate : System.IDisposable
 		// truncates to whole seconds, so 25,000,000 ticks gives 2.
 		if (num != 0)
 		{
-			result = (int)((this.m_sysDateTime.ToBinary() - sysDateTime.ToBinary()) / 10000000L);
+			result = (int)((this.m_sysDateTime.Ticks - sysDateTime.Ticks) / 10000000L);
 		}
 		else
 		{
-			result = (int)((sysDateTime.ToBinary() - this.m_sysDateTime.ToBinary()) / 10000000L); ;
+			result = (int)((sysDateTime.Ticks - this.m_sysDateTime.Ticks) / 10000000L); ;
 		}
 		GC.KeepAlive(this);
 		return result;
@@ -286,12 +286,11 @@ public partial class CDate : System.IDisposable
 		int result;
 		if (num != 0)
 		{
-			// Truncates to whole seconds before scaling, so a 2.5 s gap gives 2000.
-			result = (int)((this.m_sysDateTime.ToBinary() - sysDateTime.ToBinary()) / 10000000L) * 1000;
+			result = (int)((this.m_sysDateTime.Ticks - sysDateTime.Ticks) / 10000L);
 		}
 		else
 		{
-			result = (int)((sysDateTime.ToBinary() - this.m_sysDateTime.ToBinary()) / 10000000L) * 1000;
+			result = (int)((sysDateTime.Ticks - this.m_sysDateTime.Ticks) / 10000L);
 		}
 		GC.KeepAlive(this);
 		return result;

@@ -118,4 +118,14 @@ public unsafe class FoundationTests
 		Marshal.FreeHGlobal(name);
 		File.Delete(path);
 	}
+
+	[Fact]
+	public void CDateGivesTheGapInWholeSecondsWhateverTheKindOfTheOtherDate()
+	{
+		using (var date = new CDate(new DateTime(2027, 3, 5, 12, 0, 0).ToOADate()))
+		{
+			Assert.Equal(2, date.GetDiff_s(new DateTime(2027, 3, 5, 12, 0, 2, 500, DateTimeKind.Local)));
+			Assert.Equal(2, date.GetDiff_s(new DateTime(2027, 3, 5, 11, 59, 58, DateTimeKind.Utc)));
+		}
+	}
 }
