@@ -875,7 +875,7 @@ internal partial class Module1
 					int num = (int)((byte*)ptr2 - (byte*)ptr);
 					// Grows the list when it is full, comparing capacity minus one to the entries
 					// used. It first tries up to 2048 extra bytes, up to 512 entries. If memory
-					// runs out, it retries with only 8 extra bytes but adds 4 to the size.
+					// runs out, it retries with 4 more entries (16 bytes).
 					if (*__pexit_list_size - 1U < (uint)num >> 2)
 					{
 						try
@@ -908,7 +908,7 @@ internal partial class Module1
 						catch (OutOfMemoryException)
 						{
 							long used = (byte*)ptr2 - (byte*)ptr;
-							IntPtr intPtr2 = Marshal.ReAllocHGlobal(new IntPtr(ptr), new IntPtr((int)(*__pexit_list_size * 4U + 8U)));
+							IntPtr intPtr2 = Marshal.ReAllocHGlobal(new IntPtr(ptr), new IntPtr((int)(*__pexit_list_size * 4U + 16U)));
 							ptr2 = (delegate*<void>*)((byte*)intPtr2.ToPointer() + used);
 							ptr = (delegate*<void>*)intPtr2.ToPointer();
 							*__pexit_list_size = *__pexit_list_size + 4U;
