@@ -145,6 +145,8 @@ public partial class update_ui : Form
 					// Must be set before Start, or Exited never fires and TftpDone is never
 					// called.
 					process.EnableRaisingEvents = true;
+					// Exited then runs TftpDone on the form's thread.
+					process.SynchronizingObject = this;
 					procTftp.StartInfo.CreateNoWindow = false;
 					procTftp.StartInfo.Domain = "";
 					procTftp.StartInfo.FileName = "tftp.exe";
@@ -157,10 +159,19 @@ public partial class update_ui : Form
 					procTftp.StartInfo.RedirectStandardError = false;
 					procTftp.StartInfo.UserName = "";
 					procTftp.Exited += new EventHandler(TftpDone);
-					// Cancel stays disabled until TftpDone re-enables it.
+					// Cancel stays disabled until TftpDone re-enables it, or until starting tftp.exe
+					// fails.
 					SetButtons(false);
-					procTftp.Start();
-					label1.Text = "Downloading...";
+					try
+					{
+						procTftp.Start();
+						label1.Text = "Downloading...";
+					}
+					catch (Win32Exception)
+					{
+						SetButtons(true);
+						label1.Text = "Error Starting TFTP Process";
+					}
 				}
 			}
 			else

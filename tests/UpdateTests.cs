@@ -27,12 +27,18 @@ public class UpdateTests
 			File.WriteAllBytes(file, data);
 			form.Show();
 			string status = null;
+			bool onFormThread = true;
 			var end = DateTime.UtcNow.AddSeconds(20);
 			Ui.Answering(() => Ui.Field<ToolStripMenuItem>(form, "mnu_update").PerformClick(), f =>
 			{
 				var dlg = f as update_ui;
 				if (dlg == null)
+				{
+					// The label changes only on the form's thread, also when tftp.exe exits.
+					var label = Ui.Field<Label>(Application.OpenForms.OfType<update_ui>().Single(), "label1");
+					label.TextChanged += (s, e) => onFormThread &= !label.InvokeRequired;
 					Ui.Choose(f, file);
+				}
 				else if (Status(dlg) == "Download Complete" || DateTime.UtcNow > end)
 				{
 					status = Status(dlg);
@@ -40,12 +46,13 @@ public class UpdateTests
 				}
 			});
 			Assert.Equal("Download Complete", status);
+			Assert.True(onFormThread);
 			Assert.Equal(data, File.ReadAllBytes(Path.Combine(bench.Folder, "sessions", "boot.bin")));
 		}
 	}
 
 	[Fact]
-	public void TheWaitEndsInATimeoutOnCancelOrOnAnUnparsableAddress()
+	public void TheWaitEndsInATimeoutOnCancelOrOnAnUnparsableAddressAndAMissingTftpIsShown()
 	{
 		// No announcement before iListenWait seconds: the label says it timed out.
 		using (var dlg = new update_ui())
@@ -72,6 +79,30 @@ public class UpdateTests
 			byte[] text = Encoding.ASCII.GetBytes("logger.local\0");
 			udp.Send(text, text.Length, "127.0.0.1", update_ui.ANNOUNCE_PORT);
 			Assert.True(Ui.PumpUntil(() => Status(dlg) == "Error Starting TFTP Process", 10000), Status(dlg));
+		}
+		// With no tftp.exe where the program runs, the dialog says so and Cancel works again.
+		string home = Environment.CurrentDirectory;
+		using (var dlg = new update_ui())
+		using (var udp = new UdpClient())
+		{
+			dlg.Show();
+			Ui.Pump(300);
+			Environment.CurrentDirectory = Path.GetTempPath();
+			try
+			{
+				byte[] text = Encoding.ASCII.GetBytes("127.0.0.1");
+				Ui.Answering(() =>
+				{
+					udp.Send(text, text.Length, "127.0.0.1", update_ui.ANNOUNCE_PORT);
+					Ui.PumpUntil(() => Status(dlg).StartsWith("Error"), 10000);
+				}, f => Ui.Choose(f, typeof(UpdateTests).Assembly.Location));
+			}
+			finally
+			{
+				Environment.CurrentDirectory = home;
+			}
+			Assert.Equal("Error Starting TFTP Process", Status(dlg));
+			Assert.True(Ui.Field<Button>(dlg, "btnCancel").Enabled);
 		}
 	}
 }
