@@ -77,6 +77,7 @@ public partial class disk_frmt : Form
 			// The list is destroyed before its memory is freed.
 			Module1.destroy_drive_list(ptr);
 			Module1.delete((void*)ptr, 8u);
+			this.m_lstDrives = null;
 		}
 		IContainer container = this.components;
 		if (container != null)

@@ -58,18 +58,22 @@ public class DiskTests : IDisposable
 	}
 
 	[Fact]
-	public void WithNoCardStartStaysDisabledAndCancelCloses()
+	public void WithNoCardStartStaysDisabledAndCancelClosesAndDisposesOnce()
 	{
 		Environment.SetEnvironmentVariable("REM_APP_CARD", Path.Combine(card, "missing"));
 		bool? enabled = null;
 		int items = -1;
 		using (var dlg = new disk_frmt())
+		{
 			Ui.Answering(() => dlg.ShowDialog(), f =>
 			{
 				enabled = Ui.Field<Button>(f, "btn_start").Enabled;
 				items = Ui.Field<ComboBox>(f, "comboBox1").Items.Count;
 				Ui.Call(f, "btn_cancel_Click", null, EventArgs.Empty);
 			});
+			// A second Dispose, which the dispose contract allows, frees the drive list only once.
+			dlg.Dispose();
+		}
 		Assert.False(enabled);
 		Assert.Equal(0, items);
 	}
