@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Calibration;
@@ -8,12 +9,15 @@ using Xunit;
 public unsafe class CalibrationTests
 {
 	private const string Port = "/dev/ttyUSB19";
+	private const string NoDevice = "/dev/ttyUSB18";
 
 	[Fact]
-	public void FullOctaveSweepSettlesAtTheReferenceStepsEachOctaveAndCancelReturnsToLocal()
+	public void FullOctaveSweepSettlesAtTheReferenceStepsEachOctaveAndCancelOrClosingReturnsToLocal()
 	{
 		using (var bench = new Bench(extra: "--serial " + Port))
 		{
+			// A port that is no serial device fails to open and is skipped.
+			File.WriteAllText(NoDevice, "");
 			var form = Ui.Connected();
 			bool answered = false, startEnabled = false, done = false;
 			float[] freqs = null, levels = null;
@@ -32,6 +36,10 @@ public unsafe class CalibrationTests
 				Ui.Call(f, "btnCancel_Click", null, EventArgs.Empty);
 			});
 			Ui.PumpUntil(() => bench.Log.Contains("SYST:LOC"), 10000);
+			File.Delete(NoDevice);
+			// Closed from the title bar, the form returns the generator to local too.
+			Ui.Answering(() => Ui.Call(form, "mnu_calibration_Click", null, EventArgs.Empty), f => f.Close());
+			Ui.PumpUntil(() => bench.Log.Split('\n').Count(l => l.Contains("SYST:LOC")) == 2, 10000);
 			form.Close();
 
 			Assert.True(startEnabled && done);
@@ -45,7 +53,7 @@ public unsafe class CalibrationTests
 			Assert.StartsWith("APPL:SIN 1000, 5.02", commands[first - 1]);
 			string level = commands[first - 1].Substring("APPL:SIN 1000, ".Length);
 			Assert.Equal(freqs.Select(x => "APPL:SIN " + x.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + level), commands.Skip(first).Take(10));
-			Assert.Equal("SYST:LOC", commands.Last());
+			Assert.Equal(new[] { "SYST:LOC", "SYST:REM", "*IDN?", "SYST:LOC" }, commands.Skip(first + 10));
 		}
 	}
 

@@ -40,7 +40,15 @@ namespace Calibration
           // kept and the loop stops.
           port = new SerialPort(names[i], 9600, Parity.None, 8, StopBits.One);
 
-          port.Open();
+          try
+          {
+            port.Open();
+          }
+          catch (Exception ex) when (ex is UnauthorizedAccessException || ex is System.IO.IOException)
+          {
+            // A port another program holds, or one that is no serial device, is skipped.
+            continue;
+          }
 
           port.WriteLine("SYST:REM");
           Module1.Sleep(500u);
@@ -82,6 +90,7 @@ namespace Calibration
         // Returns the instrument to local control before the port is closed.
         port.Write("SYST:LOC\n");
         m_port.Close();
+        m_port = null;
       }
       GC.KeepAlive(this);
     }

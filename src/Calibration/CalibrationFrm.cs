@@ -80,13 +80,22 @@ namespace Calibration
       base.Dispose(false);
     }
 
-    private void DestroyComponents()
+    private unsafe void DestroyComponents()
     {
       var tmp = this.components;
       if (tmp != null)
       {
         tmp.Dispose();
       }
+      // Closed without Cancel (the title bar), the table and the generator are released here.
+      var ptr = this.m_freqs;
+      if (ptr != null)
+      {
+        Module1.bkt(ptr);
+        Module1.delete(ptr, 36u);
+        m_freqs = null;
+      }
+      m_arb.Dispose();
 
       GC.KeepAlive(this);
     }
@@ -96,9 +105,10 @@ namespace Calibration
       var ptr = this.m_freqs;
       if (ptr != null)
       {
-        // The table is released before its memory is freed, and this happens only on Cancel.
+        // The table is released before its memory is freed.
         Module1.bkt(ptr);
         Module1.delete(ptr, 36u);
+        m_freqs = null;
       }
 
       m_arb.Close();
