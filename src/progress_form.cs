@@ -105,9 +105,10 @@ public class progress_form : Form
 
     private void InitializeComponent(string lbl_text)
     {
+        this.components = new System.ComponentModel.Container();
         this.bar_curr_progress = new System.Windows.Forms.ProgressBar();
         lbl_process = new System.Windows.Forms.Label();
-        tmr_100ms = new System.Windows.Forms.Timer();
+        tmr_100ms = new System.Windows.Forms.Timer(this.components);
         this.SuspendLayout();
 
         this.bar_curr_progress.Location =       new System.Drawing.Point(12, 2);

@@ -18,8 +18,8 @@ namespace rem_app
 		Brush brush_buffered_data;
 
 		/// <summary>
-		/// Static so update_buffers can write into it without an instance; each new form allocates
-		/// a fresh block and replaces this pointer.
+		/// Static so update_buffers can write into it without an instance; the first form allocates
+		/// it and each new form zeroes it.
 		/// </summary>
 		static unsafe msgs.buffer_status_message* curr_buffer_status;
 
@@ -28,7 +28,8 @@ namespace rem_app
 			InitializeComponent();
 			Color color;
 
-			curr_buffer_status = (msgs.buffer_status_message*)Module1.@new(8u);
+			if (curr_buffer_status == null)
+				curr_buffer_status = (msgs.buffer_status_message*)Module1.@new(8u);
 			curr_buffer_status->blocks_buffered = 0;
 			curr_buffer_status->buffer_size = 0;
 
@@ -56,6 +57,9 @@ namespace rem_app
 		private unsafe void release_resources()
 		{
 			if (components != null) { components.Dispose(); }
+			pen_circle.Dispose();
+			pen_buffered_data.Dispose();
+			pen_free_blocks.Dispose();
 			// Send Request to server to stop sending updates
 			if (Form1.messages.write(msgs.message_id.remote_get_buffer_count_stop, 0, null) <= 0)
 			{
@@ -69,7 +73,7 @@ namespace rem_app
 
 			Rectangle rect = this.ClientRectangle;
 			color = Color.White;
-			graphics.FillRectangle(new SolidBrush(color),rect);
+			using (SolidBrush brush = new SolidBrush(color)) graphics.FillRectangle(brush,rect);
 			float start_angle;
 			float end_angle;
 			float fill_angle;
@@ -83,11 +87,11 @@ namespace rem_app
 			rect = this.ClientRectangle;
 			color = Color.Green;
 			// The green full disc is drawn first so the red slice paints over it.
-			e.Graphics.FillPie(new SolidBrush(color), rect,(float)0.0, (float)(360));
+			using (SolidBrush brush = new SolidBrush(color)) e.Graphics.FillPie(brush, rect,(float)0.0, (float)(360));
 
 			rect = this.ClientRectangle;
 			color = Color.Red;
-			e.Graphics.FillPie(new SolidBrush(color), rect, start_angle, fill_angle);
+			using (SolidBrush brush = new SolidBrush(color)) e.Graphics.FillPie(brush, rect, start_angle, fill_angle);
 		}
 		private void InitializeComponent()
 		{
