@@ -26,6 +26,8 @@ public unsafe class ConnectTests
 			bench.Dispose();
 			Assert.True(Ui.PumpUntil(() => !Ui.IsConnected(form), 10000));
 			Assert.Equal("Connection lost", Ui.Field<Label>(form, "lbl_state").Text);
+			// Closing the window disposes it; the second Dispose, at the using's end, frees nothing again.
+			form.Close();
 		}
 		using (var restarted = new rem_app.Form1(false, true))
 			Assert.Contains("127.0.0.1", Ui.Field<TextBox>(restarted, "txt_address").AutoCompleteCustomSource.Cast<string>());

@@ -417,11 +417,16 @@ namespace rem_app
 					tmr_poll.Enabled = false;
 					if (components != null)
 						components.Dispose();
-					Module1.DestroyMsgs(m_messages, 1u);
-					Module1.DestroyResultsMarshall(m_results, 1u);
-					Module1.DestroyCounter(m_link, 1u);
-					m_messages = null;
-					m_results = null;
+					// A second Dispose finds m_link null and frees nothing again.
+					if (m_link != null)
+					{
+						Module1.DestroyMsgs(m_messages, 1u);
+						Module1.DestroyResultsMarshall(m_results, 1u);
+						Module1.DestroyCounter(m_link, 1u);
+						m_messages = null;
+						m_results = null;
+						m_link = null;
+					}
 					m_display_a.Dispose();
 					m_display_c.Dispose();
 					m_prefix_a.Dispose();

@@ -103,10 +103,11 @@ namespace msclr.interop
 
 		private void free_buffer()
 		{
-			// The Zero guard covers the null-string case from the constructor.
+			// The Zero guard covers the null-string case from the constructor and a second Dispose.
 			if (this._ip != System.IntPtr.Zero)
 			{
 				Marshal.FreeHGlobal(this._ip);
+				this._ip = System.IntPtr.Zero;
 			}
 			GC.KeepAlive(this);
 		}
