@@ -12,6 +12,8 @@ public partial class CDate : System.IDisposable
 	{
 		Module1.delete((void*)this.m_sysTime);
 		Module1.delete((void*)this.m_fTime);
+		this.m_sysTime = null;
+		this.m_fTime = null;
 		GC.KeepAlive(this);
 	}
 

@@ -93,16 +93,19 @@ public partial class el_conversion : System.Windows.Forms.Form
                 if (pPerc != null)
                 {
                     Module1.delete((void*)pPerc, 4u);
+                    m_percentiles = null;
                 }
                 pPerc = m_return_percentiles;
                 if (pPerc != null)
                 {
                     Module1.delete((void*)pPerc, 4u);
+                    m_return_percentiles = null;
                 }
                 pStr = m_selected_interval;
                 if (pStr != null)
                 {
                     Module1.delete((void*)pStr, 1u);
+                    m_selected_interval = null;
                 }
                 // Keeps the form reachable until the native frees finish, so it is not finalized
                 // while its pointer fields are still being read.
