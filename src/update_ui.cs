@@ -115,6 +115,8 @@ public partial class update_ui : Form
 
 	private void TftpDone(object sender, EventArgs e)
 	{
+		// tftp.exe exits 0 only when the logger acknowledged the whole file.
+		int exitCode = procTftp.ExitCode;
 		procTftp.Close();
 		System.Diagnostics.Process obj = procTftp;
 		if (obj != null)
@@ -122,7 +124,7 @@ public partial class update_ui : Form
 			obj.Dispose();
 		}
 		SetButtons(true);
-		label1.Text = "Download Complete";
+		label1.Text = exitCode == 0 ? "Download Complete" : "Download Failed";
 		GC.KeepAlive(this);
 	}
 

@@ -52,7 +52,7 @@ public class UpdateTests
 	}
 
 	[Fact]
-	public void TheWaitEndsInATimeoutOnCancelOrOnAnUnparsableAddressAndAMissingTftpIsShown()
+	public void TheWaitEndsInATimeoutOnCancelOrOnAnUnparsableAddressAndAFailedOrMissingTftpIsShown()
 	{
 		// No announcement before iListenWait seconds: the label says it timed out.
 		using (var dlg = new update_ui())
@@ -79,6 +79,20 @@ public class UpdateTests
 			byte[] text = Encoding.ASCII.GetBytes("logger.local\0");
 			udp.Send(text, text.Length, "127.0.0.1", update_ui.ANNOUNCE_PORT);
 			Assert.True(Ui.PumpUntil(() => Status(dlg) == "Error Starting TFTP Process", 10000), Status(dlg));
+		}
+		// A logger that takes no file: tftp.exe fails and the dialog says so.
+		using (var dlg = new update_ui())
+		using (var udp = new UdpClient())
+		{
+			dlg.Show();
+			Ui.Pump(300);
+			byte[] text = Encoding.ASCII.GetBytes("127.0.0.1");
+			Ui.Answering(() =>
+			{
+				udp.Send(text, text.Length, "127.0.0.1", update_ui.ANNOUNCE_PORT);
+				Ui.PumpUntil(() => Status(dlg).StartsWith("Download "), 20000);
+			}, f => Ui.Choose(f, typeof(UpdateTests).Assembly.Location));
+			Assert.Equal("Download Failed", Status(dlg));
 		}
 		// With no tftp.exe where the program runs, the dialog says so and Cancel works again.
 		string home = Environment.CurrentDirectory;
