@@ -57,7 +57,7 @@ public unsafe class DownloadTests
 		{
 			if (f is el_conversion && gather != null)
 				gather(f);
-			ended |= f.Text == "Success" || f.Text == "Error";
+			ended |= f.Text == "Success" || f.Text == "Error" || f.Text == "";
 			f.DialogResult = DialogResult.OK;
 		});
 	}
@@ -145,7 +145,7 @@ public unsafe class DownloadTests
 	}
 
 	[Fact]
-	public void CancelStopsTheWorkerAndTheBenchAndTheNextDownloadGetsOnlyItsOwnRecords()
+	public void CancelClosingOrAFailureStopsTheWorkerAndTheBenchAndTheNextDownloadGetsOnlyItsOwnRecords()
 	{
 		using (var bench = new Bench())
 		{
@@ -167,6 +167,20 @@ public unsafe class DownloadTests
 				Assert.InRange(Rows(dir, "Long.csv").Length, 1, sent);
 				Assert.Contains(Download(form, 1, false, dir), t => t.StartsWith("Success"));
 				Assert.Equal(small, Rows(dir, "Small.csv"));
+				// A file that cannot be created fails the download, and the logger is told to stop.
+				string taken = Path.Combine(bench.Folder, "taken");
+				Directory.CreateDirectory(Path.Combine(taken, "Long.csv"));
+				Assert.Contains(Download(form, 0, false, taken), t => t.StartsWith(": Unable to create the output file"));
+				Assert.Contains(Download(form, 1, false, dir), t => t.StartsWith("Success"));
+				Assert.Equal(small, Rows(dir, "Small.csv"));
+				// Closing from the title bar while a download runs cancels it and keeps the form open.
+				seen = Download(form, 0, false, dir, null, () =>
+				{
+					Assert.True(Ui.PumpUntil(() => Ui.Field<ProgressBar>(form, "progress").Value > 0, 10000));
+					form.Close();
+				});
+				Assert.Contains(seen, t => t.StartsWith("Error"));
+				Assert.False(form.IsDisposed);
 			}
 		}
 	}

@@ -260,6 +260,7 @@ namespace rem_app
 			this.Controls.Add(this.btn_cancel);
 			this.FormBorderStyle = FormBorderStyle.FixedDialog;
 			this.Name = "download_frm";
+			this.FormClosing += new FormClosingEventHandler(this.download_frm_closing);
 			this.StartPosition = FormStartPosition.CenterParent;
 			this.Text = "Session Download";
 			this.grp_dload_type.ResumeLayout(false);
@@ -390,11 +391,24 @@ namespace rem_app
 			GC.KeepAlive(this);
 		}
 
+		/// <summary>Closing from the title bar while a transfer runs acts as Cancel.</summary>
+		private void download_frm_closing(object sender, FormClosingEventArgs e)
+		{
+			if (file_worker.IsBusy)
+			{
+				e.Cancel = true;
+				cancel_button_click(sender, e);
+			}
+		}
+
 		private void file_builder_worker_completed(object sender, RunWorkerCompletedEventArgs e)
 		{
 			if (e.Error != null)
 			{
 				MessageBox.Show(e.Error.Message);
+				// The logger may still be sending: it is told to stop, and the next download
+				// skips what comes before its answer.
+				m_cancelled = send_msg(message_id.DOWNLOAD_CANCELLED) > 0;
 			}
 			else if (e.Cancelled)
 			{
@@ -697,11 +711,8 @@ namespace rem_app
 			files[0] = files[1] = 0;
 			try
 			{
-				if (stats ? !create_output_files(&file, &leq_file) : !create_csv_file(&file, "", 0, DETAIL_HEADER))
-				{
-					throw new System.IO.IOException("Unable to create the output file in " + new string(Module1.StringData(m_strSavePath)));
-				}
-				// What a cancelled download had in flight runs up to the logger's answer to the cancel.
+				// What a cancelled or failed download had in flight runs up to the logger's answer to
+				// the cancel.
 				while (m_cancelled)
 				{
 					if ((id = receive_msg(&length)) < 0)
@@ -709,6 +720,10 @@ namespace rem_app
 						throw new Exception("Connection to the logger lost");
 					}
 					m_cancelled = id != (int)message_id.download_done || ((download_done_message*)m_rx_buffer)->status != 1;
+				}
+				if (stats ? !create_output_files(&file, &leq_file) : !create_csv_file(&file, "", 0, DETAIL_HEADER))
+				{
+					throw new System.IO.IOException("Unable to create the output file in " + new string(Module1.StringData(m_strSavePath)));
 				}
 				for (;;)
 				{
