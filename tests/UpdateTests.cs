@@ -15,6 +15,27 @@ public class UpdateTests
 		return Ui.Field<Label>(dlg, "label1").Text;
 	}
 
+	/// <summary>
+	/// A shown dialog that got text as the logger's announcement, its file dialog (if any) answered
+	/// with this assembly, pumped until ended holds for its status or ms pass.
+	/// </summary>
+	private static update_ui Announced(string text, Func<string, bool> ended, int ms)
+	{
+		var dlg = new update_ui();
+		dlg.Show();
+		Ui.Pump(300);
+		using (var udp = new UdpClient())
+		{
+			byte[] bytes = Encoding.ASCII.GetBytes(text);
+			Ui.Answering(() =>
+			{
+				udp.Send(bytes, bytes.Length, "127.0.0.1", update_ui.ANNOUNCE_PORT);
+				Ui.PumpUntil(() => ended(Status(dlg)), ms);
+			}, f => Ui.Choose(f, typeof(UpdateTests).Assembly.Location));
+		}
+		return dlg;
+	}
+
 	[Fact]
 	public void SoftwareUpdateSendsTheChosenFileToTheAnnouncingLoggerAsBootBin()
 	{
@@ -71,52 +92,25 @@ public class UpdateTests
 			Assert.Equal("Waiting for the logger...", Status(dlg));
 		}
 		// An announcement that is no IP address starts nothing and shows the error text.
-		using (var dlg = new update_ui())
-		using (var udp = new UdpClient())
-		{
-			dlg.Show();
-			Ui.Pump(300);
-			byte[] text = Encoding.ASCII.GetBytes("logger.local\0");
-			udp.Send(text, text.Length, "127.0.0.1", update_ui.ANNOUNCE_PORT);
-			Assert.True(Ui.PumpUntil(() => Status(dlg) == "Error Starting TFTP Process", 10000), Status(dlg));
-		}
+		using (var dlg = Announced("logger.local\0", status => status == "Error Starting TFTP Process", 10000))
+			Assert.Equal("Error Starting TFTP Process", Status(dlg));
 		// A logger that takes no file: tftp.exe fails and the dialog says so.
-		using (var dlg = new update_ui())
-		using (var udp = new UdpClient())
-		{
-			dlg.Show();
-			Ui.Pump(300);
-			byte[] text = Encoding.ASCII.GetBytes("127.0.0.1");
-			Ui.Answering(() =>
-			{
-				udp.Send(text, text.Length, "127.0.0.1", update_ui.ANNOUNCE_PORT);
-				Ui.PumpUntil(() => Status(dlg).StartsWith("Download "), 20000);
-			}, f => Ui.Choose(f, typeof(UpdateTests).Assembly.Location));
+		using (var dlg = Announced("127.0.0.1", status => status.StartsWith("Download "), 20000))
 			Assert.Equal("Download Failed", Status(dlg));
-		}
 		// With no tftp.exe where the program runs, the dialog says so and Cancel works again.
 		string home = Environment.CurrentDirectory;
-		using (var dlg = new update_ui())
-		using (var udp = new UdpClient())
+		Environment.CurrentDirectory = Path.GetTempPath();
+		try
 		{
-			dlg.Show();
-			Ui.Pump(300);
-			Environment.CurrentDirectory = Path.GetTempPath();
-			try
+			using (var dlg = Announced("127.0.0.1", status => status.StartsWith("Error"), 10000))
 			{
-				byte[] text = Encoding.ASCII.GetBytes("127.0.0.1");
-				Ui.Answering(() =>
-				{
-					udp.Send(text, text.Length, "127.0.0.1", update_ui.ANNOUNCE_PORT);
-					Ui.PumpUntil(() => Status(dlg).StartsWith("Error"), 10000);
-				}, f => Ui.Choose(f, typeof(UpdateTests).Assembly.Location));
+				Assert.Equal("Error Starting TFTP Process", Status(dlg));
+				Assert.True(Ui.Field<Button>(dlg, "btnCancel").Enabled);
 			}
-			finally
-			{
-				Environment.CurrentDirectory = home;
-			}
-			Assert.Equal("Error Starting TFTP Process", Status(dlg));
-			Assert.True(Ui.Field<Button>(dlg, "btnCancel").Enabled);
+		}
+		finally
+		{
+			Environment.CurrentDirectory = home;
 		}
 	}
 }
