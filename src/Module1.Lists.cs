@@ -1,7 +1,7 @@
 using System;
 
 // The lists (head node at 0, size at 4; nodes: next 0, prev 4, value 8) and the vectors
-// (first 0, last 4, end 8) whose other halves Module1.cs, Module1.7.cs and Module1.8.cs hold.
+// (first 0, last 4, end 8) whose other halves Module1.cs, Module1.Containers.cs and Module1.WavAndStartup.cs hold.
 internal partial class Module1
 {
 	/// <summary>Links a new node before where and counts it.</summary>

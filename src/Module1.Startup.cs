@@ -1,8 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
-using x;
+using CrtImplementationDetails;
 
-// The C++/CLI start-up state and helpers that Module1.8.cs calls, and the static fields the
+// The C++/CLI start-up state and helpers that Module1.WavAndStartup.cs calls, and the static fields the
 // other native code keeps.
 internal partial class Module1
 {

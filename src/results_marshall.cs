@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 
 /// <summary>
 /// What the logger has reported, as the message dispatch leaves it for the forms: the list of
-/// results at 0, flags, states, the configuration, and the raw fields Module1.7.cs reads (3568 on).
+/// results at 0, flags, states, the configuration, and the raw fields Module1.Containers.cs reads (3568 on).
 /// </summary>
 [StructLayout(LayoutKind.Explicit, Size = 3640)]
 public struct results_marshall

@@ -121,4 +121,28 @@ namespace std
 
 	/// <summary>The list of removable drives: head node 0, size 4.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 8)] public struct DriveList { }
+
+	/// <summary>
+	/// Size = 8 fixes the managed size; the methods hand the raw address to the native helpers.
+	/// </summary>
+	[global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Sequential, Size = 8)]
+	[global::System.Runtime.CompilerServices.NativeCppClass]
+	internal struct exception_ptr
+	{
+		[global::System.Runtime.CompilerServices.SpecialName]
+		public unsafe static void AssignFrom(std.exception_ptr* A_0, std.exception_ptr* A_1)
+		{
+			// The copy is skipped when the destination is null.
+			if (A_0 != (std.exception_ptr*)null)
+			{
+				Module1.__ExceptionPtrCopy((void*)A_0, (void*)A_1);
+			}
+		}
+
+		[global::System.Runtime.CompilerServices.SpecialName]
+		public unsafe static void Release(std.exception_ptr* A_0)
+		{
+			Module1.__ExceptionPtrDestroy((void*)A_0);
+		}
+	}
 }

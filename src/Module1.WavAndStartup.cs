@@ -8,7 +8,7 @@ using System.Security;
 using System.Security.Permissions;
 using System.Threading;
 using b;
-using x;
+using CrtImplementationDetails;
 
 internal partial class Module1
 {

@@ -1,6 +1,6 @@
 using System;
 
-namespace vc.cppcli.attributes.ax
+namespace vc.cppcli.attributes
 {
 	[AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
 	internal class CppInlineNamespaceAttribute : Attribute

@@ -1,8 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
 
-// The C++/CLI start-up types that Module1.8.cs names.
-namespace x
+// The C++/CLI start-up types that Module1.WavAndStartup.cs names.
+namespace CrtImplementationDetails
 {
 	/// <summary>Holds the GC handle of the message shown when the module fails to load.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
