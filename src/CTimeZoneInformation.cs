@@ -7,5 +7,5 @@ using System.Runtime.InteropServices;
 [StructLayout(LayoutKind.Sequential, Size = 8)]
 public struct CTimeZoneInformation
 {
-	public std.xj zones;
+	public std.zone_list zones;
 }

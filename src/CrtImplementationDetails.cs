@@ -10,7 +10,7 @@ namespace CrtImplementationDetails
 
 	/// <summary>A gcroot: a GC handle kept in a 32-bit slot.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct abg { }
+	internal struct gcroot { }
 
 	internal enum Progress { NotStarted = 0, Started = 1, Finished = 2 }
 

@@ -9,10 +9,10 @@ internal partial class Module1
 	{	
 		// The password exchange runs only after the socket connect succeeds; the result is true
 		// only when both steps pass.
-		if (!bnp(&self->client, addr, port_number, socket_event))
+		if (!NetConnectWithEvent(&self->client, addr, port_number, socket_event))
 			return (false);
 		
-		return (bni(self, pswd, len) != 0);
+		return (SendPassword(self, pswd, len) != 0);
 	}
 
 	
@@ -128,7 +128,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool NetConnect(net* self, sbyte* host, ushort port)
 	{	
-		return (bnq(self, host, port));
+		return (NetOpenConnection(self, host, port));
 	}
 
 	

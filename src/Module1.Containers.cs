@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 internal partial class Module1
 {
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool bpq(results_marshall* e)
+    internal static unsafe bool TakeNewWarningsFlag(results_marshall* e)
     {
         // This reads and clears the flag together, so each set flag is reported only once to the
         // caller.
@@ -13,33 +13,33 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void bps(results_marshall* e, msgs.current_logger_warnings* logger_warnings)
+    internal static unsafe void SetLoggerWarnings(results_marshall* e, msgs.current_logger_warnings* logger_warnings)
     {
         *(int*)((IntPtr)((void*)e) + 3572) = *(int*)logger_warnings;
     }
 
-    internal static unsafe int bpt(results_marshall* e)
+    internal static unsafe int GetLoggerWarnings(results_marshall* e)
     {
         return *(int*)((IntPtr)((void*)e) + 3572);
     }
 
     /// <summary>
-    /// This stores the requested weighting and raises the change flag at 3616. bqa consumes that
+    /// This stores the requested weighting and raises the change flag at 3616. TakeTimeWeightingChanged consumes that
     /// flag.
     /// </summary>
-    internal static unsafe void bpy(results_marshall* e, msgs.req_slm_t_weight_message* new_tweight)
+    internal static unsafe void SetRequestedTimeWeighting(results_marshall* e, msgs.req_slm_t_weight_message* new_tweight)
     {
         *(int*)((IntPtr)((void*)e) + 3608) = *(int*)new_tweight;
         *(sbyte*)((IntPtr)((void*)e) + 3616) = 1;
     }
 
-    internal static unsafe int bpz(results_marshall* e)
+    internal static unsafe int GetRequestedTimeWeighting(results_marshall* e)
     {
         return *(int*)((IntPtr)((void*)e) + 3608);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool bqa(results_marshall* e)
+    internal static unsafe bool TakeTimeWeightingChanged(results_marshall* e)
     {
         // The change flag is always cleared, whether or not it was set, so a change is seen
         // exactly once.
@@ -51,56 +51,56 @@ internal partial class Module1
     /// <summary>
     /// This resets both weighting fields to 3 and drops any pending change notice.
     /// </summary>
-    internal static unsafe void bqb(results_marshall* e)
+    internal static unsafe void ResetTimeWeighting(results_marshall* e)
     {
         *(int*)((IntPtr)((void*)e) + 3608) = 3;
         *(int*)((IntPtr)((void*)e) + 3612) = 3;
         *(sbyte*)((IntPtr)((void*)e) + 3616) = 0;
     }
 
-    internal static unsafe float bqc(results_marshall* e)
+    internal static unsafe float GetFloatAt3624(results_marshall* e)
     {
         return *(float*)((IntPtr)((void*)e) + 3624);
     }
 
-    internal static unsafe uint bqf(std.up* e)
+    internal static unsafe uint BpResultsListSize(std.bp_results_list* e)
     {
         return (uint)(*(int*)((IntPtr)((void*)e) + 4));
     }
 
-    internal static unsafe void bqg(std.up* e)
+    internal static unsafe void BpResultsListDestroy(std.bp_results_list* e)
     {
-        bqq(e);
+        BpResultsListTidy(e);
     }
 
-    internal static unsafe std.up* bqh(std.up* e)
+    internal static unsafe std.bp_results_list* BpResultsListInit(std.bp_results_list* e)
     {
         *(int*)((IntPtr)((void*)e) + 0) = 0;
         *(int*)((IntPtr)((void*)e) + 4) = 0;
-        bqp(e);
+        BpResultsListAllocSentinel(e);
         return e;
     }
 
-    internal static unsafe void bqj(std.uq* e, msgs.results_response* _Val)
+    internal static unsafe void ResultsListPushBack(std.results_list* e, msgs.results_response* _Val)
     {
-        brg(e, (std.uu*)*(int*)((IntPtr)((void*)e) + 0), _Val);
+        ResultsListInsert(e, (std.results_list_node*)*(int*)((IntPtr)((void*)e) + 0), _Val);
     }
 
-    internal static unsafe uint bqm(std.uq* e)
+    internal static unsafe uint ResultsListSize(std.results_list* e)
     {
         return (uint)(*(int*)((IntPtr)((void*)e) + 4));
     }
 
-    internal static unsafe void bqn(std.uq* e)
+    internal static unsafe void ResultsListDestroy(std.results_list* e)
     {
-        bqv(e);
+        ResultsListTidy(e);
     }
 
-    internal static unsafe std.uq* bqo(std.uq* e)
+    internal static unsafe std.results_list* ResultsListInit(std.results_list* e)
     {
         *(int*)((IntPtr)((void*)e) + 0) = 0;
         *(int*)((IntPtr)((void*)e) + 4) = 0;
-        bqu(e);
+        ResultsListAllocSentinel(e);
         return e;
     }
 
@@ -108,9 +108,9 @@ internal partial class Module1
     /// This allocates one node as a sentinel whose next and prev both point to itself, which is how
     /// an empty list is represented. The list header stores it at offset 0.
     /// </summary>
-    internal static unsafe void bqp(std.up* e)
+    internal static unsafe void BpResultsListAllocSentinel(std.bp_results_list* e)
     {
-        std.ur* ptr = bqz((std.uw*)e, 1u);
+        std.bp_results_list_node* ptr = BpResultsListAllocatorAllocate((std.bp_results_list_allocator*)e, 1u);
         *(int*)ptr = *(int*)((IntPtr)((void*)ptr) + 4) = (int)ptr;
         *(int*)e = (int)ptr;
     }
@@ -119,54 +119,54 @@ internal partial class Module1
     /// The nodes are released before the sentinel. The sentinel is freed last because the release
     /// walk needs it as its end marker.
     /// </summary>
-    internal static unsafe void bqq(std.up* e)
+    internal static unsafe void BpResultsListTidy(std.bp_results_list* e)
     {
-        brj((std.uw*)e, (std.ur*)*(int*)((IntPtr)((void*)e) + 0));
+        BpResultsListFreeNonHead((std.bp_results_list_allocator*)e, (std.bp_results_list_node*)*(int*)((IntPtr)((void*)e) + 0));
         delete((void*)*(int*)((IntPtr)((void*)e) + 0), 176U);
     }
 
-    internal static unsafe void bqs(std.us* e)
+    internal static unsafe void ResultsListValOrphanNonEnd(std.results_list_val* e)
     {
     }
 
-    internal static unsafe std.ut* bqt(std.uq* e)
+    internal static unsafe std.results_list_allocator* ResultsListGetAllocator(std.results_list* e)
     {
-        return (std.ut*)((void*)e);
+        return (std.results_list_allocator*)((void*)e);
     }
 
-    internal static unsafe void bqu(std.uq* e)
+    internal static unsafe void ResultsListAllocSentinel(std.results_list* e)
     {
-        std.uu* ptr = brc((std.ut*)e, 1u);
+        std.results_list_node* ptr = ResultsListAllocatorAllocate((std.results_list_allocator*)e, 1u);
         *(int*)ptr = *(int*)((IntPtr)((void*)ptr) + 4) = (int)ptr;
         *(int*)e = (int)ptr;
     }
 
-    internal static unsafe void bqv(std.uq* e)
+    internal static unsafe void ResultsListTidy(std.results_list* e)
     {
-        brf((std.ut*)e, (std.uu*)*(int*)((IntPtr)((void*)e) + 0));
+        ResultsListFreeNonHead((std.results_list_allocator*)e, (std.results_list_node*)*(int*)((IntPtr)((void*)e) + 0));
         delete((void*)*(int*)((IntPtr)((void*)e) + 0), 364U);
     }
 
-    internal static unsafe void bqx(std.uv* e, std.ur* _Ptr)
+    internal static unsafe void BpResultsListValOrphanPtr(std.bp_results_list_val* e, std.bp_results_list_node* _Ptr)
     {
     }
 
-    internal static unsafe std.uw* bqy(std.up* e)
+    internal static unsafe std.bp_results_list_allocator* BpResultsListGetAllocator(std.bp_results_list* e)
     {
-        return (std.uw*)((void*)e);
+        return (std.bp_results_list_allocator*)((void*)e);
     }
 
-    internal static unsafe std.ur* bqz(std.uw* e, uint _Count)
+    internal static unsafe std.bp_results_list_node* BpResultsListAllocatorAllocate(std.bp_results_list_allocator* e, uint _Count)
     {
-        // The count limit keeps _Count * 176 within 32 bits, and anything larger goes to avd
-        // before multiplying. Requests of 4096 bytes or more go through bae, smaller ones through
+        // The count limit keeps _Count * 176 within 32 bits, and anything larger goes to ThrowBadArrayNewLength
+        // before multiplying. Requests of 4096 bytes or more go through allocate_aligned, smaller ones through
         // new, and a zero count yields null.
-        if (_Count > 24403223U) avd();
+        if (_Count > 24403223U) ThrowBadArrayNewLength();
         uint num = _Count * 176U;
         void* result;
         if (num >= 4096U)
         {
-            result = bae(num);
+            result = allocate_aligned(num);
         }
         else if (num != 0U)
         {
@@ -176,28 +176,28 @@ internal partial class Module1
         {
             result = null;
         }
-        return (std.ur*)result;
+        return (std.bp_results_list_node*)result;
     }
 
-    internal static unsafe std.ut* bra(std.ux* e)
+    internal static unsafe std.results_list_allocator* ResultsListPairGetAllocator(std.results_list_pair* e)
     {
-        return (std.ut*)((void*)e);
+        return (std.results_list_allocator*)((void*)e);
     }
 
-    internal static unsafe void brb(std.us* e, std.uu* _Ptr)
+    internal static unsafe void ResultsListValOrphanPtr(std.results_list_val* e, std.results_list_node* _Ptr)
     {
     }
 
-    internal static unsafe std.uu* brc(std.ut* e, uint _Count)
+    internal static unsafe std.results_list_node* ResultsListAllocatorAllocate(std.results_list_allocator* e, uint _Count)
     {
         // This is the same scheme with 364-byte elements. 11799360 is the largest count whose byte
         // size fits in 32 bits.
-        if (_Count > 11799360U) avd();
+        if (_Count > 11799360U) ThrowBadArrayNewLength();
         uint num = _Count * 364U;
         void* result;
         if (num >= 4096U)
         {
-            result = bae(num);
+            result = allocate_aligned(num);
         }
         else if (num != 0U)
         {
@@ -207,100 +207,100 @@ internal partial class Module1
         {
             result = null;
         }
-        return (std.uu*)result;
+        return (std.results_list_node*)result;
     }
 
-    internal static unsafe std.uw* brd(std.uy* e)
+    internal static unsafe std.bp_results_list_allocator* BpResultsListPairGetAllocator(std.bp_results_list_pair* e)
     {
-        return (std.uw*)((void*)e);
+        return (std.bp_results_list_allocator*)((void*)e);
     }
 
-    internal static unsafe std.uy* bre(std.uy* e, std._Zero_then_variadic_args_t tag)
-    {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
-        return e;
-    }
-
-    internal static unsafe std.ux* brh(std.ux* e, std._Zero_then_variadic_args_t tag)
+    internal static unsafe std.bp_results_list_pair* BpResultsListPairInit(std.bp_results_list_pair* e, std._Zero_then_variadic_args_t tag)
     {
         *(int*)((IntPtr)((void*)e) + 0) = 0;
         *(int*)((IntPtr)((void*)e) + 4) = 0;
         return e;
     }
 
-    internal static unsafe void bri(std.ur** _Obj, std.ur** _Val)
+    internal static unsafe std.results_list_pair* ResultsListPairInit(std.results_list_pair* e, std._Zero_then_variadic_args_t tag)
+    {
+        *(int*)((IntPtr)((void*)e) + 0) = 0;
+        *(int*)((IntPtr)((void*)e) + 4) = 0;
+        return e;
+    }
+
+    internal static unsafe void BpResultsListNodePtrConstruct(std.bp_results_list_node** _Obj, std.bp_results_list_node** _Val)
     {
         *(int*)_Obj = *(int*)_Val;
     }
 
-    internal static unsafe void brk(std.uw* _Al, std.ur* _Ptr)
+    internal static unsafe void BpResultsListFreeNode0(std.bp_results_list_allocator* _Al, std.bp_results_list_node* _Ptr)
     {
         delete((void*)_Ptr, 176U);
     }
 
-    internal static unsafe void brl(std.uw* _Al, std.ur* _Ptr)
+    internal static unsafe void BpResultsListFreeNode(std.bp_results_list_allocator* _Al, std.bp_results_list_node* _Ptr)
     {
         delete((void*)_Ptr, 176U);
     }
 
-    internal static unsafe void brm(std.uu** _Obj, std.uu** _Val)
+    internal static unsafe void ResultsListNodePtrConstruct(std.results_list_node** _Obj, std.results_list_node** _Val)
     {
         *(int*)_Obj = *(int*)_Val;
     }
 
-    internal static unsafe void brn(std.ut* _Al, std.uu* _Ptr)
+    internal static unsafe void ResultsListFreeNode0(std.results_list_allocator* _Al, std.results_list_node* _Ptr)
     {
         delete((void*)_Ptr, 364U);
     }
 
-    internal static unsafe void bro(std.ut* _Al, std.uu* _Ptr)
+    internal static unsafe void ResultsListFreeNode(std.results_list_allocator* _Al, std.results_list_node* _Ptr)
     {
         delete((void*)_Ptr, 364U);
     }
 
-    internal static uint brp(uint _Count)
+    internal static uint BpResultsListGetSizeOfN(uint _Count)
     {
-        if (_Count > 24403223U) avd();
+        if (_Count > 24403223U) ThrowBadArrayNewLength();
         return _Count * 176U;
     }
 
-    internal static uint brq(uint _Count)
+    internal static uint ResultsListGetSizeOfN(uint _Count)
     {
-        if (_Count > 11799360U) avd();
+        if (_Count > 11799360U) ThrowBadArrayNewLength();
         return _Count * 364U;
     }
 
-    internal static unsafe void brs(std.uz* e)
+    internal static unsafe void ResultsListEmplaceOpDestroy(std.results_list_emplace_op* e)
     {
-        bsa((std.vd*)e);
+        ResultsListNodeHolderDestroy((std.results_list_node_holder*)e);
     }
 
-    internal static unsafe std.uv* brt(std.uv* e)
-    {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
-        return e;
-    }
-
-    internal static unsafe std.uw* brv(std.uw* e)
-    {
-        return e;
-    }
-
-    internal static unsafe std.us* brw(std.us* e)
+    internal static unsafe std.bp_results_list_val* BpResultsListValInit(std.bp_results_list_val* e)
     {
         *(int*)((IntPtr)((void*)e) + 0) = 0;
         *(int*)((IntPtr)((void*)e) + 4) = 0;
         return e;
     }
 
-    internal static unsafe uint brx(std.uq* e)
+    internal static unsafe std.bp_results_list_allocator* BpResultsListAllocatorInit(std.bp_results_list_allocator* e)
+    {
+        return e;
+    }
+
+    internal static unsafe std.results_list_val* ResultsListValInit(std.results_list_val* e)
+    {
+        *(int*)((IntPtr)((void*)e) + 0) = 0;
+        *(int*)((IntPtr)((void*)e) + 4) = 0;
+        return e;
+    }
+
+    internal static unsafe uint ResultsListMaxSize(std.results_list* e)
     {
         return 11799360U;
     }
 
-    internal static unsafe std.ut* brz(std.ut* e)
+    internal static unsafe std.results_list_allocator* ResultsListAllocatorInit(std.results_list_allocator* e)
     {
         return e;
     }
@@ -309,7 +309,7 @@ internal partial class Module1
     /// Only a nonzero held pointer is freed, so an empty holder can be destroyed safely more than
     /// once.
     /// </summary>
-    internal static unsafe void bsa(std.vd* e)
+    internal static unsafe void ResultsListNodeHolderDestroy(std.results_list_node_holder* e)
     {
         uint num = (uint)(*(int*)((IntPtr)((void*)e) + 4));
         if (num != 0U)
@@ -318,110 +318,110 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.ut* ceb(std.uq* e)
+    internal static unsafe std.results_list_allocator* ResultsListGetAllocatorConst(std.results_list* e)
     {
-        return (std.ut*)((void*)e);
+        return (std.results_list_allocator*)((void*)e);
     }
 
-    internal static unsafe uint bsb(std.ut* allocator)
+    internal static unsafe uint ResultsListAllocatorMaxSize(std.results_list_allocator* allocator)
     {
         return 11799360U;
     }
 
-    internal static unsafe std.ut* cec(std.ux* e)
+    internal static unsafe std.results_list_allocator* ResultsListPairGetAllocatorConst(std.results_list_pair* e)
     {
-        return (std.ut*)((void*)e);
+        return (std.results_list_allocator*)((void*)e);
     }
 
-    internal static unsafe msgs.results_response* bsd(msgs.results_response* _Arg)
+    internal static unsafe msgs.results_response* ResultsListForwardValue(msgs.results_response* _Arg)
     {
         return _Arg;
     }
 
-    internal static unsafe std.ur** bsf(std.ur** _Val)
+    internal static unsafe std.bp_results_list_node** BpResultsListNodePtrAddressOf(std.bp_results_list_node** _Val)
     {
         return _Val;
     }
 
-    internal static unsafe void* bsg(std.ur** _It)
+    internal static unsafe void* BpResultsListNodePtrVoidify(std.bp_results_list_node** _It)
     {
         return _It;
     }
 
-    internal static unsafe std.ur** bsh(std.ur** _Arg)
+    internal static unsafe std.bp_results_list_node** BpResultsListNodePtrForward(std.bp_results_list_node** _Arg)
     {
         return _Arg;
     }
 
-    internal static unsafe void bsi(std.ur** _Obj)
+    internal static unsafe void BpResultsListNodePtrDestroy(std.bp_results_list_node** _Obj)
     {
     }
 
-    internal static unsafe msgs.bp_results_response* bsj(msgs.bp_results_response* _Val)
-    {
-        return _Val;
-    }
-
-    internal static unsafe void bsk(std.uw* allocator, msgs.bp_results_response* _Ptr)
-    {
-    }
-
-    internal static unsafe std.uu** bsl(std.uu** _Val)
+    internal static unsafe msgs.bp_results_response* BpResultsListValueAddressOf(msgs.bp_results_response* _Val)
     {
         return _Val;
     }
 
-    internal static unsafe void* bsm(std.uu** _It)
+    internal static unsafe void BpResultsListDestroyValue(std.bp_results_list_allocator* allocator, msgs.bp_results_response* _Ptr)
+    {
+    }
+
+    internal static unsafe std.results_list_node** ResultsListNodePtrAddressOf(std.results_list_node** _Val)
+    {
+        return _Val;
+    }
+
+    internal static unsafe void* ResultsListNodePtrVoidify(std.results_list_node** _It)
     {
         return _It;
     }
 
-    internal static unsafe std.uu** bsn(std.uu** _Arg)
+    internal static unsafe std.results_list_node** ResultsListNodePtrForward(std.results_list_node** _Arg)
     {
         return _Arg;
     }
 
-    internal static unsafe void bso(std.uu** _Obj)
+    internal static unsafe void ResultsListNodePtrDestroy(std.results_list_node** _Obj)
     {
     }
 
-    internal static unsafe msgs.results_response* bsp(msgs.results_response* _Val)
+    internal static unsafe msgs.results_response* ResultsListValueAddressOf(msgs.results_response* _Val)
     {
         return _Val;
     }
 
-    internal static unsafe void bsq(std.ut* allocator, msgs.results_response* _Ptr)
+    internal static unsafe void ResultsListDestroyValue(std.results_list_allocator* allocator, msgs.results_response* _Ptr)
     {
     }
 
-    internal static unsafe void bsr(std.uu** _Obj, std.uu** _Val)
+    internal static unsafe void ResultsListNodePtrConstructConst(std.results_list_node** _Obj, std.results_list_node** _Val)
     {
         *(int*)_Obj = *(int*)_Val;
     }
 
     /// <summary>
-    /// The holder's pointer is cleared before allocating. If allocation fails, bsa then sees zero
+    /// The holder's pointer is cleared before allocating. If allocation fails, ResultsListNodeHolderDestroy then sees zero
     /// and frees nothing.
     /// </summary>
-    internal static unsafe void bss(std.vd* e)
+    internal static unsafe void ResultsListNodeHolderAllocate(std.results_list_node_holder* e)
     {
         *(int*)((IntPtr)((void*)e) + 4) = 0;
-        *(int*)((IntPtr)((void*)e) + 4) = (int)brc((std.ut*)*(int*)((IntPtr)((void*)e) + 0), 1u);
+        *(int*)((IntPtr)((void*)e) + 4) = (int)ResultsListAllocatorAllocate((std.results_list_allocator*)*(int*)((IntPtr)((void*)e) + 0), 1u);
     }
 
-    internal static unsafe std.vd* bst(std.vd* e, std.ut* _Al_)
+    internal static unsafe std.results_list_node_holder* ResultsListNodeHolderInit(std.results_list_node_holder* e, std.results_list_allocator* _Al_)
     {
         *(int*)((IntPtr)((void*)e) + 0) = (int)_Al_;
         *(int*)((IntPtr)((void*)e) + 4) = 0;
         return e;
     }
 
-    internal static unsafe std.uu** bsv(std.uu** _Arg)
+    internal static unsafe std.results_list_node** ResultsListNodePtrForwardConst(std.results_list_node** _Arg)
     {
         return _Arg;
     }
 
-    internal static unsafe void* bsw(msgs.results_response* _It)
+    internal static unsafe void* ResultsListValueVoidify(msgs.results_response* _It)
     {
         return _It;
     }
@@ -431,23 +431,23 @@ internal partial class Module1
         return _Where;
     }
 
-    internal static unsafe CSessionInfo* bsz(CSessionInfo* e)
+    internal static unsafe CSessionInfo* SessionInfoInit(CSessionInfo* e)
     {
         return e;
     }
 
-    internal static unsafe void bta(CSessionInfo* e)
+    internal static unsafe void SessionInfoDestroy(CSessionInfo* e)
     {
     }
 
-    internal static unsafe void btc(CSessionInfo* e, std.fe* value, float* _out)
+    internal static unsafe void SessionInfoParseNumber(CSessionInfo* e, std.basic_string* value, float* _out)
     {
-        *_out = bsy(value, null);
+        *_out = StringToFloat(value, null);
     }
 
-    internal static unsafe void btc(CSessionInfo* e, std.fe* value, int* _out)
+    internal static unsafe void SessionInfoParseNumber(CSessionInfo* e, std.basic_string* value, int* _out)
     {
-        *_out = bsx(value, null, 10);
+        *_out = StringToInt(value, null, 10);
     }
 
     internal static unsafe void* @new(uint size, void* _Where, aj.__clr_placement_new_t tag)
@@ -455,24 +455,24 @@ internal partial class Module1
         return _Where;
     }
 
-    internal static unsafe void bth(CSessParse* e)
+    internal static unsafe void SessParseAtEnd(CSessParse* e)
     {
-        biw((CFile*)e);
+        CFileAtEnd((CFile*)e);
     }
 
     /// <summary>
     /// This reads one tag up to ':', CR or '#' and counts the call at offset 64. Leading blanks are
-    /// skipped by btl first. It returns false as soon as any read comes up short.
+    /// skipped by SessParseSkipBlanks first. It returns false as soon as any read comes up short.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool bti(CSessParse* e, std.fe* Tag, sbyte* pcLastChar)
+    internal static unsafe bool SessParseReadTag(CSessParse* e, std.basic_string* Tag, sbyte* pcLastChar)
     {
         *(int*)((IntPtr)((void*)e) + 64) = *(int*)((IntPtr)((void*)e) + 64) + 1;
-        bool flag = bit((CFile*)e, pcLastChar, 1u) == 1;
+        bool flag = CFileRead((CFile*)e, pcLastChar, 1u) == 1;
         bool result = flag;
         if (flag)
         {
-            result = btl(e, pcLastChar);
+            result = SessParseSkipBlanks(e, pcLastChar);
             while (true)
             {
                 sbyte b2 = *pcLastChar;
@@ -480,8 +480,8 @@ internal partial class Module1
                 {
                     break;
                 }
-                bcy(Tag, b2);
-                bool flag2 = bit((CFile*)e, pcLastChar, 1u) == 1;
+                StringPushBack(Tag, b2);
+                bool flag2 = CFileRead((CFile*)e, pcLastChar, 1u) == 1;
                 result = (flag2 && result);
             }
         }
@@ -489,17 +489,17 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// This reads a value up to CR, then skips blanks and consumes the line ending with btn. A
+    /// This reads a value up to CR, then skips blanks and consumes the line ending with ConsumeLineFeed. A
     /// short read at any point makes the result false.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool btj(CSessParse* e, std.fe* Value, sbyte* pcLastChar)
+    internal static unsafe bool SessParseReadValue(CSessParse* e, std.basic_string* Value, sbyte* pcLastChar)
     {
-        bool flag = bit((CFile*)e, pcLastChar, 1u) == 1;
+        bool flag = CFileRead((CFile*)e, pcLastChar, 1u) == 1;
         bool flag2 = flag;
         if (flag)
         {
-            flag2 = btl(e, pcLastChar);
+            flag2 = SessParseSkipBlanks(e, pcLastChar);
             for (;;)
             {
                 sbyte b2 = *pcLastChar;
@@ -511,14 +511,14 @@ internal partial class Module1
                 {
                     return flag2;
                 }
-                bcy(Value, b2);
-                bool flag3 = bit((CFile*)e, pcLastChar, 1u) == 1;
+                StringPushBack(Value, b2);
+                bool flag3 = CFileRead((CFile*)e, pcLastChar, 1u) == 1;
                 flag2 = (flag3 && flag2);
             }
             if (flag2)
             {
-                flag2 = btl(e, pcLastChar);
-                flag2 = btn(e, pcLastChar) & flag2;
+                flag2 = SessParseSkipBlanks(e, pcLastChar);
+                flag2 = ConsumeLineFeed(e, pcLastChar) & flag2;
             }
         }
         return flag2;
@@ -529,25 +529,25 @@ internal partial class Module1
     /// success.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool btk(CSessParse* e, sbyte* cNextChar)
+    internal static unsafe bool SessParseSkipLine(CSessParse* e, sbyte* cNextChar)
     {
         bool result = true;
-        if (biw((CFile*)e) == 0)
+        if (CFileAtEnd((CFile*)e) == 0)
         {
             if (*cNextChar == 13)
             {
-                result = btn(e, cNextChar);
+                result = ConsumeLineFeed(e, cNextChar);
             }
             else
             {
                 do
                 {
-                    result = bit((CFile*)e, cNextChar, 1u) == 1;
+                    result = CFileRead((CFile*)e, cNextChar, 1u) == 1;
                 }
                 while (result && *cNextChar != 13);
                 if (result)
                 {
-                    result = btn(e, cNextChar);
+                    result = ConsumeLineFeed(e, cNextChar);
                 }
             }
         }
@@ -559,7 +559,7 @@ internal partial class Module1
     /// or at a failed read, and the result reflects that read.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool btl(CSessParse* e, sbyte* cNextChar)
+    internal static unsafe bool SessParseSkipBlanks(CSessParse* e, sbyte* cNextChar)
     {
         bool flag = true;
         do
@@ -579,19 +579,19 @@ internal partial class Module1
             {
                 break;
             }
-            flag = bit((CFile*)e, cNextChar, 1u) == 1;
+            flag = CFileRead((CFile*)e, cNextChar, 1u) == 1;
         } while (flag);
         return flag;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool btm(CSessParse* e, sbyte* cChar)
+    internal static unsafe bool SessParseReadChar(CSessParse* e, sbyte* cChar)
     {
-        return bit((CFile*)e, cChar, 1u) == 1;
+        return CFileRead((CFile*)e, cChar, 1u) == 1;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool bto(CSessParse* e, sbyte* cChar)
+    internal static unsafe bool SessParseIsBlank(CSessParse* e, sbyte* cChar)
     {
         int num;
         switch (*cChar)
@@ -608,19 +608,19 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool btp(CSessParse* e, sbyte* cChar)
+    internal static unsafe bool SessParseIsColon(CSessParse* e, sbyte* cChar)
     {
         return *cChar == 58;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool btq(CSessParse* e, sbyte* cChar)
+    internal static unsafe bool SessParseIsCarriageReturn(CSessParse* e, sbyte* cChar)
     {
         return *cChar == 13;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool btr(CSessParse* e, sbyte* cChar)
+    internal static unsafe bool SessParseIsComment(CSessParse* e, sbyte* cChar)
     {
         return *cChar == 35;
     }
@@ -630,10 +630,10 @@ internal partial class Module1
         return _Where;
     }
 
-    internal static unsafe void btv(slm* e, float* spl, float* leq, [MarshalAs(UnmanagedType.U1)] bool over_load)
+    internal static unsafe void SlmAddSample(slm* e, float* spl, float* leq, [MarshalAs(UnmanagedType.U1)] bool over_load)
     {
         // Each Leq is converted to linear energy, 10^(Leq/10), and summed so that the result of
-        // bub can average energies rather than decibels. For example, 60 dB adds 1e6.
+        // SlmGetPercentiles can average energies rather than decibels. For example, 60 dB adds 1e6.
         float value = *leq * 0.1f;
         *(float*)((IntPtr)((void*)e) + 11216) = (float)(Math.Pow(10.0, (double)value) + *(float*)((IntPtr)((void*)e) + 11216));
         *(sbyte*)((IntPtr)((void*)e) + 11224) = (sbyte)(*(sbyte*)((IntPtr)((void*)e) + 11224) | (over_load ? 1 : 0));
@@ -668,17 +668,17 @@ internal partial class Module1
         *(int*)((IntPtr)((void*)e) + 0) = *(int*)((IntPtr)((void*)e) + 0) + 1;
     }
 
-    internal static unsafe void btw(slm* e, float* leq, [MarshalAs(UnmanagedType.U1)] bool over_load)
+    internal static unsafe void SlmAddShortLeqSample(slm* e, float* leq, [MarshalAs(UnmanagedType.U1)] bool over_load)
     {
         // This is a separate energy accumulator with its own counter at offset 4 and overload flag
-        // at 11225. It can be cleared by bud without touching the histogram.
+        // at 11225. It can be cleared by SlmResetShortLeq without touching the histogram.
         float value = *leq * 0.1f;
         *(float*)((IntPtr)((void*)e) + 11220) = (float)(Math.Pow(10.0, (double)value) + *(float*)((IntPtr)((void*)e) + 11220));
         *(int*)((IntPtr)((void*)e) + 4) = *(int*)((IntPtr)((void*)e) + 4) + 1;
         *(sbyte*)((IntPtr)((void*)e) + 11225) = (sbyte)(*(sbyte*)((IntPtr)((void*)e) + 11225) | (over_load ? 1 : 0));
     }
 
-    internal static unsafe float btx(slm* e)
+    internal static unsafe float SlmGetShortLeq(slm* e)
     {
         // This returns the energy average back in decibels, 10*log10(sum/count). The counter at
         // offset 4 must be nonzero.
@@ -686,12 +686,12 @@ internal partial class Module1
         return (float)(Math.Log10((double)value) * 10.0);
     }
 
-    internal static unsafe float bty(slm* e)
+    internal static unsafe float SlmGetMin(slm* e)
     {
         return *(float*)((IntPtr)((void*)e) + 11208);
     }
 
-    internal static unsafe float btz(slm* e)
+    internal static unsafe float SlmGetMax(slm* e)
     {
         return *(float*)((IntPtr)((void*)e) + 11212);
     }
@@ -700,7 +700,7 @@ internal partial class Module1
     /// This turns raw bin counts into cumulative fractions. Afterwards each bin holds the share of
     /// samples at or above its level, and bin 0 ends at 1.0.
     /// </summary>
-    internal static unsafe void bua(slm* e)
+    internal static unsafe void SlmCumulateHistogram(slm* e)
     {
         float count = *(float*)((IntPtr)((void*)e) + 11204);
         *(float*)((IntPtr)((void*)e) + 11204) = count / (float)(double)(uint)(*(int*)((IntPtr)((void*)e) + 0));
@@ -718,7 +718,7 @@ internal partial class Module1
         while (num >= 0);
     }
 
-    internal static unsafe std.rr* bll(std.rr* e)
+    internal static unsafe std.float_vector_iterator* FloatVectorIteratorInit(std.float_vector_iterator* e)
     {
         *(int*)((IntPtr)((void*)e) + 0) = 0;
         return e;
@@ -730,10 +730,10 @@ internal partial class Module1
     /// previous one. This call normalises the histogram in place, so it must run only once per set
     /// of samples.
     /// </summary>
-    internal static unsafe void bub(slm* e, uint num_percentiles, float* req_percentiles, float* returned_percentiles, float* leq)
+    internal static unsafe void SlmGetPercentiles(slm* e, uint num_percentiles, float* req_percentiles, float* returned_percentiles, float* leq)
     {
         uint num2 = 2799U;
-        bua(e);
+        SlmCumulateHistogram(e);
         for (uint i = 0U; i < num_percentiles; i++)
         {
             uint num4 = num2;
@@ -757,7 +757,7 @@ internal partial class Module1
         *leq = (float)(Math.Log10((double)(*(float*)((IntPtr)((void*)e) + 11216) / (float)(double)(uint)(*(int*)((IntPtr)((void*)e) + 0)))) * 10.0);
     }
 
-    internal static unsafe void bud(slm* e)
+    internal static unsafe void SlmResetShortLeq(slm* e)
     {
         *(float*)((IntPtr)((void*)e) + 11220) = 0f;
         *(int*)((IntPtr)((void*)e) + 4) = 0;
@@ -765,29 +765,29 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool bue(slm* e)
+    internal static unsafe bool SlmGetOverload(slm* e)
     {
         return *(sbyte*)((IntPtr)((void*)e) + 11224) != 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool bug(slm* e)
+    internal static unsafe bool SlmGetShortLeqOverload(slm* e)
     {
         return *(sbyte*)((IntPtr)((void*)e) + 11225) != 0;
     }
 
-    internal static unsafe std.rq* blo(std.rq* e)
+    internal static unsafe std.float_vector_const_iterator* FloatVectorConstIteratorInit(std.float_vector_const_iterator* e)
     {
         *(int*)((IntPtr)((void*)e) + 0) = 0;
         return e;
     }
 
-    internal static unsafe uint bui(std.rs* e)
+    internal static unsafe uint FloatVectorSize(std.float_vector* e)
     {
         return (uint)((*(int*)((IntPtr)((void*)e) + 4) - *(int*)((IntPtr)((void*)e) + 0)) >> 2);
     }
 
-    internal static unsafe std.rq* buj(std.rq* e)
+    internal static unsafe std.float_vector_const_iterator* FloatVectorConstIteratorIncrement(std.float_vector_const_iterator* e)
     {
         *(int*)((IntPtr)((void*)e) + 0) = *(int*)((IntPtr)((void*)e) + 0) + 4;
         return e;
@@ -820,83 +820,83 @@ internal partial class Module1
         return flag;
     }
 
-    internal static unsafe std.xg* bul(std.xg* e)
+    internal static unsafe std.zone_list_iterator* ZoneIteratorInit(std.zone_list_iterator* e)
     {
         *(int*)((IntPtr)((void*)e) + 0) = 0;
         return e;
     }
 
-    internal static unsafe std.xh* bum(std.xh* e)
+    internal static unsafe std.zone_list_const_iterator* ZoneConstIteratorInit(std.zone_list_const_iterator* e)
     {
         *(int*)((IntPtr)((void*)e) + 0) = 0;
         return e;
     }
 
-    internal static unsafe regTimeZones* bur(regTimeZones* e)
+    internal static unsafe regTimeZones* RegTimeZonesInit(regTimeZones* e)
     {
-        aws((std.fe*)e);
+        StringInit((std.basic_string*)e);
         return e;
     }
 
-    internal unsafe static regTimeZones* buu(std.xg* e)
+    internal unsafe static regTimeZones* ZoneIteratorDereference(std.zone_list_iterator* e)
     {
         // The node payload starts eight bytes in, after the next and prev links.
         return (regTimeZones*)(*(int*)((IntPtr)((void*)e) + 0) + 8);
     }
 
-    internal static unsafe regTimeZones* buv(std.xg* e)
+    internal static unsafe regTimeZones* ZoneIteratorArrow(std.zone_list_iterator* e)
     {
         return (regTimeZones*)(*(int*)((IntPtr)((void*)e) + 0) + 8);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool buw(std.xh* e, std.xh* _Right)
+    internal static unsafe bool ZoneConstIteratorsDiffer(std.zone_list_const_iterator* e, std.zone_list_const_iterator* _Right)
     {
         return ((*(int*)((IntPtr)((void*)e) + 0) != *(int*)((IntPtr)((void*)_Right) + 0)) ? 1 : 0) != 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool bux(std.xh* e, std.xh* _Right)
+    internal static unsafe bool ZoneConstIteratorsEqual(std.zone_list_const_iterator* e, std.zone_list_const_iterator* _Right)
     {
         return *(int*)((IntPtr)((void*)e) + 0) == *(int*)((IntPtr)((void*)_Right) + 0);
     }
 
-    internal static unsafe std.xi* buy(std.xi* e)
+    internal static unsafe std.zone_list_unchecked_iterator* ZoneUncheckedIteratorInit(std.zone_list_unchecked_iterator* e)
     {
         *(int*)((IntPtr)((void*)e) + 0) = 0;
         return e;
     }
 
-    internal static unsafe void bva(std.xj* e, regTimeZones* _Val)
+    internal static unsafe void ZoneListPushBack(std.zone_list* e, regTimeZones* _Val)
     {
-        bvs(e, (std.xk*)*(int*)((IntPtr)((void*)e) + 0), _Val);
+        ZoneListInsert(e, (std.zone_list_node*)*(int*)((IntPtr)((void*)e) + 0), _Val);
     }
 
-    internal static unsafe uint bvb(std.xj* e)
+    internal static unsafe uint ZoneListSize(std.zone_list* e)
     {
         return (uint)(*(int*)((IntPtr)((void*)e) + 4));
     }
 
-    internal static unsafe std.xg* bvc(std.xj* e, std.xg* m)
+    internal static unsafe std.zone_list_iterator* ZoneListEnd(std.zone_list* e, std.zone_list_iterator* m)
     {
         *(int*)((IntPtr)((void*)m) + 0) = *(int*)((IntPtr)((void*)e) + 0);
         return m;
     }
 
-    internal static unsafe void bve(std.xj* e)
+    internal static unsafe void ZoneListDestroy(std.zone_list* e)
     {
-        bvm(e);
+        ZoneListTidy(e);
     }
 
-    internal static unsafe std.xj* bvf(std.xj* e)
+    internal static unsafe std.zone_list* ZoneListInit(std.zone_list* e)
     {
         *(int*)((IntPtr)((void*)e) + 0) = 0;
         *(int*)((IntPtr)((void*)e) + 4) = 0;
-        bvl(e);
+        ZoneListAllocSentinel(e);
         return e;
     }
 
-    internal static unsafe std.fe* cdi(std.fe* e, std.fe* _Right)
+    internal static unsafe std.basic_string* StringOperatorAssign(std.basic_string* e, std.basic_string* _Right)
     {
         // Self-assignment is skipped, because copying from a buffer that is being overwritten
         // would corrupt it.
@@ -918,56 +918,56 @@ internal partial class Module1
             {
                 text = (sbyte*)*(int*)((IntPtr)((void*)_Right) + 0);
             }
-            bgh(e, text, (uint)(*(int*)((IntPtr)((void*)_Right) + 16)));
+            StringAssign(e, text, (uint)(*(int*)((IntPtr)((void*)_Right) + 16)));
         }
         return e;
     }
 
-    internal static unsafe std.xg* bul(std.xg* e, std.xk* node, std.xl* list)
+    internal static unsafe std.zone_list_iterator* ZoneIteratorInit(std.zone_list_iterator* e, std.zone_list_node* node, std.zone_list_val* list)
     {
         *(int*)((IntPtr)((void*)e) + 0) = (int)node;
         return e;
     }
 
-    internal static unsafe std.xh* bum(std.xh* e, std.xk* node, std.xl* list)
+    internal static unsafe std.zone_list_const_iterator* ZoneConstIteratorInit(std.zone_list_const_iterator* e, std.zone_list_node* node, std.zone_list_val* list)
     {
         *(int*)((IntPtr)((void*)e) + 0) = (int)node;
         return e;
     }
 
-    internal static unsafe regTimeZones* bvg(regTimeZones* _Val)
+    internal static unsafe regTimeZones* ZoneListValueAddressOf(regTimeZones* _Val)
     {
         return _Val;
     }
 
-    internal unsafe static regTimeZones* bvi(std.xh* e)
+    internal unsafe static regTimeZones* ZoneConstIteratorDereference(std.zone_list_const_iterator* e)
     {
         return (regTimeZones*)(*(int*)((IntPtr)((void*)e) + 0) + 8);
     }
 
-    internal static unsafe std.xi* buy(std.xi* e, std.xk* _Pnode, std.xl* _Plist)
+    internal static unsafe std.zone_list_unchecked_iterator* ZoneUncheckedIteratorInit(std.zone_list_unchecked_iterator* e, std.zone_list_node* _Pnode, std.zone_list_val* _Plist)
     {
         *(int*)((IntPtr)((void*)e) + 0) = (int)_Pnode;
         return e;
     }
 
-    internal static unsafe void bvj(std.xl* e)
+    internal static unsafe void ZoneListValOrphanNonEnd(std.zone_list_val* e)
     {
     }
 
-    internal static unsafe std.xn* bvk(std.xj* e)
+    internal static unsafe std.zone_list_allocator* ZoneListGetAllocator(std.zone_list* e)
     {
-        return (std.xn*)((void*)e);
+        return (std.zone_list_allocator*)((void*)e);
     }
 
-    internal static unsafe void bvl(std.xj* e)
+    internal static unsafe void ZoneListAllocSentinel(std.zone_list* e)
     {
-        std.xk* ptr = bvp((std.xn*)e, 1u);
+        std.zone_list_node* ptr = ZoneListAllocatorAllocate((std.zone_list_allocator*)e, 1u);
         *(int*)ptr = *(int*)((IntPtr)((void*)ptr) + 4) = (int)ptr;
         *(int*)e = (int)ptr;
     }
 
-    internal static unsafe void bvn(std.fe* e, std.fe* _Right, std.lo tag)
+    internal static unsafe void StringCopyAssign(std.basic_string* e, std.basic_string* _Right, std.false_type tag)
     {
         sbyte* text = (sbyte*)((void*)_Right);
         int num;
@@ -983,23 +983,23 @@ internal partial class Module1
         {
             text = (sbyte*)*(int*)((IntPtr)((void*)_Right) + 0);
         }
-        bgh(e, text, (uint)(*(int*)((IntPtr)((void*)_Right) + 16)));
+        StringAssign(e, text, (uint)(*(int*)((IntPtr)((void*)_Right) + 16)));
     }
 
-    internal static unsafe std.xn* bvo(std.xo* e)
+    internal static unsafe std.zone_list_allocator* ZoneListPairGetAllocator(std.zone_list_pair* e)
     {
-        return (std.xn*)((void*)e);
+        return (std.zone_list_allocator*)((void*)e);
     }
 
-    internal static unsafe std.xk* bvp(std.xn* e, uint _Count)
+    internal static unsafe std.zone_list_node* ZoneListAllocatorAllocate(std.zone_list_allocator* e, uint _Count)
     {
         // This is the same scheme with 204-byte time-zone nodes.
-        if (_Count > 21053761U) avd();
+        if (_Count > 21053761U) ThrowBadArrayNewLength();
         uint num = _Count * 204U;
         void* result;
         if (num >= 4096U)
         {
-            result = bae(num);
+            result = allocate_aligned(num);
         }
         else if (num != 0U)
         {
@@ -1009,69 +1009,69 @@ internal partial class Module1
         {
             result = null;
         }
-        return (std.xk*)result;
+        return (std.zone_list_node*)result;
     }
 
-    internal static unsafe std.xl* bvt(std.xl* _Val)
+    internal static unsafe std.zone_list_val* ZoneListValAddressOf(std.zone_list_val* _Val)
     {
         return _Val;
     }
 
-    internal static unsafe std.xo* bvu(std.xo* e, std._Zero_then_variadic_args_t tag)
+    internal static unsafe std.zone_list_pair* ZoneListPairInit(std.zone_list_pair* e, std._Zero_then_variadic_args_t tag)
     {
         *(int*)((IntPtr)((void*)e) + 0) = 0;
         *(int*)((IntPtr)((void*)e) + 4) = 0;
         return e;
     }
 
-    internal static unsafe std.fe* bvv(std.fe* _Val)
+    internal static unsafe std.basic_string* StringAddressOf(std.basic_string* _Val)
     {
         return _Val;
     }
 
-    internal static unsafe regTimeZones* bvw(regTimeZones* _Val)
+    internal static unsafe regTimeZones* ZoneListValueAddressOfConst(regTimeZones* _Val)
     {
         return _Val;
     }
 
-    internal static unsafe void bvx(std.xk** _Obj, std.xk** _Val)
+    internal static unsafe void ZoneListNodePtrConstruct(std.zone_list_node** _Obj, std.zone_list_node** _Val)
     {
         *(int*)_Obj = *(int*)_Val;
     }
 
-    internal static unsafe void bvy(std.xn* _Al, std.xk* _Ptr)
+    internal static unsafe void ZoneListFreeNode0(std.zone_list_allocator* _Al, std.zone_list_node* _Ptr)
     {
         delete((void*)_Ptr, 204u);
     }
 
-    internal static unsafe void bvz(std.fr* _Left, std.fr* _Right)
+    internal static unsafe void StringAllocatorPropagateOnCopy(std.char_allocator* _Left, std.char_allocator* _Right)
     {
     }
 
-    internal static uint bwa(uint _Count)
+    internal static uint ZoneListGetSizeOfN(uint _Count)
     {
-        if (_Count > 21053761U) avd();
+        if (_Count > 21053761U) ThrowBadArrayNewLength();
         return _Count * 204U;
     }
 
-    internal static unsafe std.xl* bwd(std.xl* e)
+    internal static unsafe std.zone_list_val* ZoneListValInit(std.zone_list_val* e)
     {
         *(int*)((IntPtr)((void*)e) + 0) = 0;
         *(int*)((IntPtr)((void*)e) + 4) = 0;
         return e;
     }
 
-    internal static unsafe uint bwe(std.xj* e)
+    internal static unsafe uint ZoneListMaxSize(std.zone_list* e)
     {
         return 21053761U;
     }
 
-    internal static unsafe std.xn* bwg(std.xn* e)
+    internal static unsafe std.zone_list_allocator* ZoneListAllocatorInit(std.zone_list_allocator* e)
     {
         return e;
     }
 
-    internal static unsafe void bwh(std.xr* e)
+    internal static unsafe void ZoneListNodeHolderDestroy(std.zone_list_node_holder* e)
     {
         uint num = (uint)(*(int*)((IntPtr)((void*)e) + 4));
         if (num != 0U)
@@ -1080,64 +1080,64 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.xn* ced(std.xj* e)
+    internal static unsafe std.zone_list_allocator* ZoneListGetAllocatorConst(std.zone_list* e)
     {
-        return (std.xn*)((void*)e);
+        return (std.zone_list_allocator*)((void*)e);
     }
 
-    internal static unsafe uint bwi(std.xn* allocator)
+    internal static unsafe uint ZoneListAllocatorMaxSize(std.zone_list_allocator* allocator)
     {
         return 21053761U;
     }
 
-    internal static unsafe std.xn* cee(std.xo* e)
+    internal static unsafe std.zone_list_allocator* ZoneListPairGetAllocatorConst(std.zone_list_pair* e)
     {
-        return (std.xn*)((void*)e);
+        return (std.zone_list_allocator*)((void*)e);
     }
 
-    internal static unsafe regTimeZones* bwn(regTimeZones* _Arg)
+    internal static unsafe regTimeZones* ZoneListForwardValue(regTimeZones* _Arg)
     {
         return _Arg;
     }
 
-    internal static unsafe std.xk** bwp(std.xk** _Val)
+    internal static unsafe std.zone_list_node** ZoneListNodePtrAddressOf(std.zone_list_node** _Val)
     {
         return _Val;
     }
 
-    internal static unsafe void* bwq(std.xk** _It)
+    internal static unsafe void* ZoneListNodePtrVoidify(std.zone_list_node** _It)
     {
         return _It;
     }
 
-    internal static unsafe std.xk** bwr(std.xk** _Arg)
+    internal static unsafe std.zone_list_node** ZoneListNodePtrForward(std.zone_list_node** _Arg)
     {
         return _Arg;
     }
 
-    internal static unsafe void bws(std.xk** _Obj)
+    internal static unsafe void ZoneListNodePtrDestroy(std.zone_list_node** _Obj)
     {
     }
 
-    internal static unsafe void bwt(std.xk** _Obj, std.xk** _Val)
+    internal static unsafe void ZoneListNodePtrConstructConst(std.zone_list_node** _Obj, std.zone_list_node** _Val)
     {
         *(int*)_Obj = *(int*)_Val;
     }
 
-    internal static unsafe void bww(std.xr* e)
+    internal static unsafe void ZoneListNodeHolderAllocate(std.zone_list_node_holder* e)
     {
         *(int*)((IntPtr)((void*)e) + 4) = 0;
-        *(int*)((IntPtr)((void*)e) + 4) = (int)bvp((std.xn*)*(int*)((IntPtr)((void*)e) + 0), 1u);
+        *(int*)((IntPtr)((void*)e) + 4) = (int)ZoneListAllocatorAllocate((std.zone_list_allocator*)*(int*)((IntPtr)((void*)e) + 0), 1u);
     }
 
-    internal static unsafe std.xr* bwx(std.xr* e, std.xn* _Al_)
+    internal static unsafe std.zone_list_node_holder* ZoneListNodeHolderInit(std.zone_list_node_holder* e, std.zone_list_allocator* _Al_)
     {
         *(int*)((IntPtr)((void*)e) + 0) = (int)_Al_;
         *(int*)((IntPtr)((void*)e) + 4) = 0;
         return e;
     }
 
-    internal static unsafe std.xk** bxa(std.xk** _Arg)
+    internal static unsafe std.zone_list_node** ZoneListNodePtrForwardConst(std.zone_list_node** _Arg)
     {
         return _Arg;
     }
@@ -1147,13 +1147,13 @@ internal partial class Module1
     /// links of three nodes. All three prev pointers are read before any of them is rewritten, and
     /// reordering these steps would corrupt the ring.
     /// </summary>
-    internal static unsafe std.xk* bxb(std.xk* _Before, std.xk* _First, std.xk* _Last)
+    internal static unsafe std.zone_list_node* ZoneListSplice(std.zone_list_node* _Before, std.zone_list_node* _First, std.zone_list_node* _Last)
     {
-        std.xk* firstPrev = (std.xk*)*(int*)((IntPtr)((void*)_First) + 4);
+        std.zone_list_node* firstPrev = (std.zone_list_node*)*(int*)((IntPtr)((void*)_First) + 4);
         *(int*)firstPrev = (int)_Last;
-        std.xk* lastPrev = (std.xk*)*(int*)((IntPtr)((void*)_Last) + 4);
+        std.zone_list_node* lastPrev = (std.zone_list_node*)*(int*)((IntPtr)((void*)_Last) + 4);
         *(int*)lastPrev = (int)_Before;
-        std.xk* beforePrev = (std.xk*)*(int*)((IntPtr)((void*)_Before) + 4);
+        std.zone_list_node* beforePrev = (std.zone_list_node*)*(int*)((IntPtr)((void*)_Before) + 4);
         *(int*)beforePrev = (int)_First;
         *(int*)((IntPtr)((void*)_Before) + 4) = (int)lastPrev;
         *(int*)((IntPtr)((void*)_Last) + 4) = (int)firstPrev;
@@ -1161,7 +1161,7 @@ internal partial class Module1
         return _Last;
     }
 
-    internal static unsafe void* bxc(regTimeZones* _It)
+    internal static unsafe void* ZoneListValueVoidify(regTimeZones* _It)
     {
         return _It;
     }
@@ -1198,31 +1198,31 @@ internal partial class Module1
     /// returns 0. On success hdrHeader points into this object, so it is valid only while the
     /// object lives.
     /// </summary>
-    internal static unsafe int bxg(CWavFile* e, CWavFile.structWaveHdr** hdrHeader)
+    internal static unsafe int WavReadHeader(CWavFile* e, CWavFile.structWaveHdr** hdrHeader)
     {
-        int num = biv((CFile*)e);
+        int num = CFileIsOpen((CFile*)e);
         if (num != 0)
         {
             num = 0;
-            if (bit((CFile*)e, (sbyte*)((IntPtr)((void*)e) + 64), 12u) == 12)
+            if (CFileRead((CFile*)e, (sbyte*)((IntPtr)((void*)e) + 64), 12u) == 12)
             {
                 if (*(int*)((IntPtr)((void*)e) + 64) != 1179011410)
                 {
                     num = 0;
                 }
-                else if (bit((CFile*)e, (sbyte*)((IntPtr)((void*)e) + 84), 8u) == 8)
+                else if (CFileRead((CFile*)e, (sbyte*)((IntPtr)((void*)e) + 84), 8u) == 8)
                 {
                     if (*(int*)((IntPtr)((void*)e) + 84) == 1414744396)
                     {
-                        bit((CFile*)e, (sbyte*)((IntPtr)((void*)e) + 92), 20u);
+                        CFileRead((CFile*)e, (sbyte*)((IntPtr)((void*)e) + 92), 20u);
                     }
                     else
                     {
                         // The rewind makes the 8 bytes just read be read again as the start of the
                         // format block.
-                        bja((CFile*)e, -8);
+                        CFileSeek((CFile*)e, -8);
                     }
-                    if (bit((CFile*)e, (sbyte*)((IntPtr)((void*)e) + 120), 24u) == 24)
+                    if (CFileRead((CFile*)e, (sbyte*)((IntPtr)((void*)e) + 120), 24u) == 24)
                     {
                         if (*(int*)((IntPtr)((void*)e) + 120) == 544501094)
                         {
@@ -1230,7 +1230,7 @@ internal partial class Module1
                             *hdrHeader = (CWavFile.structWaveHdr*)((IntPtr)((void*)e) + 120);
                             // The following 8-byte chunk header is read so the file position sits
                             // at the start of the sample data.
-                            bit((CFile*)e, (sbyte*)((IntPtr)((void*)e) + 144), 8u);
+                            CFileRead((CFile*)e, (sbyte*)((IntPtr)((void*)e) + 144), 8u);
                         }
                         else
                         {
@@ -1251,8 +1251,8 @@ internal partial class Module1
         return num;
     }
 
-    internal static unsafe int bxh(CWavFile* e)
+    internal static unsafe int WavIsOpen(CWavFile* e)
     {
-        return biv((CFile*)e);
+        return CFileIsOpen((CFile*)e);
     }
 }

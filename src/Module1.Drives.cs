@@ -22,7 +22,7 @@ internal partial class Module1
 	internal static unsafe void DriveListPushBack(std.DriveList* l, sbyte* root, uint count)
 	{
 		void* node = @new(32u);
-		bgh(aws((std.fe*)((byte*)node + 8)), root, count);
+		StringAssign(StringInit((std.basic_string*)((byte*)node + 8)), root, count);
 		ListLink(l, (void*)*(int*)l, node);
 	}
 }

@@ -28,9 +28,9 @@ internal partial class Module1
 	}
 
 	/// <summary>Opens the file at path in the CFile's mode; 1 on success, 0 on failure.</summary>
-	internal static unsafe int bip(CFile* e, sbyte* path)
+	internal static unsafe int CFileOpen(CFile* e, sbyte* path)
 	{
-		bir(e);
+		CFileClose(e);
 		try
 		{
 			string name = new string(path).Replace('\\', Path.DirectorySeparatorChar);
@@ -48,7 +48,7 @@ internal partial class Module1
 	}
 
 	/// <summary>Flushes and closes; 1 when a file was open.</summary>
-	internal static unsafe int bir(CFile* e)
+	internal static unsafe int CFileClose(CFile* e)
 	{
 		FileStream f = FileOf(e);
 		if (f == null)
@@ -61,7 +61,7 @@ internal partial class Module1
 	}
 
 	/// <summary>Writes count bytes; returns the bytes written.</summary>
-	internal static unsafe int bis(CFile* e, sbyte* buffer, uint count)
+	internal static unsafe int CFileWrite(CFile* e, sbyte* buffer, uint count)
 	{
 		FileStream f = FileOf(e);
 		if (f == null || !f.CanWrite)
@@ -73,7 +73,7 @@ internal partial class Module1
 	}
 
 	/// <summary>Reads up to count bytes; returns the bytes read, short at the end of the file.</summary>
-	internal static unsafe int bit(CFile* e, sbyte* buffer, uint count)
+	internal static unsafe int CFileRead(CFile* e, sbyte* buffer, uint count)
 	{
 		FileStream f = FileOf(e);
 		if (f == null || !f.CanRead)
@@ -86,19 +86,19 @@ internal partial class Module1
 		return got;
 	}
 
-	internal static unsafe int bit(CFile* e, int buffer, uint count)
+	internal static unsafe int CFileRead(CFile* e, int buffer, uint count)
 	{
-		return bit(e, (sbyte*)buffer, count);
+		return CFileRead(e, (sbyte*)buffer, count);
 	}
 
 	/// <summary>Seeks to the start (origin 0), the current place (1) or the end (2); nonzero on success.</summary>
-	internal static unsafe int biu(CFile* e, uint origin)
+	internal static unsafe int CFileSeekToOrigin(CFile* e, uint origin)
 	{
-		return bja(e, 0, origin);
+		return CFileSeek(e, 0, origin);
 	}
 
 	/// <summary>Moves by offset from the current place, or from origin.</summary>
-	internal static unsafe int bja(CFile* e, int offset, uint origin = 1)
+	internal static unsafe int CFileSeek(CFile* e, int offset, uint origin = 1)
 	{
 		FileStream f = FileOf(e);
 		if (f == null || origin > 2)
@@ -108,20 +108,20 @@ internal partial class Module1
 	}
 
 	/// <summary>Nonzero while the file is open.</summary>
-	internal static unsafe int biv(CFile* e)
+	internal static unsafe int CFileIsOpen(CFile* e)
 	{
 		return FileOf(e) != null ? 1 : 0;
 	}
 
 	/// <summary>Nonzero at the end of the file, or when it is not open.</summary>
-	internal static unsafe int biw(CFile* e)
+	internal static unsafe int CFileAtEnd(CFile* e)
 	{
 		FileStream f = FileOf(e);
 		return f == null || f.Position >= f.Length ? 1 : 0;
 	}
 
 	/// <summary>Fills a WAV header from the format: RIFF/WAVE, the format block, an empty data chunk.</summary>
-	internal static unsafe void bxl(CWavFile* e, CWavFile.structWaveHdr* hdr)
+	internal static unsafe void WavFillHeader(CWavFile* e, CWavFile.structWaveHdr* hdr)
 	{
 		byte* p = (byte*)e;
 		*(int*)(p + 64) = 1179011410;	// RIFF

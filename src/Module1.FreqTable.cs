@@ -5,7 +5,7 @@ using System;
 internal partial class Module1
 {
 	/// <summary>Constructs the table: three empty vectors, each with room for size entries.</summary>
-	internal static unsafe vcnet.CFreqTable* bks(vcnet.CFreqTable* t, int size)
+	internal static unsafe vcnet.CFreqTable* FreqTableInit(vcnet.CFreqTable* t, int size)
 	{
 		VectorInit(&t->freqs);
 		VectorInit(&t->bands);
@@ -20,7 +20,7 @@ internal partial class Module1
 	}
 
 	/// <summary>Releases the table's three vectors.</summary>
-	internal static unsafe void bkt(vcnet.CFreqTable* t)
+	internal static unsafe void FreqTableDestroy(vcnet.CFreqTable* t)
 	{
 		VectorDestroy(&t->freqs);
 		VectorDestroy(&t->bands);
@@ -28,7 +28,7 @@ internal partial class Module1
 	}
 
 	/// <summary>Adds the full octaves 1 kHz * 2^n for n from first to last, band 1 (1/1 octave).</summary>
-	internal static unsafe void bku(vcnet.CFreqTable* t, int first, int last)
+	internal static unsafe void FreqTableAddOctaves(vcnet.CFreqTable* t, int first, int last)
 	{
 		float band = 1f;
 		for (int n = first; n <= last; n++)
@@ -40,7 +40,7 @@ internal partial class Module1
 	}
 
 	/// <summary>Adds the third octaves 1 kHz * 2^(n/3) for n from first to last, band 3 (1/3 octave).</summary>
-	internal static unsafe void bkv(vcnet.CFreqTable* t, int first, int last)
+	internal static unsafe void FreqTableAddThirdOctaves(vcnet.CFreqTable* t, int first, int last)
 	{
 		float band = 3f;
 		for (int n = first; n <= last; n++)

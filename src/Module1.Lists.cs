@@ -29,37 +29,37 @@ internal partial class Module1
 	}
 
 	/// <summary>insert(where, value) into the list of results.</summary>
-	internal static unsafe void brg(std.uq* e, std.uu* where, msgs.results_response* val)
+	internal static unsafe void ResultsListInsert(std.results_list* e, std.results_list_node* where, msgs.results_response* val)
 	{
-		if (bqm(e) >= brx(e))
-			byd();
-		std.uu* node = brc((std.ut*)e, 1u);
+		if (ResultsListSize(e) >= ResultsListMaxSize(e))
+			ThrowLengthError();
+		std.results_list_node* node = ResultsListAllocatorAllocate((std.results_list_allocator*)e, 1u);
 		*(msgs.results_response*)((byte*)node + 8) = *val;
 		ListLink(e, where, node);
 	}
 
 	/// <summary>Frees the nodes of the list of results, not its head.</summary>
-	internal static unsafe void brf(std.ut* e, std.uu* head)
+	internal static unsafe void ResultsListFreeNonHead(std.results_list_allocator* e, std.results_list_node* head)
 	{
 		ListFreeNodes(head, 364u);
 		*(int*)((byte*)e + 4) = 0;
 	}
 
 	/// <summary>Frees the nodes of the list of band results, not its head.</summary>
-	internal static unsafe void brj(std.uw* e, std.ur* head)
+	internal static unsafe void BpResultsListFreeNonHead(std.bp_results_list_allocator* e, std.bp_results_list_node* head)
 	{
 		ListFreeNodes(head, 176u);
 		*(int*)((byte*)e + 4) = 0;
 	}
 
 	/// <summary>insert(where, value) into the list of time zones: the name is copied, then the zone.</summary>
-	internal static unsafe void bvs(std.xj* e, std.xk* where, regTimeZones* val)
+	internal static unsafe void ZoneListInsert(std.zone_list* e, std.zone_list_node* where, regTimeZones* val)
 	{
-		if (bvb(e) >= bwe(e))
-			byd();
-		std.xk* node = bvp((std.xn*)e, 1u);
+		if (ZoneListSize(e) >= ZoneListMaxSize(e))
+			ThrowLengthError();
+		std.zone_list_node* node = ZoneListAllocatorAllocate((std.zone_list_allocator*)e, 1u);
 		regTimeZones* copy = (regTimeZones*)((byte*)node + 8);
-		bvn(aws(&copy->display), &val->display, default(std.lo));
+		StringCopyAssign(StringInit(&copy->display), &val->display, default(std.false_type));
 		copy->tzi = val->tzi;
 		ListLink(e, where, node);
 	}
@@ -69,7 +69,7 @@ internal partial class Module1
 	{
 		int head = *(int*)list;
 		for (int node = *(int*)head; node != head; node = *(int*)node)
-			StringDestroy((std.fe*)(node + 8));
+			StringDestroy((std.basic_string*)(node + 8));
 		ListFreeNodes((void*)head, node_size);
 		delete((void*)head, node_size);
 		*(int*)list = 0;
@@ -77,13 +77,13 @@ internal partial class Module1
 	}
 
 	/// <summary>Destroys the list of time zones.</summary>
-	internal static unsafe void bvm(std.xj* e)
+	internal static unsafe void ZoneListTidy(std.zone_list* e)
 	{
 		ListDestroyStrings(e, 204u);
 	}
 
 	/// <summary>Moves a float vector into new storage of the given capacity.</summary>
-	private static unsafe void FloatVectorReallocate(std.rs* self, uint capacity)
+	private static unsafe void FloatVectorReallocate(std.float_vector* self, uint capacity)
 	{
 		uint size = (uint)(self->_Mypair._Myval2._Mylast - self->_Mypair._Myval2._Myfirst);
 		float* storage = AllocateFloats(GetAllocatorRef(self), capacity);
@@ -95,20 +95,20 @@ internal partial class Module1
 	}
 
 	/// <summary>push_back on a vector of floats.</summary>
-	internal static unsafe void blf(std.rs* self, float* _Val)
+	internal static unsafe void FloatVectorPushBack(std.float_vector* self, float* _Val)
 	{
-		blh(self, _Val);
+		FloatVectorEmplaceBack(self, _Val);
 	}
 
 	/// <summary>emplace_back on a vector of floats; the value is read before any reallocation moves it.</summary>
-	internal static unsafe void blh(std.rs* self, float* _Val)
+	internal static unsafe void FloatVectorEmplaceBack(std.float_vector* self, float* _Val)
 	{
 		float value = *_Val;
 		if (self->_Mypair._Myval2._Mylast == self->_Mypair._Myval2._Myend)
 		{
 			uint size = (uint)(self->_Mypair._Myval2._Mylast - self->_Mypair._Myval2._Myfirst);
 			if (size == VectorMaxSize(self))
-				byd();
+				ThrowLengthError();
 			FloatVectorReallocate(self, CalculateGrowth(self, size + 1));
 		}
 		float* last = self->_Mypair._Myval2._Mylast;
@@ -117,14 +117,14 @@ internal partial class Module1
 	}
 
 	/// <summary>Frees a vector of floats and leaves it empty.</summary>
-	internal static unsafe void blr(std.rs* self)
+	internal static unsafe void FloatVectorTidy(std.float_vector* self)
 	{
 		delete(self->_Mypair._Myval2._Myfirst);
 		VectorInit(self);
 	}
 
 	/// <summary>Moves a vector of ints into new storage of the given capacity.</summary>
-	internal static unsafe void byh(std.aai* e, uint capacity)
+	internal static unsafe void IntVectorReallocate(std.int_vector* e, uint capacity)
 	{
 		uint size = IntVectorSize(e);
 		int* storage = IntAllocatorAllocate(IntVectorGetAllocatorRef(e), capacity);
@@ -136,15 +136,15 @@ internal partial class Module1
 	}
 
 	/// <summary>push_back on a vector of ints.</summary>
-	internal static unsafe void bxv(std.aai* e, int* _Val)
+	internal static unsafe void IntVectorEmplaceBack(std.int_vector* e, int* _Val)
 	{
 		int value = *_Val;
 		uint size = IntVectorSize(e);
 		if (size == IntVectorCapacity(e))
 		{
 			if (size == IntVectorMaxSize(e))
-				byd();
-			byh(e, IntVectorCalculateGrowth(e, size + 1));
+				ThrowLengthError();
+			IntVectorReallocate(e, IntVectorCalculateGrowth(e, size + 1));
 		}
 		int* last = (int*)*(int*)((byte*)e + 4);
 		IntAllocatorConstruct(IntVectorGetAllocatorRef(e), last, &value);
@@ -152,7 +152,7 @@ internal partial class Module1
 	}
 
 	/// <summary>Frees a vector of ints and leaves it empty.</summary>
-	internal static unsafe void bye(std.aai* e)
+	internal static unsafe void IntVectorTidy(std.int_vector* e)
 	{
 		delete((void*)*(int*)e);
 		IntVectorConstruct(e);

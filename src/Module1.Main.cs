@@ -6,13 +6,13 @@ internal partial class Module1
 	
 	
 	internal static unsafe DialogResult ShowError(sbyte* error_msg, int err)
-	{	return System.Windows.Forms.MessageBox.Show("Error Encountered : " + new string(error_msg).ToString() + " (" + err.ToString() + ")", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+	{	return System.Windows.Forms.MessageBox.Show("Error Encountered : " + new string(error_msg) + " (" + err.ToString() + ")", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 	}
 
 	
 	
 	internal static unsafe DialogResult ShowStatus(sbyte* info_msg)
-	{	return System.Windows.Forms.MessageBox.Show(new string(info_msg).ToString(), "Status", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+	{	return System.Windows.Forms.MessageBox.Show(new string(info_msg), "Status", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 	}
 
 	

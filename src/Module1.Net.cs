@@ -15,7 +15,7 @@ internal partial class Module1
 	}
 
 	/// <summary>Closes the connection and frees the receive buffer.</summary>
-	internal static unsafe void bne(msgs* self)
+	internal static unsafe void MsgsDestructor(msgs* self)
 	{
 		NetDestroy(&self->client);
 		delete((void*)self->rx_buffer);
@@ -25,7 +25,7 @@ internal partial class Module1
 
 	/// <summary>Opens a TCP connection to host (a dotted address) and port; false leaves nothing open.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool bnq(net* self, sbyte* host, ushort port)
+	internal static unsafe bool NetOpenConnection(net* self, sbyte* host, ushort port)
 	{
 		NetClean(self);
 		if (WSAStartup(514, &self->m_WsaData) != 0)
@@ -48,7 +48,7 @@ internal partial class Module1
 
 	/// <summary>Connects, then ties the socket's read and close events to a new event handle.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool bnp(net* self, sbyte* addr, ushort port, void** socket_event)
+	internal static unsafe bool NetConnectWithEvent(net* self, sbyte* addr, ushort port, void** socket_event)
 	{
 		if (!NetConnect(self, addr, port))
 			return false;
@@ -65,7 +65,7 @@ internal partial class Module1
 	/// Sends the password and waits up to five seconds for the logger's answer: 1 when it takes it,
 	/// 0 when it refuses it or says nothing.
 	/// </summary>
-	internal static unsafe int bni(msgs* self, sbyte* pswd, int len)
+	internal static unsafe int SendPassword(msgs* self, sbyte* pswd, int len)
 	{
 		if (self->write(msgs.message_id.password, len, pswd) <= 0)
 			return 0;
@@ -161,8 +161,8 @@ internal partial class Module1
 			case msgs.message_id.aux_output_params: Update(results, (msgs.aux_output_params_message*)p); break;
 			case msgs.message_id.noise_cloud: Update(results, (msgs.noise_cloud_message*)p); break;
 			case msgs.message_id.noise_cloud_orig: Update(results, (msgs.noise_cloud_message_orig*)p); break;
-			case msgs.message_id.current_logger_warnings: bps(results, (msgs.current_logger_warnings*)p); break;
-			case msgs.message_id.req_slm_t_weight: bpy(results, (msgs.req_slm_t_weight_message*)p); break;
+			case msgs.message_id.current_logger_warnings: SetLoggerWarnings(results, (msgs.current_logger_warnings*)p); break;
+			case msgs.message_id.req_slm_t_weight: SetRequestedTimeWeighting(results, (msgs.req_slm_t_weight_message*)p); break;
 			case msgs.message_id.session_description:
 				if (self->rx_length == sizeof(msgs.session_description_response))
 					Update(results, (msgs.session_description_response*)p);
@@ -191,7 +191,7 @@ internal partial class Module1
 	}
 
 	/// <summary>Shows an error message.</summary>
-	internal static void aua(string message)
+	internal static void ShowErrorBox(string message)
 	{
 		System.Windows.Forms.MessageBox.Show(message, "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
 	}

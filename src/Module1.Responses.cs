@@ -19,7 +19,7 @@ internal partial class Module1
 	
 	internal static unsafe void SetLatestResults(results_marshall* self, msgs.results_response* latest_results)
 	{	
-		brg((std.uq*)self, (std.uu*)*(int*)self, latest_results);
+		ResultsListInsert((std.results_list*)self, (std.results_list_node*)*(int*)self, latest_results);
 		
 		// Marks new results for the reader; HasNewResults reports this flag.
 		self->new_bp_results_flag = true;
@@ -47,7 +47,7 @@ internal partial class Module1
 	{	
 		// The version is copied out every time, but the flag tells the caller whether a version
 		// message has actually been received.
-		float* slv_version = auw(&self->configs);
+		float* slv_version = ConfigsGetVersion(&self->configs);
 		*version = *slv_version;
 		return (self->logger_sver_flag);
 	}
@@ -57,30 +57,30 @@ internal partial class Module1
 	internal static unsafe void Update(results_marshall* self, msgs.logger_software_version_response* software_version)
 	{	
 		Configs* cfg = &self->configs;
-		auv(cfg, *(float*)software_version);
+		ConfigsSetVersion(cfg, *(float*)software_version);
 		self->logger_sver_flag = true;
-		auy(cfg);
+		ConfigsClearViewed(cfg);
 	}
 
 	
 	
 	internal static unsafe void Update(results_marshall* self, msgs.logger_config_message* curr_logger_config)
 	{	
-		avb(&self->configs, curr_logger_config);
+		ConfigsUpdate(&self->configs, curr_logger_config);
 	}
 
 	
 	
 	internal static unsafe void Update(results_marshall* self, msgs.session_description_response* curr_session)
 	{	
-		avb(&self->configs, curr_session);
+		ConfigsUpdate(&self->configs, curr_session);
 	}
 
 	
 	
 	internal static unsafe void Update(results_marshall* self, msgs.trigger_params_message* curr_trigger)
 	{	
-		avb(&self->configs, curr_trigger);
+		ConfigsUpdate(&self->configs, curr_trigger);
 	}
 
 	
@@ -101,35 +101,35 @@ internal partial class Module1
 	
 	internal static unsafe void Update(results_marshall* self, msgs.alarm_desc_message* curr_alarm)
 	{	
-		avb(&self->configs, curr_alarm);
+		ConfigsUpdate(&self->configs, curr_alarm);
 	}
 
 	
 	
 	internal static unsafe void Update(results_marshall* self, msgs.email_desc_message* curr_email)
 	{	
-		avb(&self->configs, curr_email);
+		ConfigsUpdate(&self->configs, curr_email);
 	}
 
 	
 	
 	internal static unsafe void Update(results_marshall* self, msgs.aux_output_params_message* aux)
 	{	
-		avb(&self->configs, aux);
+		ConfigsUpdate(&self->configs, aux);
 	}
 
 	
 	
 	internal static unsafe void Update(results_marshall* self, msgs.noise_cloud_message* noisecloud)
 	{	
-		avb(&self->configs, noisecloud);
+		ConfigsUpdate(&self->configs, noisecloud);
 	}
 
 	
 	
 	internal static unsafe void Update(results_marshall* self, msgs.noise_cloud_message_orig* noisecloud)
 	{	
-		avb(&self->configs, noisecloud);
+		ConfigsUpdate(&self->configs, noisecloud);
 	}
 	
 	
@@ -137,14 +137,14 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool HasConfigData(results_marshall* self)
 	{	
-		return (auz(&self->configs));
+		return (ConfigsHasData(&self->configs));
 	}
 
 	
 	
 	internal static unsafe void ClearViewed(results_marshall* self)
 	{	
-		auy(&self->configs);
+		ConfigsClearViewed(&self->configs);
 	}
 
 	
@@ -169,10 +169,10 @@ internal partial class Module1
 		Configs* cfg = &self->configs;
 		// Loggers at version 8.06 or lower never send the noise block, and those below 10.0 never
 		// send the noise constants, so these parts are counted as already present.
-		if (*auw(cfg) <= 8.06f)
+		if (*ConfigsGetVersion(cfg) <= 8.06f)
 			self->get_new_bp_noise = true;
 		
-		if (*auw(cfg) < 10.0f)
+		if (*ConfigsGetVersion(cfg) < 10.0f)
 			self->get_new_bp_noise_constants = true;
 		
 		// A block is handed over only once every part has arrived; the flags are then cleared so

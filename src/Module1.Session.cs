@@ -6,9 +6,9 @@ using System.Globalization;
 internal partial class Module1
 {
 	/// <summary>Consumes the LF after a CR: true when one more character was read and it is LF.</summary>
-	internal static unsafe bool btn(CSessParse* e, sbyte* c)
+	internal static unsafe bool ConsumeLineFeed(CSessParse* e, sbyte* c)
 	{
-		return bit((CFile*)e, c, 1u) == 1 && *c == 10;
+		return CFileRead((CFile*)e, c, 1u) == 1 && *c == 10;
 	}
 
 	/// <summary>Opens the description file for reading and clears the count of tags read.</summary>
@@ -16,12 +16,12 @@ internal partial class Module1
 	{
 		CFileInit((CFile*)e, FILE_READ);
 		*(int*)((IntPtr)((void*)e) + 64) = 0;
-		return bip((CFile*)e, path) != 0;
+		return CFileOpen((CFile*)e, path) != 0;
 	}
 
 	internal static unsafe void CloseSessionParse(CSessParse* e)
 	{
-		bir((CFile*)e);
+		CFileClose((CFile*)e);
 	}
 
 	/// <summary>
@@ -31,23 +31,23 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe bool ReadSessionInfo(CSessionInfo* e, CSessParse* parse)
 	{
-		std.fe* tag = aws((std.fe*)@new(24u));
-		std.fe* value = aws((std.fe*)@new(24u));
+		std.basic_string* tag = StringInit((std.basic_string*)@new(24u));
+		std.basic_string* value = StringInit((std.basic_string*)@new(24u));
 		sbyte c = 0;
 		bool ok = true;
-		while (ok && biw((CFile*)parse) == 0)
+		while (ok && CFileAtEnd((CFile*)parse) == 0)
 		{
 			StringDestroy(tag);
 			StringDestroy(value);
-			ok = bti(parse, tag, &c);
+			ok = SessParseReadTag(parse, tag, &c);
 			if (!ok)
 				break;
-			if (!btp(parse, &c))
+			if (!SessParseIsColon(parse, &c))
 			{
-				ok = btk(parse, &c);
+				ok = SessParseSkipLine(parse, &c);
 				continue;
 			}
-			ok = btj(parse, value, &c);
+			ok = SessParseReadValue(parse, value, &c);
 			string name = new string(StringData(tag), 0, (int)tag->_Mysize);
 			if (name == "Name")
 			{
@@ -70,9 +70,9 @@ internal partial class Module1
 				e->info.start.wMilliseconds = 0;
 			}
 			else if (name == "Duration")
-				btc(e, value, &e->info.duration);
+				SessionInfoParseNumber(e, value, &e->info.duration);
 			else if (name == "Records")
-				btc(e, value, &e->info.records);
+				SessionInfoParseNumber(e, value, &e->info.records);
 		}
 		StringDestroy(tag);
 		StringDestroy(value);
@@ -84,7 +84,7 @@ internal partial class Module1
 	/// <summary>
 	/// Clears the statistics of an interval: the sample count, the histogram, the energy and the
 	/// overload flag; the minimum starts above and the maximum below any level. The short Leq
-	/// (count 4, energy 11220, overload 11225) is left to bud.
+	/// (count 4, energy 11220, overload 11225) is left to SlmResetShortLeq.
 	/// </summary>
 	internal static unsafe void ResetMeter(slm* e)
 	{

@@ -7,32 +7,32 @@ using CrtImplementationDetails;
 internal partial class Module1
 {
 	// IPP work buffers freed by cleanIpp.
-	internal static unsafe float* asf;
-	internal static unsafe float* asc;
+	internal static unsafe float* ippBuffer1;
+	internal static unsafe float* ippBuffer2;
 
 	/// <summary>Calls left before the sweep's next level correction (CalibrationFrm.setLevel).</summary>
-	internal static int afh;
+	internal static int setLevelCountdown;
 
-	internal static bool aso;		// native vtables set up in this domain
-	internal static bool asv;		// native initializers run in this domain
-	internal static bool asm;		// module initialized
-	internal static bool ast;		// native start-up begun
-	internal static bool ass;		// native start-up owns the C runtime's exit
-	internal static int asq;		// initialized, for the unload handler
-	internal static int ask;		// unload already run
-	internal static int asp;		// domains using the module
-	internal static Progress asu, asr, asi, asl;
+	internal static bool vtablesInitialized;		// native vtables set up in this domain
+	internal static bool nativeInitialized;		// native initializers run in this domain
+	internal static bool moduleInitialized;		// module initialized
+	internal static bool nativeStartupEntered;		// native start-up begun
+	internal static bool nativeOwnsCrtExit;		// native start-up owns the C runtime's exit
+	internal static int domainInitialized;		// initialized, for the unload handler
+	internal static int uninitializeGuard;		// unload already run
+	internal static int domainCount;		// domains using the module
+	internal static Progress defaultDomainProgress, atExitProgress, thirdProgress, fourthProgress;
 	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
 	internal static uint __scrt_native_dllmain_reason = uint.MaxValue;
 
 	// The lock of the atexit lists: a GC handle and its reference count.
-	internal static unsafe void* ath;
-	internal static int ati;
+	internal static unsafe void* lockHandle;
+	internal static int lockRefCount;
 
 	// The process's and the domain's atexit lists, as begin, end and capacity.
-	internal static unsafe delegate*<void>* atf;
-	internal static unsafe delegate*<void>* atj;
-	internal static uint atg;
+	internal static unsafe delegate*<void>* __onexitbegin_m;
+	internal static unsafe delegate*<void>* __onexitend_m;
+	internal static uint __exit_list_size;
 	internal static unsafe delegate*<void>* __onexitbegin_app_domain;
 	internal static unsafe delegate*<void>* __onexitend_app_domain;
 	internal static uint __exit_list_size_app_domain;
@@ -40,67 +40,67 @@ internal partial class Module1
 	private static unsafe int* current_exception_slots;
 
 	/// <summary>True when this domain has native vtables to set up: the default domain.</summary>
-	internal static bool caa()
+	internal static bool HasNativeVtables()
 	{
 		return AppDomain.CurrentDomain.IsDefaultAppDomain();
 	}
 
 	/// <summary>True when the module has native initializers.</summary>
-	internal static bool cab()
+	internal static bool HasNativeInitializers()
 	{
 		return true;
 	}
 
 	/// <summary>Runs the native start-up in the default domain.</summary>
-	internal static void cae()
+	internal static void RunNativeStartup()
 	{
 		if (NeedsNativeInitialization())
 		{
-			ast = true;
+			nativeStartupEntered = true;
 			__scrt_current_native_startup_state = __scrt_native_startup_state.initializing;
-			aso = true;
-			asv = true;
+			vtablesInitialized = true;
+			nativeInitialized = true;
 			__scrt_current_native_startup_state = __scrt_native_startup_state.initialized;
-			ass = true;
+			nativeOwnsCrtExit = true;
 		}
 	}
 
 	/// <summary>The module's initialization: the default domain, the atexit lists, the unload events.</summary>
-	internal static unsafe void cas(LanguageSupport* e)
+	internal static unsafe void InitializeModule(LanguageSupport* e)
 	{
-		asu = Progress.Started;
+		defaultDomainProgress = Progress.Started;
 		InitializeDefaultAppDomain(e);
-		asu = Progress.Finished;
-		asr = Progress.Started;
+		defaultDomainProgress = Progress.Finished;
+		atExitProgress = Progress.Started;
 		_initatexit_m();
 		_initatexit_app_domain();
-		asr = Progress.Finished;
+		atExitProgress = Progress.Finished;
 		RegisterUnloadEvents(e);
-		asq = 1;
-		asm = true;
+		domainInitialized = 1;
+		moduleInitialized = true;
 	}
 
 	/// <summary>Uninitializes the native part once the last domain goes.</summary>
-	internal static unsafe void cav()
+	internal static unsafe void UninitializeNative()
 	{
 		NativeExitCallback(null);
 	}
 
-	internal static unsafe void cbi(object value)
+	internal static unsafe void CreateLockHandle(object value)
 	{
-		ath = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
+		lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
 	}
 
-	internal static unsafe object cbj()
+	internal static unsafe object GetLockObject()
 	{
-		return ath == null ? null : GCHandle.FromIntPtr(new IntPtr(ath)).Target;
+		return lockHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(lockHandle)).Target;
 	}
 
-	internal static unsafe void cbk()
+	internal static unsafe void FreeLockHandle()
 	{
-		if (ath != null)
-			GCHandle.FromIntPtr(new IntPtr(ath)).Free();
-		ath = null;
+		if (lockHandle != null)
+			GCHandle.FromIntPtr(new IntPtr(lockHandle)).Free();
+		lockHandle = null;
 	}
 
 	/// <summary>Calls the functions of an atexit list, last registered first, and frees it.</summary>
@@ -119,9 +119,9 @@ internal partial class Module1
 
 	internal static unsafe void _app_exit_callback()
 	{
-		delegate*<void>* begin = atf, end = atj;
+		delegate*<void>* begin = __onexitbegin_m, end = __onexitend_m;
 		RunExitList(&begin, &end);
-		atf = atj = null;
+		__onexitbegin_m = __onexitend_m = null;
 	}
 
 	internal static unsafe void _exit_callback()

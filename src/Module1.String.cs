@@ -4,13 +4,13 @@ using System.Globalization;
 // std::string and the library's throws.
 internal partial class Module1
 {
-	internal static unsafe sbyte* StringData(std.fe* s)
+	internal static unsafe sbyte* StringData(std.basic_string* s)
 	{
 		return s->_Myres < 16 ? s->_Bx._Buf : s->_Bx._Ptr;
 	}
 
 	/// <summary>Constructs an empty string: inline, capacity 15.</summary>
-	internal static unsafe std.fe* aws(std.fe* e)
+	internal static unsafe std.basic_string* StringInit(std.basic_string* e)
 	{
 		e->_Bx._Ptr = null;
 		e->_Mysize = 0;
@@ -19,20 +19,20 @@ internal partial class Module1
 	}
 
 	/// <summary>Frees a string's heap text and leaves it empty.</summary>
-	internal static unsafe void StringDestroy(std.fe* e)
+	internal static unsafe void StringDestroy(std.basic_string* e)
 	{
 		if (e->_Myres >= 16)
 			delete(e->_Bx._Ptr);
-		aws(e);
+		StringInit(e);
 	}
 
 	/// <summary>Makes room for at least count characters, keeping the text; growth is by half again.</summary>
-	private static unsafe void StringReserve(std.fe* e, uint count)
+	private static unsafe void StringReserve(std.basic_string* e, uint count)
 	{
 		if (count <= e->_Myres)
 			return;
 		if (count > 0x7ffffffeu)
-			byd();
+			ThrowLengthError();
 		uint cap = Math.Max(count | 15u, e->_Myres + (e->_Myres >> 1));
 		sbyte* text = (sbyte*)@new(cap + 1);
 		memmove(text, StringData(e), e->_Mysize + 1);
@@ -43,7 +43,7 @@ internal partial class Module1
 	}
 
 	/// <summary>assign(text, count); text may lie inside the string itself.</summary>
-	internal static unsafe std.fe* bgh(std.fe* e, sbyte* text, uint count)
+	internal static unsafe std.basic_string* StringAssign(std.basic_string* e, sbyte* text, uint count)
 	{
 		if (count > e->_Myres)
 		{
@@ -61,7 +61,7 @@ internal partial class Module1
 	}
 
 	/// <summary>push_back.</summary>
-	internal static unsafe void bcy(std.fe* e, sbyte ch)
+	internal static unsafe void StringPushBack(std.basic_string* e, sbyte ch)
 	{
 		if (e->_Mysize == e->_Myres)
 			StringReserve(e, e->_Mysize + 1);
@@ -71,7 +71,7 @@ internal partial class Module1
 	}
 
 	/// <summary>compare: the common part byte by byte as unsigned, then the shorter is less.</summary>
-	internal static unsafe int bkj(sbyte* left, uint left_size, sbyte* right, uint right_size)
+	internal static unsafe int CompareCharRanges(sbyte* left, uint left_size, sbyte* right, uint right_size)
 	{
 		int result = CompareChars(left, right, Math.Min(left_size, right_size));
 		if (result != 0)
@@ -80,7 +80,7 @@ internal partial class Module1
 	}
 
 	/// <summary>find(needle, off, count) over size characters; npos (uint.MaxValue) when absent.</summary>
-	internal static unsafe uint byx(sbyte* text, uint size, uint off, sbyte* needle, uint count, std.lp tag)
+	internal static unsafe uint FindChars(sbyte* text, uint size, uint off, sbyte* needle, uint count, std.true_type tag)
 	{
 		if (count > size || off > size - count)
 			return uint.MaxValue;
@@ -91,7 +91,7 @@ internal partial class Module1
 	}
 
 	/// <summary>The leading number of a string as stoi/stof read it: blanks, then the longest match.</summary>
-	private static unsafe string StringNumber(std.fe* s, bool real, uint* idx)
+	private static unsafe string StringNumber(std.basic_string* s, bool real, uint* idx)
 	{
 		string text = new string(StringData(s), 0, (int)s->_Mysize);
 		int at = 0;
@@ -123,7 +123,7 @@ internal partial class Module1
 	}
 
 	/// <summary>stoi(s, idx, base) for base 10.</summary>
-	internal static unsafe int bsx(std.fe* s, uint* idx, int numberBase)
+	internal static unsafe int StringToInt(std.basic_string* s, uint* idx, int numberBase)
 	{
 		int value;
 		if (!int.TryParse(StringNumber(s, false, idx), NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out value))
@@ -132,7 +132,7 @@ internal partial class Module1
 	}
 
 	/// <summary>stof(s, idx).</summary>
-	internal static unsafe float bsy(std.fe* s, uint* idx)
+	internal static unsafe float StringToFloat(std.basic_string* s, uint* idx)
 	{
 		float value = float.Parse(StringNumber(s, true, idx), NumberStyles.Float, CultureInfo.InvariantCulture);
 		if (float.IsInfinity(value))
@@ -141,19 +141,19 @@ internal partial class Module1
 	}
 
 	/// <summary>bad_array_new_length: a count too large to allocate.</summary>
-	internal static void avd()
+	internal static void ThrowBadArrayNewLength()
 	{
 		throw new OutOfMemoryException("bad array new length");
 	}
 
 	/// <summary>length_error: a container would pass its maximum size.</summary>
-	internal static void byd()
+	internal static void ThrowLengthError()
 	{
 		throw new InsufficientMemoryException("vector<T> too long");
 	}
 
 	/// <summary>out_of_range: a position past the end of a string.</summary>
-	internal static void byq()
+	internal static void ThrowOutOfRange()
 	{
 		throw new ArgumentOutOfRangeException("_Off", "invalid string position");
 	}

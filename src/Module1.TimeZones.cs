@@ -7,17 +7,17 @@ internal partial class Module1
 	/// <summary>Builds the list: one regTimeZones a zone, "(UTC+hh:mm) id" and its zone information, sorted.</summary>
 	internal static unsafe CTimeZoneInformation* TimeZoneInformationInit(CTimeZoneInformation* e)
 	{
-		std.xj* list = bvf((std.xj*)e);
+		std.zone_list* list = ZoneListInit((std.zone_list*)e);
 		regTimeZones* zone = (regTimeZones*)@new(196u);
 		foreach (TimeZoneInfo info in TimeZoneInfo.GetSystemTimeZones())
 		{
 			TimeSpan offset = info.BaseUtcOffset;
 			string display = string.Format("(UTC{0}{1:hh\\:mm}) {2}", offset < TimeSpan.Zero ? '-' : '+', offset, info.Id);
-			aws(&zone->display);
+			StringInit(&zone->display);
 			foreach (char c in display)
-				bcy(&zone->display, (sbyte)c);
+				StringPushBack(&zone->display, (sbyte)c);
 			ZoneInformation(info, &zone->tzi);
-			bva(list, zone);
+			ZoneListPushBack(list, zone);
 			StringDestroy(&zone->display);
 		}
 		delete(zone, 196u);
@@ -28,38 +28,38 @@ internal partial class Module1
 	/// <summary>Frees the list and its nodes.</summary>
 	internal static unsafe void TimeZoneInformationDestroy(CTimeZoneInformation* e)
 	{
-		bve((std.xj*)e);
+		ZoneListDestroy((std.zone_list*)e);
 	}
 
 	/// <summary>The index'th zone of the list, or null past its end.</summary>
 	internal static unsafe regTimeZones* TimeZoneAt(CTimeZoneInformation* e, int index)
 	{
-		std.xk* head = (std.xk*)*(int*)e;
-		std.xg it;
-		bul(&it, (std.xk*)*(int*)head, (std.xl*)e);
-		for (; *(int*)&it != (int)head; bul(&it, (std.xk*)*(int*)*(int*)&it, (std.xl*)e))
+		std.zone_list_node* head = (std.zone_list_node*)*(int*)e;
+		std.zone_list_iterator it;
+		ZoneIteratorInit(&it, (std.zone_list_node*)*(int*)head, (std.zone_list_val*)e);
+		for (; *(int*)&it != (int)head; ZoneIteratorInit(&it, (std.zone_list_node*)*(int*)*(int*)&it, (std.zone_list_val*)e))
 		{
 			if (index-- == 0)
-				return buu(&it);
+				return ZoneIteratorDereference(&it);
 		}
 		return null;
 	}
 
 	/// <summary>Sorts the list by compare_gmt (ascending bias), stably: each node is spliced before the first greater one.</summary>
-	internal static unsafe void SortTimeZones(std.xj* e)
+	internal static unsafe void SortTimeZones(std.zone_list* e)
 	{
-		std.xk* head = (std.xk*)*(int*)e;
-		std.xk* node = (std.xk*)*(int*)head;
+		std.zone_list_node* head = (std.zone_list_node*)*(int*)e;
+		std.zone_list_node* node = (std.zone_list_node*)*(int*)head;
 		while (node != head)
 		{
-			std.xk* next = (std.xk*)*(int*)node;
-			std.xh place, it;
-			bum(&place, (std.xk*)*(int*)head, (std.xl*)e);
-			bum(&it, node, (std.xl*)e);
-			while (buw(&place, &it) && !compare_gmt(bvi(&it), bvi(&place)))
-				bum(&place, (std.xk*)*(int*)*(int*)&place, (std.xl*)e);
-			if (buw(&place, &it))
-				bxb((std.xk*)*(int*)&place, node, next);
+			std.zone_list_node* next = (std.zone_list_node*)*(int*)node;
+			std.zone_list_const_iterator place, it;
+			ZoneConstIteratorInit(&place, (std.zone_list_node*)*(int*)head, (std.zone_list_val*)e);
+			ZoneConstIteratorInit(&it, node, (std.zone_list_val*)e);
+			while (ZoneConstIteratorsDiffer(&place, &it) && !compare_gmt(ZoneConstIteratorDereference(&it), ZoneConstIteratorDereference(&place)))
+				ZoneConstIteratorInit(&place, (std.zone_list_node*)*(int*)*(int*)&place, (std.zone_list_val*)e);
+			if (ZoneConstIteratorsDiffer(&place, &it))
+				ZoneListSplice((std.zone_list_node*)*(int*)&place, node, next);
 			node = next;
 		}
 	}

@@ -19,11 +19,11 @@ internal partial class Module1
 	internal static unsafe int WavReadSamples(CWavFile* e, void** psBuff)
 	{
 		int result = 0;
-		if (*(int*)((IntPtr)e + 116) == 0 && biv((CFile*)e) != 0)
+		if (*(int*)((IntPtr)e + 116) == 0 && CFileIsOpen((CFile*)e) != 0)
 		{
 			// The value stored at psBuff is passed as an int, so the buffer address must fit in 32
 			// bits.
-			result = bit((CFile*)e, *(int*)psBuff, (uint)(*(ushort*)((IntPtr)e + 140) * *(int*)((IntPtr)e + 112)));
+			result = CFileRead((CFile*)e, *(int*)psBuff, (uint)(*(ushort*)((IntPtr)e + 140) * *(int*)((IntPtr)e + 112)));
 		}
 		return result;
 	}
@@ -35,9 +35,9 @@ internal partial class Module1
 	internal static unsafe int WavWriteSamples(CWavFile* e, sbyte* pBuff, int samples)
 	{
 		int result = 0;
-		if (*(int*)((IntPtr)e + 116) == 1 && biv((CFile*)e) != 0)
+		if (*(int*)((IntPtr)e + 116) == 1 && CFileIsOpen((CFile*)e) != 0)
 		{
-			result = bis((CFile*)e, pBuff, (uint)(*(ushort*)((IntPtr)e + 140) * samples));
+			result = CFileWrite((CFile*)e, pBuff, (uint)(*(ushort*)((IntPtr)e + 140) * samples));
 			*(int*)((IntPtr)e + 148) = *(int*)((IntPtr)e + 148) + result;
 			// The header is rewritten after every write, so the file on disk stays valid if the
 			// process stops before close.
@@ -53,7 +53,7 @@ internal partial class Module1
 		{
 			WavWriteHeader(e);
 		}
-		return bir((CFile*)e);
+		return CFileClose((CFile*)e);
 	}
 
 	/// <summary>
@@ -62,23 +62,23 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void WavWriteHeader(CWavFile* e)
 	{
-		if (biu((CFile*)e, 0U) != 0)
+		if (CFileSeekToOrigin((CFile*)e, 0U) != 0)
 		{
-			bis((CFile*)e, (sbyte*)((IntPtr)e + 64), 12U);
-			bis((CFile*)e, (sbyte*)((IntPtr)e + 120), 24U);
-			bis((CFile*)e, (sbyte*)((IntPtr)e + 144), 8U);
-			biu((CFile*)e, 2U);
+			CFileWrite((CFile*)e, (sbyte*)((IntPtr)e + 64), 12U);
+			CFileWrite((CFile*)e, (sbyte*)((IntPtr)e + 120), 24U);
+			CFileWrite((CFile*)e, (sbyte*)((IntPtr)e + 144), 8U);
+			CFileSeekToOrigin((CFile*)e, 2U);
 		}
 	}
 
 	internal static unsafe int WavOpen(CWavFile* e, sbyte* szPath, CWavFile.structWaveHdr* WavHdr)
 	{
-		int result = bip((CFile*)e, szPath);
+		int result = CFileOpen((CFile*)e, szPath);
 		// In mode 1 the header is filled from WavHdr and written at once, so the data position
 		// starts after a valid header.
 		if (*(int*)((IntPtr)e + 116) == 1)
 		{
-			bxl(e, WavHdr);
+			WavFillHeader(e, WavHdr);
 			WavWriteHeader(e);
 		}
 		return result;
@@ -155,54 +155,54 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void cleanIpp()
 	{
-		if (Module1.asf != null)
+		if (Module1.ippBuffer1 != null)
 		{
-			ippsFree((void*)Module1.asf);
-			Module1.asf = null;
+			ippsFree((void*)Module1.ippBuffer1);
+			Module1.ippBuffer1 = null;
 		}
-		if (Module1.asc != null)
+		if (Module1.ippBuffer2 != null)
 		{
-			ippsFree((void*)Module1.asc);
-			Module1.asc = null;
+			ippsFree((void*)Module1.ippBuffer2);
+			Module1.ippBuffer2 = null;
 		}
 	}
 
-	internal static unsafe int* IntVectorAt(std.aai* e, uint _Pos)
+	internal static unsafe int* IntVectorAt(std.int_vector* e, uint _Pos)
 	{
 		return (int*)(*(int*)(void*)e) + _Pos;
 	}
 
-	internal static unsafe uint IntVectorSize(std.aai* e)
+	internal static unsafe uint IntVectorSize(std.int_vector* e)
 	{
 		// The vector is three 32-bit pointers: begin, end and capacity end. Size and capacity are
 		// byte differences shifted right by 2 to count ints.
 		return (uint)(*(int*)((IntPtr)e + 4) - *(int*)(void*)e >> 2);
 	}
 
-	internal static unsafe void IntVectorReserve(std.aai* e, uint _Newcapacity)
+	internal static unsafe void IntVectorReserve(std.int_vector* e, uint _Newcapacity)
 	{
 		if (_Newcapacity > (uint)(*(int*)((IntPtr)e + 8) - *(int*)(void*)e >> 2))
 		{
 			// 1073741823 is the largest count whose byte size, count*4, fits in 32 bits.
 			if (_Newcapacity > 1073741823U)
 			{
-				byd();
+				ThrowLengthError();
 			}
-			byh(e, _Newcapacity);
+			IntVectorReallocate(e, _Newcapacity);
 		}
 	}
 
-	internal static unsafe void IntVectorPushBack(std.aai* e, int* _Val)
+	internal static unsafe void IntVectorPushBack(std.int_vector* e, int* _Val)
 	{
-		bxv(e, _Val);
+		IntVectorEmplaceBack(e, _Val);
 	}
 
-	internal static unsafe void IntVectorDestroy(std.aai* e)
+	internal static unsafe void IntVectorDestroy(std.int_vector* e)
 	{
-		bye(e);
+		IntVectorTidy(e);
 	}
 
-	internal static unsafe std.aai* IntVectorConstruct(std.aai* e)
+	internal static unsafe std.int_vector* IntVectorConstruct(std.int_vector* e)
 	{
 		*(int*)(void*)e = 0;
 		*(int*)((IntPtr)e + 4) = 0;
@@ -210,7 +210,7 @@ internal partial class Module1
 		return e;
 	}
 
-	internal static unsafe uint StringFind(std.fe* e, sbyte* _Ptr, uint _Off)
+	internal static unsafe uint StringFind(std.basic_string* e, sbyte* _Ptr, uint _Off)
 	{
 		sbyte* ptr = _Ptr;
 		if (*_Ptr != 0)
@@ -236,53 +236,53 @@ internal partial class Module1
 		{
 			ptr2 = (sbyte*)(*(int*)(void*)e);
 		}
-		return byx(ptr2, (uint)(*(int*)((IntPtr)e + 16)), _Off, _Ptr, (uint)num, default(std.lp));
+		return FindChars(ptr2, (uint)(*(int*)((IntPtr)e + 16)), _Off, _Ptr, (uint)num, default(std.true_type));
 	}
 
-	internal static unsafe std.aaj* IntVectorGetAllocator(std.aai* e)
+	internal static unsafe std.int_allocator* IntVectorGetAllocator(std.int_vector* e)
 	{
-		return (std.aaj*)(void*)e;
+		return (std.int_allocator*)(void*)e;
 	}
 
-	internal static unsafe void IntVectorOrphanRange(std.aai* e, int* A_0, int* A_1)
+	internal static unsafe void IntVectorOrphanRange(std.int_vector* e, int* A_0, int* A_1)
 	{
 	}
 
-	internal static unsafe uint IntVectorCapacity(std.aai* e)
+	internal static unsafe uint IntVectorCapacity(std.int_vector* e)
 	{
 		return (uint)(*(int*)((IntPtr)e + 8) - *(int*)(void*)e >> 2);
 	}
 
-	internal static unsafe uint IntVectorMaxSize(std.aai* e)
+	internal static unsafe uint IntVectorMaxSize(std.int_vector* e)
 	{
 		return 1073741823U;
 	}
 
-	internal static unsafe std.fr* StringPassResult(std.fe* e, std.fr* m)
+	internal static unsafe std.char_allocator* StringPassResult(std.basic_string* e, std.char_allocator* m)
 	{
 		return m;
 	}
 
-	internal static unsafe std.aaj* CompressedPairGetAllocator(std.aak* e)
+	internal static unsafe std.int_allocator* CompressedPairGetAllocator(std.int_vector_pair* e)
 	{
-		return (std.aaj*)(void*)e;
+		return (std.int_allocator*)(void*)e;
 	}
 
-	internal static unsafe std.aaj* IntVectorGetAllocatorRef(std.aai* e)
+	internal static unsafe std.int_allocator* IntVectorGetAllocatorRef(std.int_vector* e)
 	{
-		return (std.aaj*)(void*)e;
+		return (std.int_allocator*)(void*)e;
 	}
 
-	internal static unsafe uint IntAllocatorMaxSize(std.aaj* A_0)
+	internal static unsafe uint IntAllocatorMaxSize(std.int_allocator* A_0)
 	{
 		return 1073741823U;
 	}
 
-	internal static unsafe int* IntAllocatorAllocate(std.aaj* e, uint _Count)
+	internal static unsafe int* IntAllocatorAllocate(std.int_allocator* e, uint _Count)
 	{
 		if (_Count > 1073741823U)
 		{
-			avd();
+			ThrowBadArrayNewLength();
 		}
 		uint num = _Count * 4U;
 		void* ptr;
@@ -290,7 +290,7 @@ internal partial class Module1
 		// null.
 		if (num >= 4096U)
 		{
-			ptr = bae(num);
+			ptr = allocate_aligned(num);
 		}
 		else if (num != 0U)
 		{
@@ -303,16 +303,16 @@ internal partial class Module1
 		return (int*)ptr;
 	}
 
-	internal static unsafe std.aaj* CompressedPairGetAllocatorRef(std.aak* e)
+	internal static unsafe std.int_allocator* CompressedPairGetAllocatorRef(std.int_vector_pair* e)
 	{
-		return (std.aaj*)(void*)e;
+		return (std.int_allocator*)(void*)e;
 	}
 
-	internal static unsafe void StringCheckOffset(std.fp* e, uint _Off)
+	internal static unsafe void StringCheckOffset(std.string_val* e, uint _Off)
 	{
 		if ((uint)(*(int*)((IntPtr)e + 16)) < _Off)
 		{
-			byq();
+			ThrowOutOfRange();
 		}
 	}
 
@@ -326,12 +326,12 @@ internal partial class Module1
 		return _Ptr;
 	}
 
-	internal static unsafe void IntAllocatorConstruct(std.aaj* __unnamed000, int* _Ptr, int* e)
+	internal static unsafe void IntAllocatorConstruct(std.int_allocator* __unnamed000, int* _Ptr, int* e)
 	{
 		*_Ptr = *e;
 	}
 
-	internal static unsafe std.aak* IntVectorValueConstruct(std.aak* e, std._Zero_then_variadic_args_t A_0)
+	internal static unsafe std.int_vector_pair* IntVectorValueConstruct(std.int_vector_pair* e, std._Zero_then_variadic_args_t A_0)
 	{
 		*(int*)(void*)e = 0;
 		*(int*)((IntPtr)e + 4) = 0;
@@ -339,11 +339,11 @@ internal partial class Module1
 		return e;
 	}
 
-	internal static unsafe void DestroyIntRange(int* _First, int* _Last, std.aaj* _Al)
+	internal static unsafe void DestroyIntRange(int* _First, int* _Last, std.int_allocator* _Al)
 	{
 	}
 
-	internal static unsafe int* UninitializedMoveInts(int* _First, int* _Last, int* _Dest, std.aaj* _Al)
+	internal static unsafe int* UninitializedMoveInts(int* _First, int* _Last, int* _Dest, std.int_allocator* _Al)
 	{
 		int num = (int)((byte*)_Last - (byte*)_First);
 		memmove((void*)_Dest, (void*)_First, (uint)num);
@@ -355,18 +355,18 @@ internal partial class Module1
 		return *_It;
 	}
 
-	internal static unsafe int* UninitializedBackoutRelease(std.aan* e)
+	internal static unsafe int* UninitializedBackoutRelease(std.int_uninitialized_backout* e)
 	{
 		int num = *(int*)((IntPtr)e + 4);
 		*(int*)(void*)e = num;
 		return (int*)num;
 	}
 
-	internal static unsafe void UninitializedBackoutDestroy(std.aan* e)
+	internal static unsafe void UninitializedBackoutDestroy(std.int_uninitialized_backout* e)
 	{
 	}
 
-	internal static unsafe std.aan* UninitializedBackoutConstruct(std.aan* e, int* _Dest, std.aaj* _Al_)
+	internal static unsafe std.int_uninitialized_backout* UninitializedBackoutConstruct(std.int_uninitialized_backout* e, int* _Dest, std.int_allocator* _Al_)
 	{
 		*(int*)(void*)e = (int)_Dest;
 		*(int*)((IntPtr)e + 4) = (int)_Dest;
@@ -375,13 +375,13 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool CharBitmapMatch(std.aam* e, sbyte _Ch)
+	internal static unsafe bool CharBitmapMatch(std.char_bitmap* e, sbyte _Ch)
 	{
 		return *(byte*)((IntPtr)e + (byte)_Ch) != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool CharBitmapMark(std.aam* e, sbyte* _First, sbyte* _Last)
+	internal static unsafe bool CharBitmapMark(std.char_bitmap* e, sbyte* _First, sbyte* _Last)
 	{
 		if (_First != _Last)
 		{
@@ -395,7 +395,7 @@ internal partial class Module1
 		return true;
 	}
 
-	internal static unsafe std.aao* StringValueConstruct(std.aao* e)
+	internal static unsafe std.int_vector_val* StringValueConstruct(std.int_vector_val* e)
 	{
 		*(int*)(void*)e = 0;
 		*(int*)((IntPtr)e + 4) = 0;
@@ -408,7 +408,7 @@ internal partial class Module1
 	/// 15, and a request for 20 gives 20. If adding half would pass the maximum, the result is the
 	/// maximum.
 	/// </summary>
-	internal static unsafe uint IntVectorCalculateGrowth(std.aai* e, uint _Newsize)
+	internal static unsafe uint IntVectorCalculateGrowth(std.int_vector* e, uint _Newsize)
 	{
 		uint num = (uint)(*(int*)((IntPtr)e + 8) - *(int*)(void*)e >> 2);
 		uint num2 = num >> 1;
@@ -429,7 +429,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe std.aaj* IntAllocatorIdentity(std.aaj* e)
+	internal static unsafe std.int_allocator* IntAllocatorIdentity(std.int_allocator* e)
 	{
 		return e;
 	}
@@ -456,7 +456,7 @@ internal partial class Module1
 		return *_Val;
 	}
 
-	internal static unsafe std.fr* ForwardStringRef(std.fr* _Arg)
+	internal static unsafe std.char_allocator* ForwardStringRef(std.char_allocator* _Arg)
 	{
 		return _Arg;
 	}
@@ -466,7 +466,7 @@ internal partial class Module1
 		return _Arg;
 	}
 
-	internal static unsafe void IntAllocatorConstructMoved(std.aaj* __unnamed000, int* _Ptr, int* e)
+	internal static unsafe void IntAllocatorConstructMoved(std.int_allocator* __unnamed000, int* _Ptr, int* e)
 	{
 		*_Ptr = *e;
 	}
@@ -523,62 +523,62 @@ internal partial class Module1
 	{
 		// Native start-up is needed when either start-up path is active and its done flag is not
 		// yet set.
-		return (caa() && !Module1.aso) || (cab() && !Module1.asv && Module1.__scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized);
+		return (HasNativeVtables() && !Module1.vtablesInitialized) || (HasNativeInitializers() && !Module1.nativeInitialized && Module1.__scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsModuleInitialized()
 	{
-		return Module1.asm;
+		return Module1.moduleInitialized;
 	}
 
 	internal static void ResetModuleInitialized()
 	{
-		Module1.asq = 0;
+		Module1.domainInitialized = 0;
 	}
 
 	internal static void ResetUninitializeGuard()
 	{
-		Module1.ask = 0;
+		Module1.uninitializeGuard = 0;
 	}
 
 	internal static void ResetNativeStartupFlag()
 	{
-		Module1.ast = false;
+		Module1.nativeStartupEntered = false;
 	}
 
 	internal static void ResetFirstProgress()
 	{
-		Module1.asu = Progress.NotStarted;
+		Module1.defaultDomainProgress = Progress.NotStarted;
 	}
 
 	internal static void ResetSecondProgress()
 	{
-		Module1.asr = Progress.NotStarted;
+		Module1.atExitProgress = Progress.NotStarted;
 	}
 
 	internal static void ResetThirdProgress()
 	{
-		Module1.asi = Progress.NotStarted;
+		Module1.thirdProgress = Progress.NotStarted;
 	}
 
 	internal static void ResetFourthProgress()
 	{
-		Module1.asl = Progress.NotStarted;
+		Module1.fourthProgress = Progress.NotStarted;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe void InitializeDefaultAppDomain(LanguageSupport* e)
 	{
-		SetHandleMessage((abg*)e, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		cae();
+		SetHandleMessage((gcroot*)e, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		RunNativeStartup();
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
 	internal static unsafe void RegisterUnloadEvents(LanguageSupport* e)
 	{
-		SetHandleMessage((abg*)e, "The C++ module failed to load during registration for the unload events.\n");
+		SetHandleMessage((gcroot*)e, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterModuleUninitializer(new EventHandler(Module1.OnDomainUnload));
 	}
 
@@ -592,14 +592,14 @@ internal partial class Module1
 	internal static unsafe int NativeExitCallback(void* cookie)
 	{
 		_exit_callback();
-		Module1.aso = false;
-		if (Module1.ass)
+		Module1.vtablesInitialized = false;
+		if (Module1.nativeOwnsCrtExit)
 		{
 			_cexit();
 			Module1.__scrt_current_native_startup_state = __scrt_native_startup_state.uninitialized;
-			Module1.ass = false;
+			Module1.nativeOwnsCrtExit = false;
 		}
-		Module1.asv = false;
+		Module1.nativeInitialized = false;
 		return 0;
 	}
 
@@ -608,15 +608,15 @@ internal partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	internal static void OnDomainUnload(object sender, EventArgs args)
 	{
-		// Runs once per domain: asq must be set and ask must change from 0 to 1. Only the last
-		// decrement of asp runs cav.
-		if (Module1.asq != 0 && Interlocked.Exchange(ref Module1.ask, 1) == 0)
+		// Runs once per domain: domainInitialized must be set and uninitializeGuard must change from 0 to 1. Only the last
+		// decrement of domainCount runs UninitializeNative.
+		if (Module1.domainInitialized != 0 && Interlocked.Exchange(ref Module1.uninitializeGuard, 1) == 0)
 		{
-			bool flag = Interlocked.Decrement(ref Module1.asp) == 0;
+			bool flag = Interlocked.Decrement(ref Module1.domainCount) == 0;
 			RunAppExitCallbacks();
 			if (flag)
 			{
-				cav();
+				UninitializeNative();
 			}
 		}
 	}
@@ -628,11 +628,11 @@ internal partial class Module1
 	{
 		try
 		{
-			bool flag = 0 == Interlocked.Decrement(ref Module1.asp);
+			bool flag = 0 == Interlocked.Decrement(ref Module1.domainCount);
 			RunAppExitCallbacks();
 			if (flag)
 			{
-				cav();
+				UninitializeNative();
 			}
 		}
 		catch (Exception ex)
@@ -644,14 +644,14 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static unsafe LanguageSupport* LanguageSupportConstruct(LanguageSupport* e)
 	{
-		AllocHandle((abg*)e);
+		AllocHandle((gcroot*)e);
 		return e;
 	}
 
 	[SecurityCritical]
 	internal static unsafe void LanguageSupportDestroy(LanguageSupport* e)
 	{
-		FreeHandle((abg*)e);
+		FreeHandle((gcroot*)e);
 	}
 
 	[SecurityCritical]
@@ -665,17 +665,17 @@ internal partial class Module1
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			SetHandleMessage((abg*)e, "The C++ module failed to load.\n");
+			SetHandleMessage((gcroot*)e, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 			}
 			finally
 			{
-				Interlocked.Increment(ref Module1.asp);
+				Interlocked.Increment(ref Module1.domainCount);
 				flag = true;
 			}
-			cas(e);
+			InitializeModule(e);
 		}
 		catch (Exception ex)
 		{
@@ -683,12 +683,12 @@ internal partial class Module1
 			{
 				CleanupAfterFailure(e, ex);
 			}
-			ThrowModuleLoadException(GetHandleMessage((abg*)e), ex);
+			ThrowModuleLoadException(GetHandleMessage((gcroot*)e), ex);
 		}
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe string GetHandleMessage(abg* e)
+	internal static unsafe string GetHandleMessage(gcroot* e)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)e);
 		return (string)((GCHandle)intPtr).Target;
@@ -696,7 +696,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal static unsafe abg* SetHandleMessage(abg* e, string t)
+	internal static unsafe gcroot* SetHandleMessage(gcroot* e, string t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)e);
 		GCHandle handle = (GCHandle)intPtr;
@@ -706,7 +706,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe void FreeHandle(abg* e)
+	internal static unsafe void FreeHandle(gcroot* e)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)e);
 		((GCHandle)intPtr).Free();
@@ -715,7 +715,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal static unsafe abg* AllocHandle(abg* e)
+	internal static unsafe gcroot* AllocHandle(gcroot* e)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)e = (int)intPtr.ToPointer();
@@ -751,9 +751,9 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe ValueType GetLockHandleValue()
 	{
-		if (Module1.ath != null)
+		if (Module1.lockHandle != null)
 		{
-			IntPtr intPtr = new IntPtr(Module1.ath);
+			IntPtr intPtr = new IntPtr(Module1.lockHandle);
 			return (ValueType)GCHandle.FromIntPtr(intPtr);
 		}
 		return null;
@@ -763,8 +763,8 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static unsafe void SetLockObject(object value)
 	{
-		Module1.ath = null;
-		Module1.cbi(value);
+		Module1.lockHandle = null;
+		Module1.CreateLockHandle(value);
 	}
 
 	[DebuggerStepThrough]
@@ -772,7 +772,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsLockCreated()
 	{
-		return cbj() != null;
+		return GetLockObject() != null;
 	}
 
 	[DebuggerStepThrough]
@@ -782,19 +782,19 @@ internal partial class Module1
 		if (!IsLockCreated())
 		{
 			SetLockObject(new object());
-			Module1.ati = 0;
+			Module1.lockRefCount = 0;
 		}
-		Module1.ati++;
+		Module1.lockRefCount++;
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
 	internal static void ReleaseLockReference()
 	{
-		Module1.ati--;
-		if (Module1.ati == 0)
+		Module1.lockRefCount--;
+		if (Module1.lockRefCount == 0)
 		{
-			Module1.cbk();
+			Module1.FreeLockHandle();
 		}
 	}
 
@@ -802,14 +802,14 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static void EnterLock()
 	{
-		Monitor.Enter(Module1.cbj());
+		Monitor.Enter(Module1.GetLockObject());
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal static void ExitLock()
 	{
-		Monitor.Exit(Module1.cbj());
+		Monitor.Exit(Module1.GetLockObject());
 	}
 
 	[DebuggerStepThrough]
@@ -948,9 +948,9 @@ internal partial class Module1
 			// 128 bytes hold 32 four-byte function pointers, matching the starting list size of
 			// 32.
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			Module1.atf = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
-			Module1.atj = Module1.atf;
-			Module1.atg = 32U;
+			Module1.__onexitbegin_m = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
+			Module1.__onexitend_m = Module1.__onexitbegin_m;
+			Module1.__exit_list_size = 32U;
 			result = 1;
 		}
 		return result;

@@ -20,21 +20,21 @@ internal partial class Module1
 	
 	
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool StringEquals(std.fe* _Left, std.fe* _Right)
+	internal static unsafe bool StringEquals(std.basic_string* _Left, std.basic_string* _Right)
 	{	
 		return (StringEqualsCore(_Left, _Right));
 	}
 
 	
 	
-	internal static std.qu ForwardPredicate(std.qu _Val)
+	internal static std.string_less ForwardPredicate(std.string_less _Val)
 	{	
 		return (_Val);
 	}
 
 	
 	
-	internal static unsafe std.ka* ForwardNode(std.ka* _Arg)
+	internal static unsafe std.string_node* ForwardNode(std.string_node* _Arg)
 	{	
 		return (_Arg);
 	}
@@ -42,7 +42,7 @@ internal partial class Module1
 	
 	
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool StringEqualsCore(std.fe* self, std.fe* _Right)
+	internal static unsafe bool StringEqualsCore(std.basic_string* self, std.basic_string* _Right)
 	{	
 		// Strings with capacity under 16 keep their text in the inline buffer; larger ones point
 		// to heap storage, so the capacity decides which member is read.
@@ -64,9 +64,9 @@ internal partial class Module1
 	/// Merges two adjacent sorted runs of a doubly linked list in place, [_First,_Mid) and
 	/// [_Mid,_Last), and returns the new head of the merged range.
 	/// </summary>
-	internal static unsafe std.jw* MergeSortedRuns(std.jw* _First, std.jw* _Mid, std.jw* _Last, std.qu _Pred)
+	internal static unsafe std.string_list_node* MergeSortedRuns(std.string_list_node* _First, std.string_list_node* _Mid, std.string_list_node* _Last, std.string_less _Pred)
 	{	
-		std.jw* _Newfirst;
+		std.string_list_node* _Newfirst;
 		// If the second run's head is smaller it becomes the overall head; otherwise advance
 		// through the first run until an element larger than _Mid's is found.
 		if (StringCompare(&_Mid->_Myval, &_First->_Myval) < 0)
@@ -89,7 +89,7 @@ internal partial class Module1
 		// _First.
 		for (;;)
 		{	
-			std.jw* _Run_start = _Mid;
+			std.string_list_node* _Run_start = _Mid;
 			do
 			{	
 				_Mid = _Mid->_Next;
@@ -98,11 +98,11 @@ internal partial class Module1
 
 			// The six link updates cut [_Run_start,_Mid) out of its place and splice it in before
 			// _First; all old neighbours are read before any of them is overwritten.
-			std.jw* _Before_run = _Run_start->_Prev;
+			std.string_list_node* _Before_run = _Run_start->_Prev;
 			_Before_run->_Next = _Mid;
-			std.jw* _Run_end = _Mid->_Prev;
+			std.string_list_node* _Run_end = _Mid->_Prev;
 			_Run_end->_Next = _First;
-			std.jw* _Before_first = _First->_Prev;
+			std.string_list_node* _Before_first = _First->_Prev;
 			_Before_first->_Next = _Run_start;
 			_First->_Prev = _Run_end;
 			_Mid->_Prev = _Before_run;
@@ -139,7 +139,7 @@ internal partial class Module1
 	
 	
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool PredicateLess(std.qu* self, std.fe* _Left, std.fe* _Right)
+	internal static unsafe bool PredicateLess(std.string_less* self, std.basic_string* _Left, std.basic_string* _Right)
 	{	
 		return (StringCompare(_Left, _Right) < 0);
 	}
@@ -147,7 +147,7 @@ internal partial class Module1
 	
 	
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool StringLess(std.fe* _Left, std.fe* _Right)
+	internal static unsafe bool StringLess(std.basic_string* _Left, std.basic_string* _Right)
 	{	
 		return (StringCompare(_Left, _Right) < 0);
 	}
@@ -157,10 +157,10 @@ internal partial class Module1
 	/// <summary>
 	/// Pointer choice follows the same 16-byte inline rule as StringEqualsCore.
 	/// </summary>
-	internal static unsafe int StringCompare(std.fe* self, std.fe* _Right)
+	internal static unsafe int StringCompare(std.basic_string* self, std.basic_string* _Right)
 	{	
 		sbyte* _Ptr2 = _Right->_Myres < 16 ? _Right->_Bx._Buf : _Right->_Bx._Ptr;
-		return (bkj(self->_Myres < 16 ? self->_Bx._Buf : self->_Bx._Ptr,
+		return (CompareCharRanges(self->_Myres < 16 ? self->_Bx._Buf : self->_Bx._Ptr,
 			self->_Mysize, _Ptr2, _Right->_Mysize));
 	}
 
@@ -213,7 +213,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void* DestroyMsgs(msgs* self, uint flags)
 	{	
-		bne(self);
+		MsgsDestructor(self);
 		if ((flags & 1u) != 0)
 			delete(self, 4524u);
 		
@@ -224,7 +224,7 @@ internal partial class Module1
 	
 	internal static unsafe void* DestroyResultsMarshall(results_marshall* self, uint flags)
 	{	
-		bof(self);
+		ResultsMarshallDestructor(self);
 		if ((flags & 1u) != 0)
 			delete(self, 3640u);
 		
@@ -235,7 +235,7 @@ internal partial class Module1
 	
 	internal static unsafe void* DestroyCounter(Counter* self, uint flags)
 	{	
-		bag(self);
+		CounterDestructor(self);
 		if ((flags & 1u) != 0)
 			delete(self, 20u);
 		
@@ -265,7 +265,7 @@ internal partial class Module1
 
 	
 	
-	internal static unsafe float* GetIteratorPtr(std.rr* self)
+	internal static unsafe float* GetIteratorPtr(std.float_vector_iterator* self)
 	{	
 		return (self->_Ptr);
 	}
@@ -273,14 +273,14 @@ internal partial class Module1
 	
 	
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IteratorsDiffer(std.rq* self, std.rq* _Right)
+	internal static unsafe bool IteratorsDiffer(std.float_vector_const_iterator* self, std.float_vector_const_iterator* _Right)
 	{	
 		return (self->_Ptr != _Right->_Ptr);
 	}
 
 	
 	
-	internal static unsafe std.rr* VectorEnd(std.rs* self, std.rr* result)
+	internal static unsafe std.float_vector_iterator* VectorEnd(std.float_vector* self, std.float_vector_iterator* result)
 	{	
 		result->_Ptr = self->_Mypair._Myval2._Mylast;
 		return (result);
@@ -288,7 +288,7 @@ internal partial class Module1
 
 	
 	
-	internal static unsafe std.rr* VectorBegin(std.rs* self, std.rr* result)
+	internal static unsafe std.float_vector_iterator* VectorBegin(std.float_vector* self, std.float_vector_iterator* result)
 	{	
 		result->_Ptr = self->_Mypair._Myval2._Myfirst;
 		return (result);
@@ -296,35 +296,35 @@ internal partial class Module1
 
 	
 	
-	internal static unsafe void VectorClear(std.rs* self)
+	internal static unsafe void VectorClear(std.float_vector* self)
 	{	
 		self->_Mypair._Myval2._Mylast = self->_Mypair._Myval2._Myfirst;
 	}
 
 	
 	
-	internal static unsafe void PushBack(std.rs* self, float* _Val)
+	internal static unsafe void PushBack(std.float_vector* self, float* _Val)
 	{	
-		blf(self, _Val);
+		FloatVectorPushBack(self, _Val);
 	}
 
 	
 	
-	internal static unsafe void EmplaceBack(std.rs* self, float* _Val)
+	internal static unsafe void EmplaceBack(std.float_vector* self, float* _Val)
 	{	
-		blh(self, _Val);
+		FloatVectorEmplaceBack(self, _Val);
 	}
 
 	
 	
-	internal static unsafe void VectorDestroy(std.rs* self)
+	internal static unsafe void VectorDestroy(std.float_vector* self)
 	{	
-		blr(self);
+		FloatVectorTidy(self);
 	}
 
 	
 	
-	internal static unsafe std.rs* VectorInit(std.rs* self)
+	internal static unsafe std.float_vector* VectorInit(std.float_vector* self)
 	{	
 		self->_Mypair._Myval2._Myfirst = null;
 		self->_Mypair._Myval2._Mylast = null;
@@ -334,7 +334,7 @@ internal partial class Module1
 
 	
 	
-	internal static unsafe std.rr* IteratorInit(std.rr* self, float* ptr, std._Container_base0* container)
+	internal static unsafe std.float_vector_iterator* IteratorInit(std.float_vector_iterator* self, float* ptr, std._Container_base0* container)
 	{	
 		self->_Ptr = ptr;
 		return (self);
@@ -343,21 +343,21 @@ internal partial class Module1
 	
 	
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IteratorsEqual(std.rq* self, std.rq* _Right)
+	internal static unsafe bool IteratorsEqual(std.float_vector_const_iterator* self, std.float_vector_const_iterator* _Right)
 	{	
 		return (self->_Ptr == _Right->_Ptr);
 	}
 
 	
 	
-	internal static unsafe float* GetIteratorPtr(std.rq* self)
+	internal static unsafe float* GetIteratorPtr(std.float_vector_const_iterator* self)
 	{	
 		return (self->_Ptr);
 	}
 
 	
 	
-	internal static unsafe std.rq* IteratorInit(std.rq* self, float* _Parg, std._Container_base0* _Pvector)
+	internal static unsafe std.float_vector_const_iterator* IteratorInit(std.float_vector_const_iterator* self, float* _Parg, std._Container_base0* _Pvector)
 	{	
 		self->_Ptr = _Parg;
 		return (self);
@@ -365,26 +365,26 @@ internal partial class Module1
 
 	
 	
-	internal static unsafe std.rt* GetAllocator(std.rs* self)
-	{	return ((std.rt*)self);
+	internal static unsafe std.float_allocator* GetAllocator(std.float_vector* self)
+	{	return ((std.float_allocator*)self);
 	}
 
 	
 	
-	internal static unsafe void OrphanRange(std.rs* self, float* first, float* last)
+	internal static unsafe void OrphanRange(std.float_vector* self, float* first, float* last)
 	{	
 	}
 
 	
 	
-	internal static unsafe void AdoptIterator(std.rq* self, std.rq* _Right)
+	internal static unsafe void AdoptIterator(std.float_vector_const_iterator* self, std.float_vector_const_iterator* _Right)
 	{	
 	}
 
 	
 	
-	internal static unsafe std.rt* GetAllocator(std.ru* self)
-	{	return ((std.rt*)self);
+	internal static unsafe std.float_allocator* GetAllocator(std.float_vector_compressed_pair* self)
+	{	return ((std.float_allocator*)self);
 	}
 
 	
@@ -396,14 +396,14 @@ internal partial class Module1
 
 	
 	
-	internal static unsafe std.rv* MoveVector(std.rv* _Val)
+	internal static unsafe std.float_vector_data* MoveVector(std.float_vector_data* _Val)
 	{	
 		return (_Val);
 	}
 
 	
 	
-	internal static unsafe void DestroyRange(float* _First, float* _Last, std.rt* _Al)
+	internal static unsafe void DestroyRange(float* _First, float* _Last, std.float_allocator* _Al)
 	{	
 	}
 
@@ -425,7 +425,7 @@ internal partial class Module1
 
 	
 	
-	internal static unsafe void DestroyElement(std.rt* allocator, float* _Ptr)
+	internal static unsafe void DestroyElement(std.float_allocator* allocator, float* _Ptr)
 	{	
 	}
 
@@ -445,7 +445,7 @@ internal partial class Module1
 
 	
 	
-	internal static unsafe void ConstructCopy(std.rt* allocator, float* _Ptr, float* _Src)
+	internal static unsafe void ConstructCopy(std.float_allocator* allocator, float* _Ptr, float* _Src)
 	{	
 		*_Ptr = *_Src;
 	}
@@ -459,14 +459,14 @@ internal partial class Module1
 
 	
 	
-	internal static unsafe void ConstructMove(std.rt* allocator, float* _Ptr, float* _Src)
+	internal static unsafe void ConstructMove(std.float_allocator* allocator, float* _Ptr, float* _Src)
 	{	
 		*_Ptr = *_Src;
 	}
 
 	
 	
-	internal static unsafe std.ru* VectorInit(std.ru* self, std._Zero_then_variadic_args_t tag)
+	internal static unsafe std.float_vector_compressed_pair* VectorInit(std.float_vector_compressed_pair* self, std._Zero_then_variadic_args_t tag)
 	{	
 		self->_Mypair._Myval2._Mylast = null;
 		self->_Mypair._Myval2._Myend = null;
@@ -476,7 +476,7 @@ internal partial class Module1
 
 	
 	
-	internal static unsafe std.rv* VectorInit(std.rv* self)
+	internal static unsafe std.float_vector_data* VectorInit(std.float_vector_data* self)
 	{	
 		self->_Mypair._Myval2._Myfirst = null;
 		self->_Mypair._Myval2._Mylast = null;
@@ -490,7 +490,7 @@ internal partial class Module1
 	/// Grows capacity by half again, e.g. capacity 10 becomes 15; if the request is larger, e.g.
 	/// 20, the request wins.
 	/// </summary>
-	internal static unsafe uint CalculateGrowth(std.rs* self, uint _Newsize)
+	internal static unsafe uint CalculateGrowth(std.float_vector* self, uint _Newsize)
 	{	
 		uint _Oldcapacity = (uint)(self->_Mypair._Myval2._Myend - self->_Mypair._Myval2._Myfirst);
 		uint _Masked_growth = _Oldcapacity >> 1;
@@ -509,24 +509,24 @@ internal partial class Module1
 
 	
 	
-	internal static unsafe uint VectorMaxSize(std.rs* self)
+	internal static unsafe uint VectorMaxSize(std.float_vector* self)
 	{	// return maximum possible length of sequence
 		return (1073741823u);
 	}
 
 	
 	
-	internal static unsafe float* AllocateFloats(std.rt* self, uint _Count)
+	internal static unsafe float* AllocateFloats(std.float_allocator* self, uint _Count)
 	{	
 		if (_Count > 1073741823u)
-			avd();
+			ThrowBadArrayNewLength();
 		// Cannot overflow: _Count was capped above so that times 4 stays within uint.
 		uint _Bytes = _Count * 4u;
 		void* _Ptr;
 		// Blocks of 4096 bytes or more take a separate allocation path; a zero count yields null
 		// rather than an allocation.
 		if (_Bytes >= 4096u)
-			_Ptr = bae(_Bytes);
+			_Ptr = allocate_aligned(_Bytes);
 		else if (_Bytes != 0u)
 			_Ptr = @new(_Bytes);
 		else
@@ -536,32 +536,32 @@ internal partial class Module1
 
 	
 	
-	internal static unsafe std.rt* AllocatorIdentity(std.rt* self)
+	internal static unsafe std.float_allocator* AllocatorIdentity(std.float_allocator* self)
 	{	return (self);
 	}
 
 	
 	
-	internal static unsafe std.rt* GetAllocatorRef(std.rs* self)
-	{	return ((std.rt*)self);
+	internal static unsafe std.float_allocator* GetAllocatorRef(std.float_vector* self)
+	{	return ((std.float_allocator*)self);
 	}
 
 	
 	
-	internal static unsafe uint VectorCapacity(std.rs* self)
+	internal static unsafe uint VectorCapacity(std.float_vector* self)
 	{	return ((uint)(self->_Mypair._Myval2._Myend - self->_Mypair._Myval2._Myfirst));
 	}
 
 	
 	
-	internal static unsafe uint AllocatorMaxSize(std.rt* allocator)
+	internal static unsafe uint AllocatorMaxSize(std.float_allocator* allocator)
 	{	return (1073741823u);
 	}
 
 	
 	
-	internal static unsafe std.rt* GetAllocatorRef(std.ru* self)
-	{	return ((std.rt*)self);
+	internal static unsafe std.float_allocator* GetAllocatorRef(std.float_vector_compressed_pair* self)
+	{	return ((std.float_allocator*)self);
 	}
 
 	
@@ -589,7 +589,7 @@ internal partial class Module1
 
 	
 
-	internal static unsafe float* UninitializedMove(float* _First, float* _Last, float* _Dest, std.rt* _Al)
+	internal static unsafe float* UninitializedMove(float* _First, float* _Last, float* _Dest, std.float_allocator* _Al)
 	{	
 		// Byte span between the pointers; shifting by 2 turns it back into a float count for the
 		// returned end pointer.
@@ -609,13 +609,13 @@ internal partial class Module1
 	
 	internal static uint GetSizeOfN(uint _Count)
 	{	if (_Count > 1073741823u)
-			avd();
+			ThrowBadArrayNewLength();
 		return (_Count << 2);
 	}
 
 	
 	
-	internal static unsafe float* BackoutRelease(std.rx* self)
+	internal static unsafe float* BackoutRelease(std.float_uninitialized_backout* self)
 	{	
 		float* _Res = self->_Myoff;
 		self->_Myptr = _Res;
@@ -625,13 +625,13 @@ internal partial class Module1
 
 	
 	
-	internal static unsafe void BackoutDestroy(std.rx* self)
+	internal static unsafe void BackoutDestroy(std.float_uninitialized_backout* self)
 	{	
 	}
 
 	
 	
-	internal static unsafe std.rx* BackoutInit(std.rx* self, float* _Dest, std.rt* _Al_)
+	internal static unsafe std.float_uninitialized_backout* BackoutInit(std.float_uninitialized_backout* self, float* _Dest, std.float_allocator* _Al_)
 	{	
 		self->_Myptr = _Dest;
 		self->_Myoff = _Dest;

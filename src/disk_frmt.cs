@@ -258,7 +258,7 @@ public partial class disk_frmt : Form
 	{
 		int head = *(int*)this.m_lstDrives;
 		for (int node = *(int*)head; node != head; node = *(int*)node)
-			comboBox1.Items.Add(new string(Module1.StringData((std.fe*)(node + 8))));
+			comboBox1.Items.Add(new string(Module1.StringData((std.basic_string*)(node + 8))));
 		if (comboBox1.Items.Count > 0)
 		{
 			comboBox1.SelectedIndex = 0;
@@ -276,7 +276,7 @@ public partial class disk_frmt : Form
 			node = *(int*)node;
 		if (m_iIdx >= 0 && node != head)
 		{
-			string root = new string(Module1.StringData((std.fe*)(node + 8)));
+			string root = new string(Module1.StringData((std.basic_string*)(node + 8)));
 			Module1.PFMIFSCALLBACK callback = (command, sub_action, info) => (byte)(wrk_format.CancellationPending ? 0 : 1);
 			fixed (char* drive = root, file_system = "FAT32", label = "")
 				Module1.FormatEx(drive, Module1.FMIFS_REMOVABLE, file_system, label, 1, 0u, callback);

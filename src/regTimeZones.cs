@@ -4,6 +4,6 @@ using System.Runtime.InteropServices;
 [StructLayout(LayoutKind.Sequential, Size = 196)]
 public struct regTimeZones
 {
-	public std.fe display;
+	public std.basic_string display;
 	public _TIME_ZONE_INFORMATION tzi;
 }

@@ -7,8 +7,8 @@ using System.Runtime.InteropServices;
 [StructLayout(LayoutKind.Explicit, Size = 3640)]
 public struct results_marshall
 {
-	[FieldOffset(0)] public std.uq latest_results;
-	[FieldOffset(8)] public std.up bp_results;
+	[FieldOffset(0)] public std.results_list latest_results;
+	[FieldOffset(8)] public std.bp_results_list bp_results;
 	[FieldOffset(16)] public bool bp_flag;
 	[FieldOffset(17)] public bool new_bp_results_flag;
 	[FieldOffset(18)] public bool logger_sver_flag;

@@ -115,11 +115,11 @@ internal partial class Module1
 	internal static unsafe void free(void* ptr) { heap_free_block(ptr); }
 
 	/// <summary>The aligned allocation the library takes for blocks of 4096 bytes or more.</summary>
-	internal static unsafe void* bae(uint size) { return heap_alloc(size); }
+	internal static unsafe void* allocate_aligned(uint size) { return heap_alloc(size); }
 
 	/// <summary>new[] and delete[] of a byte buffer.</summary>
-	internal static unsafe void* cbx(uint size) { return heap_alloc(size); }
-	internal static unsafe void cbw(sbyte* ptr) { heap_free_block(ptr); }
+	internal static unsafe void* new_byte_array(uint size) { return heap_alloc(size); }
+	internal static unsafe void delete_byte_array(sbyte* ptr) { heap_free_block(ptr); }
 
 	internal static unsafe void* memmove(void* dest, void* src, uint count)
 	{

@@ -83,11 +83,11 @@ public unsafe class CalibrationTests
 	[Fact]
 	public void TableHoldsFullThenThirdOctavesWithTheirBands()
 	{
-		var t = Module1.bks((vcnet.CFreqTable*)Module1.@new(36u), 10);
+		var t = Module1.FreqTableInit((vcnet.CFreqTable*)Module1.@new(36u), 10);
 		Assert.Equal(10u, Module1.VectorCapacity(&t->freqs));
 		Assert.Empty(Floats(&t->freqs));
-		Module1.bku(t, -5, 4);
-		Module1.bkv(t, -16, 12);
+		Module1.FreqTableAddOctaves(t, -5, 4);
+		Module1.FreqTableAddThirdOctaves(t, -16, 12);
 		float[] freqs = Floats(&t->freqs), bands = Floats(&t->bands);
 		Assert.Equal(39, freqs.Length);
 		Assert.Equal(new[] { 31.25f, 1000f, 16000f }, new[] { freqs[0], freqs[5], freqs[9] });
@@ -97,7 +97,7 @@ public unsafe class CalibrationTests
 		Assert.Equal(16000f, freqs[38], 2);
 		Assert.Equal(Enumerable.Repeat(1f, 10).Concat(Enumerable.Repeat(3f, 29)), bands);
 		Assert.Empty(Floats(&t->levels));
-		Module1.bkt(t);
+		Module1.FreqTableDestroy(t);
 		Assert.True(t->freqs._Mypair._Myval2._Myfirst == null && t->bands._Mypair._Myval2._Myfirst == null);
 		Module1.delete(t, 36u);
 	}
@@ -114,9 +114,9 @@ public unsafe class CalibrationTests
 		return (IntPtr)read.Invoke(null, new object[] { form });
 	}
 
-	private static float[] Floats(std.rs* v)
+	private static float[] Floats(std.float_vector* v)
 	{
-		var result = new float[Module1.bui(v)];
+		var result = new float[Module1.FloatVectorSize(v)];
 		for (int i = 0; i < result.Length; i++)
 			result[i] = v->_Mypair._Myval2._Myfirst[i];
 		return result;

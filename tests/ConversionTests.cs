@@ -98,7 +98,7 @@ public unsafe class ConversionTests
 		float* got = stackalloc float[shares.Length];
 		float leq;
 		fixed (float* req = shares)
-			Module1.bub(m, (uint)shares.Length, req, got, &leq);
+			Module1.SlmGetPercentiles(m, (uint)shares.Length, req, got, &leq);
 		return Enumerable.Range(0, shares.Length).Select(i => F(got[i])).ToArray();
 	}
 
@@ -110,9 +110,9 @@ public unsafe class ConversionTests
 		for (int i = 0; i < 3600; i++)
 		{
 			float l = 40f + i % 100 / 10f;
-			Module1.btv(m, &l, &l, i == 7);
+			Module1.SlmAddSample(m, &l, &l, i == 7);
 		}
-		Assert.Equal(new[] { 40f, 49.9f, 1 }, new[] { Module1.bty(m), Module1.btz(m), Module1.bue(m) ? 1 : 0 });
+		Assert.Equal(new[] { 40f, 49.9f, 1 }, new[] { Module1.SlmGetMin(m), Module1.SlmGetMax(m), Module1.SlmGetOverload(m) ? 1 : 0 });
 		Assert.Equal(new[] { "49.9", "49.8", "48.9", "47.4", "44.9", "42.4", "40.9", "40.0", "-140.0" },
 			Percentiles(m, new[] { 0f, 0.01f, 0.1f, 0.25f, 0.5f, 0.75f, 0.9f, 0.99f, 1f }));
 	}
@@ -147,7 +147,7 @@ public unsafe class ConversionTests
 		Assert.Equal(new[] { "site_leq.csv", "site_stats.csv", "site_stats1.csv" }, Directory.GetFiles(root).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
 		Assert.Equal(1u, Ui.Field<uint>(form, "m_stats_lines"));
 		foreach (object f in files)
-			Module1.bir((CFile*)(IntPtr)f);
+			Module1.CFileClose((CFile*)(IntPtr)f);
 		Directory.Delete(root, true);
 		form.Dispose();
 	}

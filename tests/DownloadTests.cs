@@ -191,7 +191,7 @@ public unsafe class DownloadTests
 		var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
 		listener.Start();
 		net* con = Module1.NetInit((net*)Module1.@new(404u));
-		Assert.True(Module1.bnq(con, Text("127.0.0.1"), (ushort)((System.Net.IPEndPoint)listener.LocalEndpoint).Port));
+		Assert.True(Module1.NetOpenConnection(con, Text("127.0.0.1"), (ushort)((System.Net.IPEndPoint)listener.LocalEndpoint).Port));
 		var peer = listener.AcceptSocket();
 		listener.Stop();
 		Assert.Equal(0, Module1.WSAEventSelect((uint)con->m_Socket, Module1.WSACreateEvent(), Module1.FD_READ));	// non-blocking

@@ -30,7 +30,7 @@ namespace Calibration
           try
           {
             tmp = (ptr != null) ?
-              Module1.bks(ptr, MAX_SIZE) :
+              Module1.FreqTableInit(ptr, MAX_SIZE) :
               null;
             constructed = true;
           }
@@ -91,7 +91,7 @@ namespace Calibration
       var ptr = this.m_freqs;
       if (ptr != null)
       {
-        Module1.bkt(ptr);
+        Module1.FreqTableDestroy(ptr);
         Module1.delete(ptr, 36u);
         m_freqs = null;
       }
@@ -106,7 +106,7 @@ namespace Calibration
       if (ptr != null)
       {
         // The table is released before its memory is freed.
-        Module1.bkt(ptr);
+        Module1.FreqTableDestroy(ptr);
         Module1.delete(ptr, 36u);
         m_freqs = null;
       }
@@ -123,11 +123,11 @@ namespace Calibration
         m_arb.Set(1000f, 1f);
         if (chkFull.Checked)
         {
-          Module1.bku(m_freqs, FULL_MIN, FULL_MAX);
+          Module1.FreqTableAddOctaves(m_freqs, FULL_MIN, FULL_MAX);
         }
         if (chkThird.Checked)
         {
-          Module1.bkv(m_freqs, THIRD_MIN, THIRD_MAX);
+          Module1.FreqTableAddThirdOctaves(m_freqs, THIRD_MIN, THIRD_MAX);
         }
         btnStart.Visible = false;
       }
@@ -147,7 +147,7 @@ namespace Calibration
       {
         return;
       }
-      int count = (int)Module1.bui(&m_freqs->freqs);
+      int count = (int)Module1.FloatVectorSize(&m_freqs->freqs);
       if (m_step == count)
       {
         return;
@@ -162,7 +162,7 @@ namespace Calibration
           return;
         }
         // A settled reference leaves the countdown at -1; the next sweep starts from 0 again.
-        Module1.afh = 0;
+        Module1.setLevelCountdown = 0;
         m_step = 0;
         m_held = 0;
       }
@@ -204,15 +204,15 @@ namespace Calibration
       change = REF_DB - *spl;
 
       lblOctave.Text = "Setting Reference";
-      // Module1.afh counts calls down, so a correction is made at most once per six calls after
+      // Module1.setLevelCountdown counts calls down, so a correction is made at most once per six calls after
       // each change.
-      if (Module1.afh-- == 0)
+      if (Module1.setLevelCountdown-- == 0)
       {
         // Within 0.01 dB the level counts as settled and the method returns true.
         if (Math.Abs(change) > 0.01f)
         {
           m_arb.Change(change);
-          Module1.afh = 5;
+          Module1.setLevelCountdown = 5;
         }
         else
         {

@@ -243,8 +243,8 @@ namespace rem_app
 			}
 			float version;
 			string text = "Logger: " + Module1.GetLoggerState(m_results);
-			if (Module1.bpt(m_results) != 0)
-				text += ", warnings 0x" + Module1.bpt(m_results).ToString("X");
+			if (Module1.GetLoggerWarnings(m_results) != 0)
+				text += ", warnings 0x" + Module1.GetLoggerWarnings(m_results).ToString("X");
 			lbl_state.Text = text;
 			lbl_version.Text = Module1.GetSlaveVersion(m_results, &version) ? "Software " + version.ToString("0.00") : "";
 			lbl_session.Text = "Session: " + Module1.GetSessionState(m_results)

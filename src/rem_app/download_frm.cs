@@ -64,9 +64,9 @@ namespace rem_app
 
 		private unsafe stat_download_message* m_stat_parameters;
 
-		private unsafe kt* m_sessions;
+		private unsafe session_vector* m_sessions;
 
-		private unsafe fe* m_strSavePath;
+		private unsafe basic_string* m_strSavePath;
 
 		private uint m_session;
 
@@ -274,12 +274,12 @@ namespace rem_app
 		{
 			int row = 0;
 			gridSessData.Rows.Clear();
-			kt* sessions = m_sessions;
+			session_vector* sessions = m_sessions;
 			// Each 32-byte record keeps its name inline at offset 0 unless the value at offset 20
 			// is 16 or more, in which case offset 0 holds a pointer to the name.
 			byte* current = (byte*)*(int*)sessions;
 			// The record range runs from the pointer at offset 0 to the pointer at offset 4 of the
-			// kt block; equal pointers mean no rows are shown.
+			// session_vector block; equal pointers mean no rows are shown.
 			byte* last = (byte*)*(int*)((byte*)sessions + 4);
 			while (current != last)
 			{
@@ -453,7 +453,7 @@ namespace rem_app
 			bool result = true;
 			if (send_msg(message_id.REQUEST_STAT_DOWNLOAD, m_stat_parameters) <= 0)
 			{
-				Module1.aua("Error initiating Statistics Download");
+				Module1.ShowErrorBox("Error initiating Statistics Download");
 				result = false;
 			}
 			GC.KeepAlive(this);
@@ -482,7 +482,7 @@ namespace rem_app
 			sbyte* rx_buffer = m_rx_buffer;
 			if (rx_buffer != null)
 			{
-				Module1.cbw(rx_buffer);
+				Module1.delete_byte_array(rx_buffer);
 				m_rx_buffer = null;
 			}
 		}
@@ -493,7 +493,7 @@ namespace rem_app
 			// The previous buffer is always released first, so on allocation failure m_rx_buffer
 			// is null and false is returned.
 			free_inbuffer();
-			m_rx_buffer = (sbyte*)Module1.cbx(len);
+			m_rx_buffer = (sbyte*)Module1.new_byte_array(len);
 			GC.KeepAlive(this);
 			return m_rx_buffer != null;
 		}
@@ -505,11 +505,11 @@ namespace rem_app
 			{
 				try
 				{
-					ccx();
+					release_resources();
 				}
 				finally
 				{
-					// base.Dispose runs even if ccx throws.
+					// base.Dispose runs even if release_resources throws.
 					base.Dispose(true);
 				}
 			}
@@ -532,14 +532,14 @@ namespace rem_app
 			{
 				m_inm = inm;
 				InitializeComponent();
-				m_tx_buffer = (sbyte*)Module1.cbx((uint)BUFFER_SIZE);
+				m_tx_buffer = (sbyte*)Module1.new_byte_array((uint)BUFFER_SIZE);
 				m_stat_parameters = (stat_download_message*)Module1.@new(56u);
-				m_sessions = (kt*)Module1.@new(12u);
-				m_strSavePath = Module1.aws((fe*)Module1.@new(24u));
+				m_sessions = (session_vector*)Module1.@new(12u);
+				m_strSavePath = Module1.StringInit((basic_string*)Module1.@new(24u));
 				download_con = Module1.NetInit((net*)Module1.@new(404u));
 				if (!Module1.NetConnect(download_con, address, Form1.LOGGER_PORT) || !send_password(password, length))
 				{
-					Module1.aua("Unable to connect to the logger for download");
+					Module1.ShowErrorBox("Unable to connect to the logger for download");
 					btn_download.Enabled = false;
 				}
 				else if (get_session_list())
@@ -548,7 +548,7 @@ namespace rem_app
 				}
 				else
 				{
-					Module1.aua("The logger sent no session list");
+					Module1.ShowErrorBox("The logger sent no session list");
 				}
 				flag = true;
 			}
@@ -629,13 +629,13 @@ namespace rem_app
 			for (int i = 0; i < count; i++)
 			{
 				session_list_entry* entry = (session_list_entry*)(m_rx_buffer + 4) + i;
-				fe* name = Module1.aws((fe*)(records + i * 32));
+				basic_string* name = Module1.StringInit((basic_string*)(records + i * 32));
 				uint size = 0u;
 				while (size < 32u && entry->name[size] != 0)
 				{
 					size++;
 				}
-				Module1.bgh(name, entry->name, size);
+				Module1.StringAssign(name, entry->name, size);
 				*(short*)(records + i * 32 + 24) = entry->files_done;
 				*(short*)(records + i * 32 + 26) = entry->files;
 				*(float*)(records + i * 32 + 28) = entry->size_mb;
@@ -652,7 +652,7 @@ namespace rem_app
 		{
 			if (gridSessData.SelectedRows.Count == 0)
 			{
-				Module1.aua("Select a session to download");
+				Module1.ShowErrorBox("Select a session to download");
 				return;
 			}
 			m_session = (uint)gridSessData.SelectedRows[0].Index;
@@ -663,7 +663,7 @@ namespace rem_app
 			byte[] folder = System.Text.Encoding.Default.GetBytes(folder_dialog.SelectedPath + "\0");
 			fixed (byte* path = folder)
 			{
-				Module1.bgh(m_strSavePath, (sbyte*)path, (uint)(folder.Length - 1));
+				Module1.StringAssign(m_strSavePath, (sbyte*)path, (uint)(folder.Length - 1));
 			}
 			bool stats = rad_stat_dload.Checked;
 			bool started;
@@ -685,7 +685,7 @@ namespace rem_app
 				started = send_frame(message_id.download_session, 4, &session) > 0;
 				if (!started)
 				{
-					Module1.aua("Error initiating Session Download");
+					Module1.ShowErrorBox("Error initiating Session Download");
 				}
 			}
 			if (started)
@@ -835,14 +835,14 @@ namespace rem_app
 		[return: MarshalAs(UnmanagedType.U1)]
 		private unsafe bool create_csv_file(void** f, string suffix, int n, string header)
 		{
-			fe* name = (fe*)(*(int*)m_sessions + (int)m_session * 32);
+			basic_string* name = (basic_string*)(*(int*)m_sessions + (int)m_session * 32);
 			string path = System.IO.Path.Combine(new string(Module1.StringData(m_strSavePath)), new string(Module1.StringData(name)) + suffix + (n != 0 ? n.ToString() : "") + ".csv");
 			CFile* file = Module1.CFileInit((CFile*)Module1.@new(64u), Module1.FILE_WRITE);
 			*f = file;
 			IntPtr text = Marshal.StringToHGlobalAnsi(path);
 			try
 			{
-				if (Module1.bip(file, (sbyte*)text) == 0)
+				if (Module1.CFileOpen(file, (sbyte*)text) == 0)
 				{
 					return false;
 				}
@@ -860,7 +860,7 @@ namespace rem_app
 			byte[] bytes = System.Text.Encoding.Default.GetBytes(line + "\r\n");
 			fixed (byte* text = bytes)
 			{
-				Module1.bis((CFile*)f, (sbyte*)text, (uint)bytes.Length);
+				Module1.CFileWrite((CFile*)f, (sbyte*)text, (uint)bytes.Length);
 			}
 		}
 
@@ -868,19 +868,19 @@ namespace rem_app
 		{
 			if (*f != null)
 			{
-				Module1.bir((CFile*)*f);
+				Module1.CFileClose((CFile*)*f);
 				Module1.delete(*f);
 				*f = null;
 			}
 		}
 
-		private unsafe void ccx()
+		private unsafe void release_resources()
 		{
 			if (m_sessions != null)
 			{
 				for (byte* record = (byte*)*(int*)m_sessions; record != (byte*)*(int*)((byte*)m_sessions + 4); record += 32)
 				{
-					Module1.StringDestroy((fe*)record);
+					Module1.StringDestroy((basic_string*)record);
 				}
 				Module1.delete((void*)*(int*)m_sessions);
 				Module1.delete(m_sessions);
@@ -895,7 +895,7 @@ namespace rem_app
 			}
 			if (m_tx_buffer != null)
 			{
-				Module1.cbw(m_tx_buffer);
+				Module1.delete_byte_array(m_tx_buffer);
 				m_tx_buffer = null;
 			}
 			if (m_strSavePath != null)

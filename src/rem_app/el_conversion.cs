@@ -60,7 +60,7 @@ public partial class el_conversion : System.Windows.Forms.Form
         private string m_suffixLeq;       // Suffix added to the end of Leq files.
         private string m_suffixBp;        // Suffix used in calling ASurveyor percentile band function.
         private string m_suffixBpUsed;    // Suffix that actually had STATS recorded for this percentiles
-        private unsafe std.fe* m_bandDescription;     // Band description for suffixBpUsed.
+        private unsafe std.basic_string* m_bandDescription;     // Band description for suffixBpUsed.
         private form_mode m_form_mode;   // used to identify if call from ASurveyor Data-Gather or Session Converter
         private unsafe msgs.stat_download_message* req_params;   // used if call from ASurveyor (required percentiles sent)
         private ValueType m_elapsed;               // Processed Time.  Timestamped start/end of each stat/leq file for conversion report.
@@ -179,7 +179,7 @@ public partial class el_conversion : System.Windows.Forms.Form
             set_converting(false);
 
             if (e.Error != null)
-                Module1.aua(e.Error.Message);
+                Module1.ShowErrorBox(e.Error.Message);
             else if (e.Cancelled)
             {
                 MessageBox.Show(@"Conversion Cancelled", 
@@ -259,10 +259,10 @@ public partial class el_conversion : System.Windows.Forms.Form
         unsafe private bool file_reopen(CFile* pStatsFile, CFile* pLeqFile)
         {
             if (m_stats_lines > CSV_MAX_LINES)                  
-               Module1.bir(pStatsFile);            // (2) Redress Stat's file lines reached flush and close
+               Module1.CFileClose(pStatsFile);            // (2) Redress Stat's file lines reached flush and close
 
             if (m_leq_lines > CSV_MAX_LINES)
-               Module1.bir(pLeqFile);               // (2) Redress Leq's file lines reached flush and close
+               Module1.CFileClose(pLeqFile);               // (2) Redress Leq's file lines reached flush and close
 
             GC.KeepAlive(this);
             return file_open(pStatsFile, pLeqFile, m_baseFile);  // redress m_stats_lines and m_stats_file (+1) and append filename and open all files.
@@ -933,7 +933,7 @@ public partial class el_conversion : System.Windows.Forms.Form
             {
                 float value;
                 if (!float.TryParse(boxes[i].Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value)
-                    || value < 0f || value >= 100f)     // bub has no level exceeded by more than 100%
+                    || value < 0f || value >= 100f)     // SlmGetPercentiles has no level exceeded by more than 100%
                     valid = false;
                 m_percentiles[i] = value;
             }
@@ -997,11 +997,11 @@ public partial class el_conversion : System.Windows.Forms.Form
                 if (!file_open(m_fileStats, m_fileLeq, m_baseFile))
                     throw new System.IO.IOException(@"Cannot create the output files at " + m_baseFile);
 
-                // bub takes the shares exceeded as fractions.
+                // SlmGetPercentiles takes the shares exceeded as fractions.
                 for (int i = 0; i < m_numb_percentiles; i++)
                     fractions[i] = m_percentiles[i] / 100f;
                 Module1.ResetMeter(meter);
-                Module1.bud(meter);
+                Module1.SlmResetShortLeq(meter);
 
                 string[] files = System.IO.Directory.GetFiles(folder, @"????????_??.lvl");
                 Array.Sort(files, StringComparer.Ordinal);
@@ -1011,7 +1011,7 @@ public partial class el_conversion : System.Windows.Forms.Form
                     IntPtr hour = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(System.IO.Path.GetFileName(file));
                     time = default(_SYSTEMTIME);
                     Module1.fill_time_struct(&time, (sbyte*)hour);
-                    int opened = Module1.bip(levels, (sbyte*)name);
+                    int opened = Module1.CFileOpen(levels, (sbyte*)name);
                     System.Runtime.InteropServices.Marshal.FreeHGlobal(name);
                     System.Runtime.InteropServices.Marshal.FreeHGlobal(hour);
                     if (opened == 0)
@@ -1020,7 +1020,7 @@ public partial class el_conversion : System.Windows.Forms.Form
                         continue;
                     }
                     int got;
-                    while ((got = Module1.bit(levels, record, 16u)) == 16)
+                    while ((got = Module1.CFileRead(levels, record, 16u)) == 16)
                     {
                         if (worker.CancellationPending)
                         {
@@ -1041,25 +1041,25 @@ public partial class el_conversion : System.Windows.Forms.Form
                         }
                         if (*(int*)meter == 0)
                             stat_start = time;
-                        Module1.btv(meter, level, level, overload);
+                        Module1.SlmAddSample(meter, level, level, overload);
 
                         if (m_leq_enabled)
                         {
                             if (*(int*)((byte*)meter + 4) != 0 && reached_leq_interval(&time, (uint)m_leq_interval))
                             {
                                 errors += write_leq_row(meter, &leq_start);
-                                Module1.bud(meter);
+                                Module1.SlmResetShortLeq(meter);
                             }
                             if (*(int*)((byte*)meter + 4) == 0)
                                 leq_start = time;
-                            Module1.btw(meter, level, overload);
+                            Module1.SlmAddShortLeqSample(meter, level, overload);
                         }
                         if (++done % 300 == 0)
                             worker.ReportProgress((int)(done * 100L / Math.Max(1, info->info.records)));
                     }
                     if (got != 0)
                         errors++;   // a record cut short
-                    Module1.bir(levels);
+                    Module1.CFileClose(levels);
                 }
                 if (*(int*)meter != 0)
                     errors += write_stats_row(meter, &stat_start, fractions);
@@ -1071,9 +1071,9 @@ public partial class el_conversion : System.Windows.Forms.Form
             finally
             {
                 Module1.CloseSessionParse(parse);
-                Module1.bir(levels);
-                Module1.bir(m_fileStats);
-                Module1.bir(m_fileLeq);
+                Module1.CFileClose(levels);
+                Module1.CFileClose(m_fileStats);
+                Module1.CFileClose(m_fileLeq);
                 System.Runtime.InteropServices.Marshal.FreeHGlobal(path);
                 Module1.delete(m_fileStats);
                 Module1.delete(m_fileLeq);
@@ -1098,12 +1098,12 @@ public partial class el_conversion : System.Windows.Forms.Form
             float leq;
             System.Text.StringBuilder row = new System.Text.StringBuilder(csv_time(start));
 
-            Module1.bub(meter, m_numb_percentiles, fractions, m_return_percentiles, &leq);
+            Module1.SlmGetPercentiles(meter, m_numb_percentiles, fractions, m_return_percentiles, &leq);
             row.Append(',').Append(csv_level(leq));
             for (int i = 0; i < m_numb_percentiles; i++)
                 row.Append(',').Append(csv_level(m_return_percentiles[i]));
-            row.Append(',').Append(csv_level(Module1.bty(meter))).Append(',').Append(csv_level(Module1.btz(meter)));
-            row.Append(Module1.bue(meter) ? @",1" : @",0");
+            row.Append(',').Append(csv_level(Module1.SlmGetMin(meter))).Append(',').Append(csv_level(Module1.SlmGetMax(meter)));
+            row.Append(Module1.SlmGetOverload(meter) ? @",1" : @",0");
             if ((++m_stats_lines > CSV_MAX_LINES) && !file_reopen(m_fileStats, m_fileLeq))
                 return 1;
             return write_line(m_fileStats, row.ToString()) ? 0 : 1;
@@ -1112,7 +1112,7 @@ public partial class el_conversion : System.Windows.Forms.Form
         /// <summary>Short Leq row: date, start of the short interval, Leq, overload (0/1).</summary>
         unsafe private int write_leq_row(slm* meter, _SYSTEMTIME* start)
         {
-            string row = csv_time(start) + "," + csv_level(Module1.btx(meter)) + (Module1.bug(meter) ? @",1" : @",0");
+            string row = csv_time(start) + "," + csv_level(Module1.SlmGetShortLeq(meter)) + (Module1.SlmGetShortLeqOverload(meter) ? @",1" : @",0");
 
             if ((++m_leq_lines > CSV_MAX_LINES) && !file_reopen(m_fileStats, m_fileLeq))
                 return 1;
@@ -1133,7 +1133,7 @@ public partial class el_conversion : System.Windows.Forms.Form
         {
             byte[] text = System.Text.Encoding.Default.GetBytes(line + "\r\n");
             fixed (byte* p = text)
-                return Module1.bis(file, (sbyte*)p, (uint)text.Length) == text.Length;
+                return Module1.CFileWrite(file, (sbyte*)p, (uint)text.Length) == text.Length;
         }
 
         unsafe private void timer_1s_tick(object sender, System.EventArgs e)
@@ -1155,7 +1155,7 @@ public partial class el_conversion : System.Windows.Forms.Form
             string about = @"Session," + session + @",Start," + csv_time(start).Replace(',', ' ')
                 + @",Weighting," + (m_freq_weight == freq_weight_type.A_WEIGHTED ? @"A" : @"C");
 
-            if (Module1.biv(pStatsFile) == 0)
+            if (Module1.CFileIsOpen(pStatsFile) == 0)
             {
                 System.Text.StringBuilder columns = new System.Text.StringBuilder(@"Date,Time,Leq");
                 for (int i = 0; i < m_numb_percentiles; i++)
@@ -1170,7 +1170,7 @@ public partial class el_conversion : System.Windows.Forms.Form
                 bRet = open_csv(pStatsFile, m_strStatsFile, about + @",Format," + (m_output_format == convert_to_type.EL_316_FORMAT ? @"EL-316" : @"EL-215")
                     + @",Interval," + ((m_interval == interval_type.INTERVAL_60MIN) ? 60 : (int)m_interval) + @"min", columns.ToString());
             }
-            if (m_leq_enabled && Module1.biv(pLeqFile) == 0)
+            if (m_leq_enabled && Module1.CFileIsOpen(pLeqFile) == 0)
             {
                 if (m_leq_lines > CSV_MAX_LINES)
                 {
@@ -1187,7 +1187,7 @@ public partial class el_conversion : System.Windows.Forms.Form
         unsafe private static bool open_csv(CFile* file, string name, string about, string columns)
         {
             IntPtr path = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(name);
-            bool bRet = Module1.bip(file, (sbyte*)path) != 0;
+            bool bRet = Module1.CFileOpen(file, (sbyte*)path) != 0;
 
             System.Runtime.InteropServices.Marshal.FreeHGlobal(path);
             return bRet && write_line(file, about) && write_line(file, columns);

@@ -6,8 +6,8 @@ namespace vcnet
 	[StructLayout(LayoutKind.Sequential, Size = 36)]
 	public struct CFreqTable
 	{
-		public std.rs freqs;
-		public std.rs bands;
-		public std.rs levels;
+		public std.float_vector freqs;
+		public std.float_vector bands;
+		public std.float_vector levels;
 	}
 }
