@@ -8,19 +8,19 @@ internal partial class Module1
     {
         // This reads and clears the flag together, so each set flag is reported only once to the
         // caller.
-        bool result = *(sbyte*)((IntPtr)((void*)e) + 3568) != 0;
-        if (result) *(sbyte*)((IntPtr)((void*)e) + 3568) = 0;
+        bool result = *(sbyte*)((IntPtr)e + 3568) != 0;
+        if (result) *(sbyte*)((IntPtr)e + 3568) = 0;
         return result;
     }
 
     internal static unsafe void SetLoggerWarnings(results_marshall* e, msgs.current_logger_warnings* logger_warnings)
     {
-        *(int*)((IntPtr)((void*)e) + 3572) = *(int*)logger_warnings;
+        *(int*)((IntPtr)e + 3572) = *(int*)logger_warnings;
     }
 
     internal static unsafe int GetLoggerWarnings(results_marshall* e)
     {
-        return *(int*)((IntPtr)((void*)e) + 3572);
+        return *(int*)((IntPtr)e + 3572);
     }
 
     /// <summary>
@@ -29,13 +29,13 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void SetRequestedTimeWeighting(results_marshall* e, msgs.req_slm_t_weight_message* new_tweight)
     {
-        *(int*)((IntPtr)((void*)e) + 3608) = *(int*)new_tweight;
-        *(sbyte*)((IntPtr)((void*)e) + 3616) = 1;
+        *(int*)((IntPtr)e + 3608) = *(int*)new_tweight;
+        *(sbyte*)((IntPtr)e + 3616) = 1;
     }
 
     internal static unsafe int GetRequestedTimeWeighting(results_marshall* e)
     {
-        return *(int*)((IntPtr)((void*)e) + 3608);
+        return *(int*)((IntPtr)e + 3608);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -43,8 +43,8 @@ internal partial class Module1
     {
         // The change flag is always cleared, whether or not it was set, so a change is seen
         // exactly once.
-        bool result = *(sbyte*)((IntPtr)((void*)e) + 3616) != 0;
-        *(sbyte*)((IntPtr)((void*)e) + 3616) = 0;
+        bool result = *(sbyte*)((IntPtr)e + 3616) != 0;
+        *(sbyte*)((IntPtr)e + 3616) = 0;
         return result;
     }
 
@@ -53,19 +53,19 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void ResetTimeWeighting(results_marshall* e)
     {
-        *(int*)((IntPtr)((void*)e) + 3608) = 3;
-        *(int*)((IntPtr)((void*)e) + 3612) = 3;
-        *(sbyte*)((IntPtr)((void*)e) + 3616) = 0;
+        *(int*)((IntPtr)e + 3608) = 3;
+        *(int*)((IntPtr)e + 3612) = 3;
+        *(sbyte*)((IntPtr)e + 3616) = 0;
     }
 
     internal static unsafe float GetFloatAt3624(results_marshall* e)
     {
-        return *(float*)((IntPtr)((void*)e) + 3624);
+        return *(float*)((IntPtr)e + 3624);
     }
 
     internal static unsafe uint BpResultsListSize(std.bp_results_list* e)
     {
-        return (uint)(*(int*)((IntPtr)((void*)e) + 4));
+        return (uint)(*(int*)((IntPtr)e + 4));
     }
 
     internal static unsafe void BpResultsListDestroy(std.bp_results_list* e)
@@ -75,20 +75,20 @@ internal partial class Module1
 
     internal static unsafe std.bp_results_list* BpResultsListInit(std.bp_results_list* e)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
+        *(int*)((IntPtr)e + 0) = 0;
+        *(int*)((IntPtr)e + 4) = 0;
         BpResultsListAllocSentinel(e);
         return e;
     }
 
     internal static unsafe void ResultsListPushBack(std.results_list* e, msgs.results_response* _Val)
     {
-        ResultsListInsert(e, (std.results_list_node*)*(int*)((IntPtr)((void*)e) + 0), _Val);
+        ResultsListInsert(e, (std.results_list_node*)*(int*)((IntPtr)e + 0), _Val);
     }
 
     internal static unsafe uint ResultsListSize(std.results_list* e)
     {
-        return (uint)(*(int*)((IntPtr)((void*)e) + 4));
+        return (uint)(*(int*)((IntPtr)e + 4));
     }
 
     internal static unsafe void ResultsListDestroy(std.results_list* e)
@@ -98,8 +98,8 @@ internal partial class Module1
 
     internal static unsafe std.results_list* ResultsListInit(std.results_list* e)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
+        *(int*)((IntPtr)e + 0) = 0;
+        *(int*)((IntPtr)e + 4) = 0;
         ResultsListAllocSentinel(e);
         return e;
     }
@@ -111,7 +111,7 @@ internal partial class Module1
     internal static unsafe void BpResultsListAllocSentinel(std.bp_results_list* e)
     {
         std.bp_results_list_node* ptr = BpResultsListAllocatorAllocate((std.bp_results_list_allocator*)e, 1u);
-        *(int*)ptr = *(int*)((IntPtr)((void*)ptr) + 4) = (int)ptr;
+        *(int*)ptr = *(int*)((IntPtr)ptr + 4) = (int)ptr;
         *(int*)e = (int)ptr;
     }
 
@@ -121,8 +121,8 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void BpResultsListTidy(std.bp_results_list* e)
     {
-        BpResultsListFreeNonHead((std.bp_results_list_allocator*)e, (std.bp_results_list_node*)*(int*)((IntPtr)((void*)e) + 0));
-        delete((void*)*(int*)((IntPtr)((void*)e) + 0), 176U);
+        BpResultsListFreeNonHead((std.bp_results_list_allocator*)e, (std.bp_results_list_node*)*(int*)((IntPtr)e + 0));
+        delete((void*)*(int*)((IntPtr)e + 0), 176U);
     }
 
     internal static unsafe void ResultsListValOrphanNonEnd(std.results_list_val* e)
@@ -131,20 +131,20 @@ internal partial class Module1
 
     internal static unsafe std.results_list_allocator* ResultsListGetAllocator(std.results_list* e)
     {
-        return (std.results_list_allocator*)((void*)e);
+        return (std.results_list_allocator*)e;
     }
 
     internal static unsafe void ResultsListAllocSentinel(std.results_list* e)
     {
         std.results_list_node* ptr = ResultsListAllocatorAllocate((std.results_list_allocator*)e, 1u);
-        *(int*)ptr = *(int*)((IntPtr)((void*)ptr) + 4) = (int)ptr;
+        *(int*)ptr = *(int*)((IntPtr)ptr + 4) = (int)ptr;
         *(int*)e = (int)ptr;
     }
 
     internal static unsafe void ResultsListTidy(std.results_list* e)
     {
-        ResultsListFreeNonHead((std.results_list_allocator*)e, (std.results_list_node*)*(int*)((IntPtr)((void*)e) + 0));
-        delete((void*)*(int*)((IntPtr)((void*)e) + 0), 364U);
+        ResultsListFreeNonHead((std.results_list_allocator*)e, (std.results_list_node*)*(int*)((IntPtr)e + 0));
+        delete((void*)*(int*)((IntPtr)e + 0), 364U);
     }
 
     internal static unsafe void BpResultsListValOrphanPtr(std.bp_results_list_val* e, std.bp_results_list_node* _Ptr)
@@ -153,7 +153,7 @@ internal partial class Module1
 
     internal static unsafe std.bp_results_list_allocator* BpResultsListGetAllocator(std.bp_results_list* e)
     {
-        return (std.bp_results_list_allocator*)((void*)e);
+        return (std.bp_results_list_allocator*)e;
     }
 
     internal static unsafe std.bp_results_list_node* BpResultsListAllocatorAllocate(std.bp_results_list_allocator* e, uint _Count)
@@ -181,7 +181,7 @@ internal partial class Module1
 
     internal static unsafe std.results_list_allocator* ResultsListPairGetAllocator(std.results_list_pair* e)
     {
-        return (std.results_list_allocator*)((void*)e);
+        return (std.results_list_allocator*)e;
     }
 
     internal static unsafe void ResultsListValOrphanPtr(std.results_list_val* e, std.results_list_node* _Ptr)
@@ -212,20 +212,20 @@ internal partial class Module1
 
     internal static unsafe std.bp_results_list_allocator* BpResultsListPairGetAllocator(std.bp_results_list_pair* e)
     {
-        return (std.bp_results_list_allocator*)((void*)e);
+        return (std.bp_results_list_allocator*)e;
     }
 
     internal static unsafe std.bp_results_list_pair* BpResultsListPairInit(std.bp_results_list_pair* e, std._Zero_then_variadic_args_t tag)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
+        *(int*)((IntPtr)e + 0) = 0;
+        *(int*)((IntPtr)e + 4) = 0;
         return e;
     }
 
     internal static unsafe std.results_list_pair* ResultsListPairInit(std.results_list_pair* e, std._Zero_then_variadic_args_t tag)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
+        *(int*)((IntPtr)e + 0) = 0;
+        *(int*)((IntPtr)e + 4) = 0;
         return e;
     }
 
@@ -278,8 +278,8 @@ internal partial class Module1
 
     internal static unsafe std.bp_results_list_val* BpResultsListValInit(std.bp_results_list_val* e)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
+        *(int*)((IntPtr)e + 0) = 0;
+        *(int*)((IntPtr)e + 4) = 0;
         return e;
     }
 
@@ -290,8 +290,8 @@ internal partial class Module1
 
     internal static unsafe std.results_list_val* ResultsListValInit(std.results_list_val* e)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
+        *(int*)((IntPtr)e + 0) = 0;
+        *(int*)((IntPtr)e + 4) = 0;
         return e;
     }
 
@@ -311,7 +311,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void ResultsListNodeHolderDestroy(std.results_list_node_holder* e)
     {
-        uint num = (uint)(*(int*)((IntPtr)((void*)e) + 4));
+        uint num = (uint)(*(int*)((IntPtr)e + 4));
         if (num != 0U)
         {
             delete((void*)num, 364U);
@@ -320,7 +320,7 @@ internal partial class Module1
 
     internal static unsafe std.results_list_allocator* ResultsListGetAllocatorConst(std.results_list* e)
     {
-        return (std.results_list_allocator*)((void*)e);
+        return (std.results_list_allocator*)e;
     }
 
     internal static unsafe uint ResultsListAllocatorMaxSize(std.results_list_allocator* allocator)
@@ -330,7 +330,7 @@ internal partial class Module1
 
     internal static unsafe std.results_list_allocator* ResultsListPairGetAllocatorConst(std.results_list_pair* e)
     {
-        return (std.results_list_allocator*)((void*)e);
+        return (std.results_list_allocator*)e;
     }
 
     internal static unsafe msgs.results_response* ResultsListForwardValue(msgs.results_response* _Arg)
@@ -405,14 +405,14 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void ResultsListNodeHolderAllocate(std.results_list_node_holder* e)
     {
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
-        *(int*)((IntPtr)((void*)e) + 4) = (int)ResultsListAllocatorAllocate((std.results_list_allocator*)*(int*)((IntPtr)((void*)e) + 0), 1u);
+        *(int*)((IntPtr)e + 4) = 0;
+        *(int*)((IntPtr)e + 4) = (int)ResultsListAllocatorAllocate((std.results_list_allocator*)*(int*)((IntPtr)e + 0), 1u);
     }
 
     internal static unsafe std.results_list_node_holder* ResultsListNodeHolderInit(std.results_list_node_holder* e, std.results_list_allocator* _Al_)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = (int)_Al_;
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
+        *(int*)((IntPtr)e + 0) = (int)_Al_;
+        *(int*)((IntPtr)e + 4) = 0;
         return e;
     }
 
@@ -467,10 +467,9 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool SessParseReadTag(CSessParse* e, std.basic_string* Tag, sbyte* pcLastChar)
     {
-        *(int*)((IntPtr)((void*)e) + 64) = *(int*)((IntPtr)((void*)e) + 64) + 1;
-        bool flag = CFileRead((CFile*)e, pcLastChar, 1u) == 1;
-        bool result = flag;
-        if (flag)
+        *(int*)((IntPtr)e + 64) = *(int*)((IntPtr)e + 64) + 1;
+        bool result = CFileRead((CFile*)e, pcLastChar, 1u) == 1;
+        if (result)
         {
             result = SessParseSkipBlanks(e, pcLastChar);
             while (true)
@@ -481,8 +480,7 @@ internal partial class Module1
                     break;
                 }
                 StringPushBack(Tag, b2);
-                bool flag2 = CFileRead((CFile*)e, pcLastChar, 1u) == 1;
-                result = (flag2 && result);
+                result = CFileRead((CFile*)e, pcLastChar, 1u) == 1 && result;
             }
         }
         return result;
@@ -495,9 +493,8 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool SessParseReadValue(CSessParse* e, std.basic_string* Value, sbyte* pcLastChar)
     {
-        bool flag = CFileRead((CFile*)e, pcLastChar, 1u) == 1;
-        bool flag2 = flag;
-        if (flag)
+        bool flag2 = CFileRead((CFile*)e, pcLastChar, 1u) == 1;
+        if (flag2)
         {
             flag2 = SessParseSkipBlanks(e, pcLastChar);
             for (;;)
@@ -512,8 +509,7 @@ internal partial class Module1
                     return flag2;
                 }
                 StringPushBack(Value, b2);
-                bool flag3 = CFileRead((CFile*)e, pcLastChar, 1u) == 1;
-                flag2 = (flag3 && flag2);
+                flag2 = CFileRead((CFile*)e, pcLastChar, 1u) == 1 && flag2;
             }
             if (flag2)
             {
@@ -564,18 +560,7 @@ internal partial class Module1
         bool flag = true;
         do
         {
-            int num;
-            switch (*cNextChar)
-            {
-                case 9:
-                case 32:
-                    num = 1;
-                    break;
-                default:
-                    num = 0;
-                    break;
-            }
-            if (num == 0)
+            if (*cNextChar != 9 && *cNextChar != 32)
             {
                 break;
             }
@@ -593,18 +578,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool SessParseIsBlank(CSessParse* e, sbyte* cChar)
     {
-        int num;
-        switch (*cChar)
-        {
-            case 9:
-            case 32:
-                num = 1;
-                break;
-            default:
-                num = 0;
-                break;
-        }
-        return num != 0;
+        return *cChar == 9 || *cChar == 32;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -635,23 +609,23 @@ internal partial class Module1
         // Each Leq is converted to linear energy, 10^(Leq/10), and summed so that the result of
         // SlmGetPercentiles can average energies rather than decibels. For example, 60 dB adds 1e6.
         float value = *leq * 0.1f;
-        *(float*)((IntPtr)((void*)e) + 11216) = (float)(Math.Pow(10.0, (double)value) + *(float*)((IntPtr)((void*)e) + 11216));
-        *(sbyte*)((IntPtr)((void*)e) + 11224) = (sbyte)(*(sbyte*)((IntPtr)((void*)e) + 11224) | (over_load ? 1 : 0));
+        *(float*)((IntPtr)e + 11216) = (float)(Math.Pow(10.0, (double)value) + *(float*)((IntPtr)e + 11216));
+        *(sbyte*)((IntPtr)e + 11224) = (sbyte)(*(sbyte*)((IntPtr)e + 11224) | (over_load ? 1 : 0));
         float value2 = *spl;
         // A zero SPL is left out of the minimum, so an empty or zero reading never drags the
         // minimum down to 0.
-        if (*(float*)((IntPtr)((void*)e) + 11208) > value2 && value2 != 0f)
+        if (*(float*)((IntPtr)e + 11208) > value2 && value2 != 0f)
         {
-            *(float*)((IntPtr)((void*)e) + 11208) = value2;
+            *(float*)((IntPtr)e + 11208) = value2;
         }
         float value3 = *spl;
-        if (*(float*)((IntPtr)((void*)e) + 11212) < value3)
+        if (*(float*)((IntPtr)e + 11212) < value3)
         {
-            *(float*)((IntPtr)((void*)e) + 11212) = value3;
+            *(float*)((IntPtr)e + 11212) = value3;
         }
         // This maps SPL to the nearest 0.1 dB histogram bin with a base of -140 dB. For example,
         // 60.0 dB gives (60.05*10)+1400 = 2000.5, which truncates to bin 2000.
-        uint num = (uint)(double)((*spl + 0.05f) * 10f + 1400f);
+        uint num = (uint)((*spl + 0.05f) * 10f + 1400f);
         uint num2;
         // Values at or above the top bin are clamped into bin 2799, so loud samples still count
         // and never index past the 2800-entry table.
@@ -664,8 +638,8 @@ internal partial class Module1
             num2 = num;
         }
         num = num2;
-        *(float*)((IntPtr)((void*)e) + 8 + (int)(num * 4U)) = *(float*)((IntPtr)((void*)e) + 8 + (int)(num * 4U)) + 1f;
-        *(int*)((IntPtr)((void*)e) + 0) = *(int*)((IntPtr)((void*)e) + 0) + 1;
+        *(float*)((IntPtr)e + 8 + (int)(num * 4U)) = *(float*)((IntPtr)e + 8 + (int)(num * 4U)) + 1f;
+        *(int*)((IntPtr)e + 0) = *(int*)((IntPtr)e + 0) + 1;
     }
 
     internal static unsafe void SlmAddShortLeqSample(slm* e, float* leq, [MarshalAs(UnmanagedType.U1)] bool over_load)
@@ -673,27 +647,27 @@ internal partial class Module1
         // This is a separate energy accumulator with its own counter at offset 4 and overload flag
         // at 11225. It can be cleared by SlmResetShortLeq without touching the histogram.
         float value = *leq * 0.1f;
-        *(float*)((IntPtr)((void*)e) + 11220) = (float)(Math.Pow(10.0, (double)value) + *(float*)((IntPtr)((void*)e) + 11220));
-        *(int*)((IntPtr)((void*)e) + 4) = *(int*)((IntPtr)((void*)e) + 4) + 1;
-        *(sbyte*)((IntPtr)((void*)e) + 11225) = (sbyte)(*(sbyte*)((IntPtr)((void*)e) + 11225) | (over_load ? 1 : 0));
+        *(float*)((IntPtr)e + 11220) = (float)(Math.Pow(10.0, (double)value) + *(float*)((IntPtr)e + 11220));
+        *(int*)((IntPtr)e + 4) = *(int*)((IntPtr)e + 4) + 1;
+        *(sbyte*)((IntPtr)e + 11225) = (sbyte)(*(sbyte*)((IntPtr)e + 11225) | (over_load ? 1 : 0));
     }
 
     internal static unsafe float SlmGetShortLeq(slm* e)
     {
         // This returns the energy average back in decibels, 10*log10(sum/count). The counter at
         // offset 4 must be nonzero.
-        float value = *(float*)((IntPtr)((void*)e) + 11220) / (float)(double)(uint)(*(int*)((IntPtr)((void*)e) + 4));
+        float value = *(float*)((IntPtr)e + 11220) / (float)(uint)(*(int*)((IntPtr)e + 4));
         return (float)(Math.Log10((double)value) * 10.0);
     }
 
     internal static unsafe float SlmGetMin(slm* e)
     {
-        return *(float*)((IntPtr)((void*)e) + 11208);
+        return *(float*)((IntPtr)e + 11208);
     }
 
     internal static unsafe float SlmGetMax(slm* e)
     {
-        return *(float*)((IntPtr)((void*)e) + 11212);
+        return *(float*)((IntPtr)e + 11212);
     }
 
     /// <summary>
@@ -702,25 +676,25 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void SlmCumulateHistogram(slm* e)
     {
-        float count = *(float*)((IntPtr)((void*)e) + 11204);
-        *(float*)((IntPtr)((void*)e) + 11204) = count / (float)(double)(uint)(*(int*)((IntPtr)((void*)e) + 0));
-        slm* ptr = (slm*)((IntPtr)((void*)e) + 11200);
+        float count = *(float*)((IntPtr)e + 11204);
+        *(float*)((IntPtr)e + 11204) = count / (float)(uint)(*(int*)((IntPtr)e + 0));
+        slm* ptr = (slm*)((IntPtr)e + 11200);
         // The walk runs downward from 2798 to 0, keeping the count of samples at or above each
         // bin and dividing it once for that bin's share.
         int num = 2798;
         do
         {
             count += *(float*)ptr;
-            *(float*)ptr = count / (float)(double)(uint)(*(int*)((IntPtr)((void*)e) + 0));
+            *(float*)ptr = count / (float)(uint)(*(int*)((IntPtr)e + 0));
             num--;
-            ptr = (slm*)((IntPtr)((void*)ptr) - 4);
+            ptr = (slm*)((IntPtr)ptr - 4);
         }
         while (num >= 0);
     }
 
     internal static unsafe std.float_vector_iterator* FloatVectorIteratorInit(std.float_vector_iterator* e)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
+        *(int*)((IntPtr)e + 0) = 0;
         return e;
     }
 
@@ -738,7 +712,7 @@ internal partial class Module1
         {
             uint num4 = num2;
             float num5 = req_percentiles[i];
-            float* ptr2 = (float*)((IntPtr)((void*)e) + 8 + (int)(num2 * 4U));
+            float* ptr2 = (float*)((IntPtr)e + 8 + (int)(num2 * 4U));
             // The cumulative fraction grows as the index falls, so the search stops at the highest
             // level exceeded by more than the requested share, and at bin 0 at the latest.
             while (!(*ptr2 > num5) && num4 != 0U)
@@ -754,42 +728,42 @@ internal partial class Module1
             // The bin index is converted back to dB. For example, 1999 * 0.1 - 140 = 59.9 dB.
             returned_percentiles[num6] = returned_percentiles[num6] * 0.1f - 140f;
         }
-        *leq = (float)(Math.Log10((double)(*(float*)((IntPtr)((void*)e) + 11216) / (float)(double)(uint)(*(int*)((IntPtr)((void*)e) + 0)))) * 10.0);
+        *leq = (float)(Math.Log10((double)(*(float*)((IntPtr)e + 11216) / (float)(uint)(*(int*)((IntPtr)e + 0)))) * 10.0);
     }
 
     internal static unsafe void SlmResetShortLeq(slm* e)
     {
-        *(float*)((IntPtr)((void*)e) + 11220) = 0f;
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
-        *(sbyte*)((IntPtr)((void*)e) + 11225) = 0;
+        *(float*)((IntPtr)e + 11220) = 0f;
+        *(int*)((IntPtr)e + 4) = 0;
+        *(sbyte*)((IntPtr)e + 11225) = 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool SlmGetOverload(slm* e)
     {
-        return *(sbyte*)((IntPtr)((void*)e) + 11224) != 0;
+        return *(sbyte*)((IntPtr)e + 11224) != 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool SlmGetShortLeqOverload(slm* e)
     {
-        return *(sbyte*)((IntPtr)((void*)e) + 11225) != 0;
+        return *(sbyte*)((IntPtr)e + 11225) != 0;
     }
 
     internal static unsafe std.float_vector_const_iterator* FloatVectorConstIteratorInit(std.float_vector_const_iterator* e)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
+        *(int*)((IntPtr)e + 0) = 0;
         return e;
     }
 
     internal static unsafe uint FloatVectorSize(std.float_vector* e)
     {
-        return (uint)((*(int*)((IntPtr)((void*)e) + 4) - *(int*)((IntPtr)((void*)e) + 0)) >> 2);
+        return (uint)((*(int*)((IntPtr)e + 4) - *(int*)((IntPtr)e + 0)) >> 2);
     }
 
     internal static unsafe std.float_vector_const_iterator* FloatVectorConstIteratorIncrement(std.float_vector_const_iterator* e)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = *(int*)((IntPtr)((void*)e) + 0) + 4;
+        *(int*)((IntPtr)e + 0) = *(int*)((IntPtr)e + 0) + 4;
         return e;
     }
 
@@ -808,7 +782,7 @@ internal partial class Module1
     {
         bool flag = false;
         bool flag2;
-        if (*(int*)((IntPtr)((void*)first) + 24) >= *(int*)((IntPtr)((void*)second) + 24))
+        if (*(int*)((IntPtr)first + 24) >= *(int*)((IntPtr)second + 24))
         {
             flag2 = flag;
         }
@@ -822,13 +796,13 @@ internal partial class Module1
 
     internal static unsafe std.zone_list_iterator* ZoneIteratorInit(std.zone_list_iterator* e)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
+        *(int*)((IntPtr)e + 0) = 0;
         return e;
     }
 
     internal static unsafe std.zone_list_const_iterator* ZoneConstIteratorInit(std.zone_list_const_iterator* e)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
+        *(int*)((IntPtr)e + 0) = 0;
         return e;
     }
 
@@ -841,45 +815,45 @@ internal partial class Module1
     internal unsafe static regTimeZones* ZoneIteratorDereference(std.zone_list_iterator* e)
     {
         // The node payload starts eight bytes in, after the next and prev links.
-        return (regTimeZones*)(*(int*)((IntPtr)((void*)e) + 0) + 8);
+        return (regTimeZones*)(*(int*)((IntPtr)e + 0) + 8);
     }
 
     internal static unsafe regTimeZones* ZoneIteratorArrow(std.zone_list_iterator* e)
     {
-        return (regTimeZones*)(*(int*)((IntPtr)((void*)e) + 0) + 8);
+        return (regTimeZones*)(*(int*)((IntPtr)e + 0) + 8);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool ZoneConstIteratorsDiffer(std.zone_list_const_iterator* e, std.zone_list_const_iterator* _Right)
     {
-        return ((*(int*)((IntPtr)((void*)e) + 0) != *(int*)((IntPtr)((void*)_Right) + 0)) ? 1 : 0) != 0;
+        return *(int*)((IntPtr)e + 0) != *(int*)((IntPtr)_Right + 0);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool ZoneConstIteratorsEqual(std.zone_list_const_iterator* e, std.zone_list_const_iterator* _Right)
     {
-        return *(int*)((IntPtr)((void*)e) + 0) == *(int*)((IntPtr)((void*)_Right) + 0);
+        return *(int*)((IntPtr)e + 0) == *(int*)((IntPtr)_Right + 0);
     }
 
     internal static unsafe std.zone_list_unchecked_iterator* ZoneUncheckedIteratorInit(std.zone_list_unchecked_iterator* e)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
+        *(int*)((IntPtr)e + 0) = 0;
         return e;
     }
 
     internal static unsafe void ZoneListPushBack(std.zone_list* e, regTimeZones* _Val)
     {
-        ZoneListInsert(e, (std.zone_list_node*)*(int*)((IntPtr)((void*)e) + 0), _Val);
+        ZoneListInsert(e, (std.zone_list_node*)*(int*)((IntPtr)e + 0), _Val);
     }
 
     internal static unsafe uint ZoneListSize(std.zone_list* e)
     {
-        return (uint)(*(int*)((IntPtr)((void*)e) + 4));
+        return (uint)(*(int*)((IntPtr)e + 4));
     }
 
     internal static unsafe std.zone_list_iterator* ZoneListEnd(std.zone_list* e, std.zone_list_iterator* m)
     {
-        *(int*)((IntPtr)((void*)m) + 0) = *(int*)((IntPtr)((void*)e) + 0);
+        *(int*)((IntPtr)m + 0) = *(int*)((IntPtr)e + 0);
         return m;
     }
 
@@ -890,8 +864,8 @@ internal partial class Module1
 
     internal static unsafe std.zone_list* ZoneListInit(std.zone_list* e)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
+        *(int*)((IntPtr)e + 0) = 0;
+        *(int*)((IntPtr)e + 4) = 0;
         ZoneListAllocSentinel(e);
         return e;
     }
@@ -902,11 +876,11 @@ internal partial class Module1
         // would corrupt it.
         if (e != _Right)
         {
-            sbyte* text = (sbyte*)((void*)_Right);
+            sbyte* text = (sbyte*)_Right;
             int num;
             // A capacity below 16 means the text lives inline in the string object. Otherwise
             // offset 0 holds a heap pointer. The length at offset 16 is copied either way.
-            if (16U > (uint)(*(int*)((IntPtr)((void*)_Right) + 20)))
+            if (16U > (uint)(*(int*)((IntPtr)_Right + 20)))
             {
                 num = 0;
             }
@@ -916,22 +890,22 @@ internal partial class Module1
             }
             if (num != 0)
             {
-                text = (sbyte*)*(int*)((IntPtr)((void*)_Right) + 0);
+                text = (sbyte*)*(int*)((IntPtr)_Right + 0);
             }
-            StringAssign(e, text, (uint)(*(int*)((IntPtr)((void*)_Right) + 16)));
+            StringAssign(e, text, (uint)(*(int*)((IntPtr)_Right + 16)));
         }
         return e;
     }
 
     internal static unsafe std.zone_list_iterator* ZoneIteratorInit(std.zone_list_iterator* e, std.zone_list_node* node, std.zone_list_val* list)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = (int)node;
+        *(int*)((IntPtr)e + 0) = (int)node;
         return e;
     }
 
     internal static unsafe std.zone_list_const_iterator* ZoneConstIteratorInit(std.zone_list_const_iterator* e, std.zone_list_node* node, std.zone_list_val* list)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = (int)node;
+        *(int*)((IntPtr)e + 0) = (int)node;
         return e;
     }
 
@@ -942,12 +916,12 @@ internal partial class Module1
 
     internal unsafe static regTimeZones* ZoneConstIteratorDereference(std.zone_list_const_iterator* e)
     {
-        return (regTimeZones*)(*(int*)((IntPtr)((void*)e) + 0) + 8);
+        return (regTimeZones*)(*(int*)((IntPtr)e + 0) + 8);
     }
 
     internal static unsafe std.zone_list_unchecked_iterator* ZoneUncheckedIteratorInit(std.zone_list_unchecked_iterator* e, std.zone_list_node* _Pnode, std.zone_list_val* _Plist)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = (int)_Pnode;
+        *(int*)((IntPtr)e + 0) = (int)_Pnode;
         return e;
     }
 
@@ -957,21 +931,21 @@ internal partial class Module1
 
     internal static unsafe std.zone_list_allocator* ZoneListGetAllocator(std.zone_list* e)
     {
-        return (std.zone_list_allocator*)((void*)e);
+        return (std.zone_list_allocator*)e;
     }
 
     internal static unsafe void ZoneListAllocSentinel(std.zone_list* e)
     {
         std.zone_list_node* ptr = ZoneListAllocatorAllocate((std.zone_list_allocator*)e, 1u);
-        *(int*)ptr = *(int*)((IntPtr)((void*)ptr) + 4) = (int)ptr;
+        *(int*)ptr = *(int*)((IntPtr)ptr + 4) = (int)ptr;
         *(int*)e = (int)ptr;
     }
 
     internal static unsafe void StringCopyAssign(std.basic_string* e, std.basic_string* _Right, std.false_type tag)
     {
-        sbyte* text = (sbyte*)((void*)_Right);
+        sbyte* text = (sbyte*)_Right;
         int num;
-        if (16U > (uint)(*(int*)((IntPtr)((void*)_Right) + 20)))
+        if (16U > (uint)(*(int*)((IntPtr)_Right + 20)))
         {
             num = 0;
         }
@@ -981,14 +955,14 @@ internal partial class Module1
         }
         if (num != 0)
         {
-            text = (sbyte*)*(int*)((IntPtr)((void*)_Right) + 0);
+            text = (sbyte*)*(int*)((IntPtr)_Right + 0);
         }
-        StringAssign(e, text, (uint)(*(int*)((IntPtr)((void*)_Right) + 16)));
+        StringAssign(e, text, (uint)(*(int*)((IntPtr)_Right + 16)));
     }
 
     internal static unsafe std.zone_list_allocator* ZoneListPairGetAllocator(std.zone_list_pair* e)
     {
-        return (std.zone_list_allocator*)((void*)e);
+        return (std.zone_list_allocator*)e;
     }
 
     internal static unsafe std.zone_list_node* ZoneListAllocatorAllocate(std.zone_list_allocator* e, uint _Count)
@@ -1019,8 +993,8 @@ internal partial class Module1
 
     internal static unsafe std.zone_list_pair* ZoneListPairInit(std.zone_list_pair* e, std._Zero_then_variadic_args_t tag)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
+        *(int*)((IntPtr)e + 0) = 0;
+        *(int*)((IntPtr)e + 4) = 0;
         return e;
     }
 
@@ -1056,8 +1030,8 @@ internal partial class Module1
 
     internal static unsafe std.zone_list_val* ZoneListValInit(std.zone_list_val* e)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = 0;
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
+        *(int*)((IntPtr)e + 0) = 0;
+        *(int*)((IntPtr)e + 4) = 0;
         return e;
     }
 
@@ -1073,7 +1047,7 @@ internal partial class Module1
 
     internal static unsafe void ZoneListNodeHolderDestroy(std.zone_list_node_holder* e)
     {
-        uint num = (uint)(*(int*)((IntPtr)((void*)e) + 4));
+        uint num = (uint)(*(int*)((IntPtr)e + 4));
         if (num != 0U)
         {
             delete((void*)num, 204U);
@@ -1082,7 +1056,7 @@ internal partial class Module1
 
     internal static unsafe std.zone_list_allocator* ZoneListGetAllocatorConst(std.zone_list* e)
     {
-        return (std.zone_list_allocator*)((void*)e);
+        return (std.zone_list_allocator*)e;
     }
 
     internal static unsafe uint ZoneListAllocatorMaxSize(std.zone_list_allocator* allocator)
@@ -1092,7 +1066,7 @@ internal partial class Module1
 
     internal static unsafe std.zone_list_allocator* ZoneListPairGetAllocatorConst(std.zone_list_pair* e)
     {
-        return (std.zone_list_allocator*)((void*)e);
+        return (std.zone_list_allocator*)e;
     }
 
     internal static unsafe regTimeZones* ZoneListForwardValue(regTimeZones* _Arg)
@@ -1126,14 +1100,14 @@ internal partial class Module1
 
     internal static unsafe void ZoneListNodeHolderAllocate(std.zone_list_node_holder* e)
     {
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
-        *(int*)((IntPtr)((void*)e) + 4) = (int)ZoneListAllocatorAllocate((std.zone_list_allocator*)*(int*)((IntPtr)((void*)e) + 0), 1u);
+        *(int*)((IntPtr)e + 4) = 0;
+        *(int*)((IntPtr)e + 4) = (int)ZoneListAllocatorAllocate((std.zone_list_allocator*)*(int*)((IntPtr)e + 0), 1u);
     }
 
     internal static unsafe std.zone_list_node_holder* ZoneListNodeHolderInit(std.zone_list_node_holder* e, std.zone_list_allocator* _Al_)
     {
-        *(int*)((IntPtr)((void*)e) + 0) = (int)_Al_;
-        *(int*)((IntPtr)((void*)e) + 4) = 0;
+        *(int*)((IntPtr)e + 0) = (int)_Al_;
+        *(int*)((IntPtr)e + 4) = 0;
         return e;
     }
 
@@ -1149,15 +1123,15 @@ internal partial class Module1
     /// </summary>
     internal static unsafe std.zone_list_node* ZoneListSplice(std.zone_list_node* _Before, std.zone_list_node* _First, std.zone_list_node* _Last)
     {
-        std.zone_list_node* firstPrev = (std.zone_list_node*)*(int*)((IntPtr)((void*)_First) + 4);
+        std.zone_list_node* firstPrev = (std.zone_list_node*)*(int*)((IntPtr)_First + 4);
         *(int*)firstPrev = (int)_Last;
-        std.zone_list_node* lastPrev = (std.zone_list_node*)*(int*)((IntPtr)((void*)_Last) + 4);
+        std.zone_list_node* lastPrev = (std.zone_list_node*)*(int*)((IntPtr)_Last + 4);
         *(int*)lastPrev = (int)_Before;
-        std.zone_list_node* beforePrev = (std.zone_list_node*)*(int*)((IntPtr)((void*)_Before) + 4);
+        std.zone_list_node* beforePrev = (std.zone_list_node*)*(int*)((IntPtr)_Before + 4);
         *(int*)beforePrev = (int)_First;
-        *(int*)((IntPtr)((void*)_Before) + 4) = (int)lastPrev;
-        *(int*)((IntPtr)((void*)_Last) + 4) = (int)firstPrev;
-        *(int*)((IntPtr)((void*)_First) + 4) = (int)beforePrev;
+        *(int*)((IntPtr)_Before + 4) = (int)lastPrev;
+        *(int*)((IntPtr)_Last + 4) = (int)firstPrev;
+        *(int*)((IntPtr)_First + 4) = (int)beforePrev;
         return _Last;
     }
 
@@ -1204,17 +1178,17 @@ internal partial class Module1
         if (num != 0)
         {
             num = 0;
-            if (CFileRead((CFile*)e, (sbyte*)((IntPtr)((void*)e) + 64), 12u) == 12)
+            if (CFileRead((CFile*)e, (sbyte*)((IntPtr)e + 64), 12u) == 12)
             {
-                if (*(int*)((IntPtr)((void*)e) + 64) != 1179011410)
+                if (*(int*)((IntPtr)e + 64) != 1179011410)
                 {
                     num = 0;
                 }
-                else if (CFileRead((CFile*)e, (sbyte*)((IntPtr)((void*)e) + 84), 8u) == 8)
+                else if (CFileRead((CFile*)e, (sbyte*)((IntPtr)e + 84), 8u) == 8)
                 {
-                    if (*(int*)((IntPtr)((void*)e) + 84) == 1414744396)
+                    if (*(int*)((IntPtr)e + 84) == 1414744396)
                     {
-                        CFileRead((CFile*)e, (sbyte*)((IntPtr)((void*)e) + 92), 20u);
+                        CFileRead((CFile*)e, (sbyte*)((IntPtr)e + 92), 20u);
                     }
                     else
                     {
@@ -1222,15 +1196,15 @@ internal partial class Module1
                         // format block.
                         CFileSeek((CFile*)e, -8);
                     }
-                    if (CFileRead((CFile*)e, (sbyte*)((IntPtr)((void*)e) + 120), 24u) == 24)
+                    if (CFileRead((CFile*)e, (sbyte*)((IntPtr)e + 120), 24u) == 24)
                     {
-                        if (*(int*)((IntPtr)((void*)e) + 120) == 544501094)
+                        if (*(int*)((IntPtr)e + 120) == 544501094)
                         {
                             num = 1;
-                            *hdrHeader = (CWavFile.structWaveHdr*)((IntPtr)((void*)e) + 120);
+                            *hdrHeader = (CWavFile.structWaveHdr*)((IntPtr)e + 120);
                             // The following 8-byte chunk header is read so the file position sits
                             // at the start of the sample data.
-                            CFileRead((CFile*)e, (sbyte*)((IntPtr)((void*)e) + 144), 8u);
+                            CFileRead((CFile*)e, (sbyte*)((IntPtr)e + 144), 8u);
                         }
                         else
                         {

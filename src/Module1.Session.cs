@@ -15,7 +15,7 @@ internal partial class Module1
 	internal static unsafe bool OpenSessionParse(CSessParse* e, sbyte* path)
 	{
 		CFileInit((CFile*)e, FILE_READ);
-		*(int*)((IntPtr)((void*)e) + 64) = 0;
+		*(int*)((IntPtr)e + 64) = 0;
 		return CFileOpen((CFile*)e, path) != 0;
 	}
 

@@ -331,7 +331,7 @@ internal partial class Module1
 		*_Ptr = *e;
 	}
 
-	internal static unsafe std.int_vector_pair* IntVectorValueConstruct(std.int_vector_pair* e, std._Zero_then_variadic_args_t A_0)
+	internal static unsafe std.int_vector_pair* IntVectorPairConstruct(std.int_vector_pair* e, std._Zero_then_variadic_args_t A_0)
 	{
 		*(int*)(void*)e = 0;
 		*(int*)((IntPtr)e + 4) = 0;
@@ -395,7 +395,7 @@ internal partial class Module1
 		return true;
 	}
 
-	internal static unsafe std.int_vector_val* StringValueConstruct(std.int_vector_val* e)
+	internal static unsafe std.int_vector_val* IntVectorValConstruct(std.int_vector_val* e)
 	{
 		*(int*)(void*)e = 0;
 		*(int*)((IntPtr)e + 4) = 0;
@@ -446,7 +446,7 @@ internal partial class Module1
 
 	internal static unsafe int* CopyInts(int* _First, int* _Last, int* _Dest)
 	{
-		uint num = (uint)(int)((byte*)_Last - (byte*)_First);
+		uint num = (uint)((byte*)_Last - (byte*)_First);
 		memmove((void*)_Dest, (void*)_First, num);
 		return (int*)((byte*)_Dest + (int)num);
 	}
