@@ -165,12 +165,12 @@ namespace Calibration
     }
 
     //----------------------------------------------------------------
-    // Dispose(Boolean A_0) 	
+    // Dispose(Boolean disposing) 	
     //----------------------------------------------------------------
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
       // The port is closed only on an explicit Dispose; the finalizer path leaves it alone.
-      if (A_0)
+      if (disposing)
       {
         this.Close();
       }

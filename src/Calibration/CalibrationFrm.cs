@@ -62,10 +62,10 @@ namespace Calibration
 
     [HandleProcessCorruptedStateExceptions]
     protected override void Dispose(
-      [MarshalAs(UnmanagedType.U1)] bool A_0
+      [MarshalAs(UnmanagedType.U1)] bool disposing
     )
     {
-      if (A_0)
+      if (disposing)
       {
         try
         {

@@ -130,19 +130,19 @@ namespace std
 	internal struct exception_ptr
 	{
 		[global::System.Runtime.CompilerServices.SpecialName]
-		public unsafe static void AssignFrom(std.exception_ptr* A_0, std.exception_ptr* A_1)
+		public unsafe static void AssignFrom(std.exception_ptr* destination, std.exception_ptr* source)
 		{
 			// The copy is skipped when the destination is null.
-			if (A_0 != (std.exception_ptr*)null)
+			if (destination != (std.exception_ptr*)null)
 			{
-				Module1.__ExceptionPtrCopy((void*)A_0, (void*)A_1);
+				Module1.__ExceptionPtrCopy((void*)destination, (void*)source);
 			}
 		}
 
 		[global::System.Runtime.CompilerServices.SpecialName]
-		public unsafe static void Release(std.exception_ptr* A_0)
+		public unsafe static void Release(std.exception_ptr* ptr)
 		{
-			Module1.__ExceptionPtrDestroy((void*)A_0);
+			Module1.__ExceptionPtrDestroy((void*)ptr);
 		}
 	}
 }
