@@ -3,7 +3,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Xunit;
 
-/// <summary>The native foundation's rules that every job rests on.</summary>
+/// <summary>The native foundation's rules that every dialog rests on.</summary>
 public unsafe class FoundationTests
 {
 	private static std.basic_string* Str(string text)

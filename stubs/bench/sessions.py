@@ -12,8 +12,8 @@ and sends one as its records or as statistics worked out from its per-second lev
 
 Stat lines: date, time, Leq, Lmin, Lmax, percentiles, overload; leq lines: date, time, Leq,
 overload. Intervals start where rem_app's conversion starts them. Lx is the level exceeded more
-than x% of the time in the 0.1 dB bins of src/Module1.Containers.cs's meter (SlmAddSample, SlmCumulateHistogram, SlmGetPercentiles). Each line
-sent is logged. The card gives CHUNK records every PACE seconds.
+than x% of the time in the 0.1 dB bins of src/Module1.Containers.cs's meter (SlmAddSample,
+SlmCumulateHistogram, SlmGetPercentiles). Each line sent is logged. The card gives CHUNK records every PACE seconds.
 """
 import math
 import os
